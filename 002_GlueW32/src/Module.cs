@@ -1,0 +1,319 @@
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Security;
+using GlueW32;
+
+#pragma warning disable 626
+internal unsafe class Module
+{
+    [DllImport("user32", EntryPoint="MonitorFromWindow")]
+    public static extern unsafe HMONITOR__* MonitorFromWindow(HWND__* hwnd, uint dwFlags);
+    [DllImport("user32", EntryPoint="MonitorFromRect")]
+    public static extern unsafe HMONITOR__* MonitorFromRect(tagRECT* lprc, uint dwFlags);
+    [DllImport("user32")] public static extern unsafe int GetMonitorInfoA(HMONITOR__* hMonitor, tagMONITORINFO* lpmi);
+    [DllImport("shfolder.dll", EntryPoint="SHGetFolderPathA")] 
+    public static extern unsafe int SHGetFolderPathA(HWND__* hwnd, int csidl, void* hToken, uint dwFlags, sbyte* pszPath);
+    [DllImport("shell32.dll", EntryPoint="#4")] 
+    public static extern unsafe int SHChangeNotifyDeregister(void* hNotify);
+    [DllImport("shell32.dll", EntryPoint="#2")] 
+    public static extern unsafe void* SHChangeNotifyRegister(HWND__* hWnd, uint dwFlags, int wEventMask, uint uMsg, uint cItems, PIDLSTRUCT* lpItems);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe byte Netbios(_NCB* p0);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe int lstrlenA(sbyte* p0);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe int OleSetClipboard(IDataObject* p0);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe uint GetWindowModuleFileNameA(HWND__* p0, sbyte* p1, uint p2);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe int GetWindowTextA(HWND__* p0, sbyte* p1, int p2);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe HWND__* GetOpenClipboardWindow();
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe int lstrcmpA(sbyte* p0, sbyte* p1);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe uint QueryDosDeviceA(sbyte* p0, sbyte* p1, uint p2);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern uint GetLogicalDrives();
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe void* GlobalFree(void* p0);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe uint GetDriveTypeA(sbyte* p0);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe int GetDiskFreeSpaceExA(sbyte* p0, _ULARGE_INTEGER* p1, _ULARGE_INTEGER* p2, _ULARGE_INTEGER* p3);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern uint SetErrorMode(uint p0);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe void* @new(uint p0);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)] 
+    public static extern unsafe void delete(void* p0);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe void* MapViewOfFile(void* p0, uint p1, uint p2, uint p3, uint p4);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe int UnmapViewOfFile(void* p0);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe int CloseHandle(void* p0);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe void* CreateFileMappingA(void* p0, _SECURITY_ATTRIBUTES* p1, uint p2, uint p3, uint p4, sbyte* p5);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe void* OpenFileMappingA(uint p0, int p1, sbyte* p2);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe uint GetFileSize(void* p0, uint* p1);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe void* CreateFileA(sbyte* p0, uint p1, uint p2, _SECURITY_ATTRIBUTES* p3, uint p4, uint p5, void* p6);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe int SHGetMalloc(IMalloc** p0);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe int SendMessageA(HWND__* p0, uint p1, uint p2, int p3);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe int SHGetPathFromIDListA(_ITEMIDLIST* p0, sbyte* p1);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe int SHGetDesktopFolder(IShellFolder** p0);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe _ITEMIDLIST* SHBrowseForFolderA(_browseinfoA* p0);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe HWND__* GetActiveWindow();
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe int InterlockedIncrement(int* p0);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe int memcmp(void* p0, void* p1, uint p2);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe int GetFileTime(void* p0, _FILETIME* p1, _FILETIME* p2, _FILETIME* p3);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe int InterlockedDecrement(int* p0);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe int StrRetToBufA(_STRRET* p0, _ITEMIDLIST* p1, sbyte* p2, uint p3);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe int InternetGetConnectedState(uint* p0, uint p1);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe int InternetAutodial(uint p0, HWND__* p1);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern int InternetAutodialHangup(uint p0);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe int IntersectRect(tagRECT* p0, tagRECT* p1, tagRECT* p2);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern int GetSystemMetrics(int p0);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe int SetRect(tagRECT* p0, int p1, int p2, int p3, int p4);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe int SystemParametersInfoA(uint p0, uint p1, void* p2, uint p3);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe int DestroyIcon(HICON__* p0);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe uint SHGetFileInfoA(sbyte* p0, uint p1, _SHFILEINFOA* p2, uint p3, uint p4);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe sbyte* lstrcpyA(sbyte* p0, sbyte* p1);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe void SHFreeNameMappings(void* p0);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe int SHFileOperationA(_SHFILEOPSTRUCTA* p0);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe int SHGetSpecialFolderLocation(HWND__* p0, int p1, _ITEMIDLIST** p2);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe uint dn(HWND__* p0, sbyte* p1, uint p2);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe void* dp(sbyte* p0);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe HWND__* dq(sbyte* p0, sbyte* p1);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern void Sleep(uint p0);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern uint waveOutGetNumDevs();
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe int PlaySoundA(sbyte* p0, HINSTANCE__* p1, uint p2);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe void __CxxUnregisterExceptionObject(void* p0, int p1);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe int __CxxRegisterExceptionObject(void* p0, void* p1);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern int __CxxQueryExceptionSize();
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe int __CxxDetectRethrow(void* p0);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe int __CxxExceptionFilter(void* p0, void* p1, int p2, void* p3);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe uint GetWindowsDirectoryA(sbyte* p0, uint p1);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe int ImageList_GetImageInfo(_IMAGELIST* p0, int p1, _IMAGEINFO* p2);
+    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    public static extern unsafe int dr(void* p0, uint p1, void* p2);
+
+/********************************************************************************/
+/***************************** GLOBAL HELPER FUNCTIONS **************************/
+/********************************************************************************/
+	public static void ThrowWin32Exception(string msg) {
+		uint code = (uint) Marshal.GetLastWin32Error();
+		if (code == 0)
+		    Marshal.ThrowExceptionForHR(unchecked((int)0x80004005));
+		else if (code == 8) 
+			throw new OutOfMemoryException();
+		else if ((int)code > 0)
+		{
+			code &= 0xffff;
+			code |= unchecked((uint)(0x80070000));
+	 		Marshal.ThrowExceptionForHR((int)code);
+		}
+		else
+			Marshal.ThrowExceptionForHR((int)code);
+	}
+	public static void ThrowWin32Exception(string msg, uint err) {
+		uint code = err;
+		if (code == 0)
+		    Marshal.ThrowExceptionForHR(unchecked((int)0x80004005));
+		else if (code == 8) 
+			throw new OutOfMemoryException();
+		else if ((int)code > 0)
+		{
+			code &= 0xffff;
+			code |= unchecked((uint)(0x80070000));
+	 		Marshal.ThrowExceptionForHR((int)code);
+		}
+		else
+			Marshal.ThrowExceptionForHR((int)code);
+	}
+
+/******************************** string/byte* ********************************/
+	[return: MarshalAs(UnmanagedType.U1)]
+	public static unsafe bool MemoryEquals(void* p1, void* p2, long size) {
+		uint* pp1 = (uint*)p1, pp2 = (uint*)p2;
+		uint* ppp1 = (uint*)((size/sizeof(uint)) * sizeof(uint) + (byte*)p1);
+		while (pp1 < ppp1) // compare uints
+			if (*pp1++ != *pp2++) return false;
+		byte* pb1 = (byte*)pp1;
+		byte* pbp1 = (byte*)((size % sizeof(uint)) + (byte*)pp1);
+		if (pb1 < pbp1) { // compare remaining bytes
+			long d = (byte*)pp2 - (byte*)pp1; // diff between abs pointers
+			while (pb1 < pbp1)
+				if (*pb1 != *(d + pb1++)) return false;
+		}
+		return true;
+	}
+/************************ CustomCCW BaseClass Methods ************************/
+
+  public static unsafe uint CcwAddRef(CustomCCW* pThis) 
+  {
+	int* pRef = (int*)((byte*)pThis + 8);
+	InterlockedIncrement(pRef);
+	return (uint)*pRef;
+  }
+
+  public static unsafe uint CcwRelease(CustomCCW* pThis)
+  {
+	int* pRef = (int*)((byte*)pThis + 8);
+	InterlockedDecrement(pRef);
+	if (*pRef == 0) { // If there are no remaining references, this object should be freed
+		CcwCloseStream(pThis);
+		CcwFreeStreamHandle(pThis);
+		delete(pThis);
+		return 0;
+	}
+	return (uint)*pRef;	
+  }
+
+
+
+/********************* CustomCCW IStream bridge methods  ********************/
+
+   public static unsafe int CcwCommit(CustomCCW* pThis, uint grfCommitFlags) { 
+  		GCHandle streamHandle = (GCHandle)(IntPtr)(*(int*)((byte*)pThis + 4));
+  		if (streamHandle.Target == null)
+  			return Marshal.GetHRForException(new ObjectDisposedException("originalStream"));
+		try	{
+	     	  ((Stream)streamHandle.Target).Flush();
+  		}
+  		catch (Exception e) { 
+				return Marshal.GetHRForException(e);
+  		}
+  		return (int)(0);
+  }
+
+ 	public static unsafe int CcwRevert(CustomCCW* pThis)     {   return unchecked((int)0x80004001);    	}
+	public static unsafe int CcwClone(CustomCCW* pThis, IStream** ppstm) {  return unchecked((int)0x80004001); }
+
+ 	public static unsafe int CcwCloseStream(CustomCCW* pThis) {
+  		try { 
+			GCHandle streamHandle = (GCHandle)(IntPtr)(*(int*)((byte*)pThis + 4));
+  			if (streamHandle.Target != null) {
+				((Stream)streamHandle.Target).Close();
+				streamHandle.Target = null;
+  			}
+		}
+  		catch (Exception e) { 
+    			return Marshal.GetHRForException(e); 
+		}
+		return (int)(0);
+    }
+
+      [SpecialName] public static unsafe IStream* ToStream(IStream* pThis) {
+     	return  pThis; 
+      }
+      [SpecialName] public static unsafe ISequentialStream* ToSequentialStream(ISequentialStream* pThis)  {
+     	return pThis;
+      }
+
+	public static unsafe void CcwFreeStreamHandle(CustomCCW* pThis)
+	{
+		byte* pStream = (byte*)((byte*)pThis + 4);
+		GCHandle ch = ((GCHandle)(IntPtr)(*(int*)pStream));
+		ch.Free();
+		*(int*)pStream = 0;
+	}
+ 
+     [SpecialName] public static unsafe IUnknown* ToUnknown(IUnknown* pThis) {
+      	return pThis;
+      }
+
+
+	public static unsafe int BrowseCallbackProc(HWND__* hwnd, uint uMsg, int lp, int pData) 
+	{ 
+		GCHandle h = (GCHandle)(IntPtr)pData; 
+		return (h.Target as FolderDialog).OnBrowseCallback(hwnd, uMsg, lp);
+	}
+
+  [SpecialName] public static unsafe StreamRoot* StreamRootInit(StreamRoot* root)
+  {
+	IntPtr t = (IntPtr)GCHandle.Alloc((object)null);
+    *(int*)root = t.ToInt32();
+    return root;
+  }
+
+  public static unsafe void StreamRootFree(StreamRoot* root) 
+  {
+  	IntPtr pRelease = new IntPtr(*(int*)root);
+  	GCHandle gcRelease = (GCHandle)pRelease; // the handle itself is a value type
+  	gcRelease.Free();
+  	*(int*)root = 0;
+  	return;
+  }
+
+  public static unsafe StreamRoot* StreamRootAssign(StreamRoot* root, Stream s) {
+  	IntPtr p = new IntPtr(*(int*)root);
+  	GCHandle h = (GCHandle)p; // the handle itself is a value type
+  	h.Target = s;
+  	return root;
+  }
+
+  public static unsafe Stream StreamRootGet(StreamRoot* root) {
+  	IntPtr p = new IntPtr(*(int*)root);
+  	GCHandle h = (GCHandle)p; // the handle itself is a value type
+  	return (Stream)h.Target;
+  }
+  public static unsafe Stream StreamRootDeref(StreamRoot* root) {
+  	IntPtr p = new IntPtr(*(int*)root);
+  	GCHandle h = (GCHandle)p; // the handle itself is a value type
+  	return (Stream)h.Target;
+  }
+
+
+    public static unsafe sbyte* StringToHeap(string s)  {
+		void* orig = (void*)(IntPtr)Marshal.StringToHGlobalAnsi(s); // header pointer
+		sbyte* csOut = (sbyte*)@new((uint)(lstrlenA((sbyte*)orig) + 1));
+		lstrcpyA(csOut, (sbyte*)orig);
+		GlobalFree(orig);
+		return csOut;
+    }
+
+}
+#pragma warning restore 626

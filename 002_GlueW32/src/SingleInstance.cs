@@ -1,0 +1,121 @@
+using System;
+
+namespace GlueW32
+{
+	using System.Runtime.InteropServices;
+	using System.Windows.Forms;
+	using GlueW32.Win32;
+	using Module=GlueW32.Win32.Module;
+
+	public class SingleInstanceEventArgs : EventArgs
+	{
+		protected unsafe tagCOPYDATASTRUCT * _pcds;
+
+		///<summary>Id of the received message.</summary>
+		public unsafe int Id {
+			get { return *((int*)_pcds); }
+		}
+
+		/// <summary>The received data.</summary>
+		public unsafe byte[] Data {
+			get {
+				int size = *((int*)_pcds + 1);
+				byte[] bytes = new byte[size];
+				bytes.Initialize();
+				{	IntPtr ptr = new IntPtr(*((int*)_pcds+2));
+					Marshal.Copy(ptr,bytes,0,size);
+				}
+				return bytes;
+			}
+		}
+
+		/// <summary>Returns data as /char *string.</summary>
+		public unsafe string StringData {
+			get { return new string((sbyte*)*((int*)_pcds + 2)); }
+		}
+	}
+
+	public delegate void SingleInstanceEventHandler(object sender, SingleInstanceEventArgs e);
+
+	/// <summary>
+	/// A class to determine the prior activation of the single application and monitor it.
+	/// </summary>
+	public partial class SingleInstance : NativeWindow, IDisposable
+	{
+		///<summary>Name of Mutex of a single instance</summary>
+		protected string  _name;
+		protected unsafe void*   _hMutex;
+		protected unsafe HWND__* _hWnd;
+
+		///<summary>Same as defined by WINUSER.H.</summary>
+		public static uint WM_USER = 0x0400;
+		///<summary>Same as defined by WINUSER.H.</summary>
+		public static uint WM_COPYDATA = 0x004A;
+		public static SingleInstance Default;
+
+		public SingleInstanceEventHandler DataReceived;
+
+		///<summary>
+		///When a WM_COPYDATA message from other windows is detected, notifies DataReceived.
+		///</summary>
+		protected override void WndProc(ref Message m) {
+			base.WndProc(ref m);
+
+			// WM_COPYDATA
+			if (m.Msg == 0x004A && DataReceived != null) {
+				IntPtr lParam = m.LParam;
+				SingleInstanceEventArgs e = new SingleInstanceEventArgs(lParam);
+				DataReceived(this,e);
+			}
+		}
+
+		/// <summary>Releases resources of a single instance.</summary>
+		public void Dispose() {
+			Close();
+			GC.SuppressFinalize(this);
+		}
+
+		/// <summary>
+		/// Whether the mutex of the single instance has been created.
+		/// </summary>
+		public unsafe bool IsCreated
+		{
+			get { return _hMutex != null; }
+		}
+
+		public unsafe void Close() {
+			if (_hMutex != null) {
+				Module.CloseHandle(_hMutex); 
+				_hMutex = null;
+			}
+			_hWnd = null;
+		}
+
+		public unsafe int SendMessage(uint uMsg,uint wParam,int lParam) {
+			EnsureWindowHandle();
+			return Module.SendMessageA(_hWnd,uMsg,wParam,lParam);
+		}
+
+		public int SendMessage(uint wParam,int lParam) {
+			// WM_USER
+			return SendMessage(0x0400u,wParam,lParam);
+		}
+
+		public unsafe int SendMessage(IntPtr wParam,IntPtr lParam) {
+			// WM_USER
+			return SendMessage(0x0400u,wParam.ToPointer(),lParam.ToPointer());
+		}
+
+		///<summary>Creates the window of this instance.</summary>
+		protected void CreateHandle() {
+			CreateParams cp = new CreateParams();
+			cp.Caption = _name;
+			base.CreateHandle(cp);
+		}
+
+		protected unsafe void EnsureWindowHandle() {
+			if (_hWnd == null)
+				throw new NullReferenceException("No previous window handle found");
+		}
+	}
+}

@@ -1,0 +1,6 @@
+public class CLRThreadPool
+{
+	public static ICorThreadPool Controller { get { return thePool; } }
+
+	private static ICorThreadPool thePool = (ICorThreadPool) new CorRuntimeHost();
+}

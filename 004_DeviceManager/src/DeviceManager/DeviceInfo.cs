@@ -1,0 +1,47 @@
+using System.Runtime.InteropServices;
+
+namespace DeviceManager
+{
+    public partial class DeviceInfo
+    {
+        protected ClassDevices _ClassDevices;
+        protected _SP_DEVINFO_DATA devinfo;
+        protected uint Status;
+
+        protected unsafe void GetDeviceRegitryProperty(uint dwProperty, byte* pbProperty, uint cbProperty)
+        {
+            GetDeviceRegitryProperty(dwProperty, 0, pbProperty, cbProperty, 0);
+        }
+
+        public bool IsDisableable
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get {
+                return (Status >> 13 & 1) != 0;
+            }
+        }
+
+        public bool IsRemovable
+        {
+            [return: MarshalAs(UnmanagedType.U1)]
+            get {
+                return (Status >> 14 & 1) != 0;
+            }
+        }
+
+        public string FriendlyName
+        {
+            get {
+                return GetDeviceRegistryPropertyString(12);
+            }
+        }
+
+        public string DeviceDescription
+        {
+            get {
+                return GetDeviceRegistryPropertyString(0);
+            }
+        }
+    
+    }
+}

@@ -1,0 +1,14 @@
+namespace Solveto.Sgml
+{
+	#region GroupType
+
+	public enum GroupType
+	{
+		None,
+		And,
+		Or,
+		Sequence
+	}
+
+	#endregion
+}

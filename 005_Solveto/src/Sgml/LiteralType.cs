@@ -1,0 +1,13 @@
+namespace Solveto.Sgml
+{
+	#region LiteralType
+
+	public enum LiteralType
+	{
+		CDATA,
+		SDATA,
+		PI
+	}
+
+	#endregion
+}

@@ -1,0 +1,14 @@
+namespace Solveto.Sgml
+{
+	#region Occurrence
+
+	public enum Occurrence
+	{
+		Required,
+		Optional,
+		ZeroOrMore,
+		OneOrMore
+	}
+
+	#endregion
+}

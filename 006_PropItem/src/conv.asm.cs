@@ -1,0 +1,230 @@
+/// <summary>
+/// Wraps GDI+ flat-API calls behind helpers that read and write fields of native Gdiplus objects at
+/// fixed byte offsets, and turns native property items into managed objects. An image keeps its
+/// native handle at offset 4 and its last status at offset 8. Each image helper passes that handle
+/// to GDI+; on any nonzero status it stores the code there and returns it, so the image keeps its
+/// most recent failure, while a success leaves the earlier value alone. Reading metadata takes two
+/// calls in order: the size query yields the total buffer size and item count that the bulk read
+/// needs. Each filled item can then be copied into a managed PropertyItem, and its Check turns a
+/// nonzero status into an ExternalException.
+/// </summary>
+internal class Module
+{
+    [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int GdipGetPropertySize(Gdiplus.GpImage* p0, uint* p1, uint* p2);
+
+    [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int GdipGetAllPropertyItems(Gdiplus.GpImage* p0, uint p1, uint p2, Gdiplus.PropertyItem* p3);
+
+    public static unsafe int ImageGetAllPropertyItems(Gdiplus.Image* self, uint totalBufferSize, uint numProperties, Gdiplus.PropertyItem* allItems)
+    {
+        // A null destination buffer is rejected before any native call: status 2, which is
+        // InvalidParameter in GDI+, is recorded on the image and returned.
+        if (allItems == null)
+        {
+            *(int*)((long)self + 8) = 2;
+            return 2;
+        }
+        else
+        {
+            // GDI+ fills allItems with numProperties item headers followed by their value bytes,
+            // so totalBufferSize and numProperties must be the pair that ImageGetPropertySize
+            // reported for this same image.
+            int native = GdipGetAllPropertyItems(*(Gdiplus.GpImage**)((long)self + 4), totalBufferSize, numProperties, allItems);
+            if (native != 0)
+            {
+                *(int*)((long)self + 8) = native;
+                return native;
+            }
+            else
+            {
+                return 0;
+            }
+        }
+    }
+
+    public static unsafe int ImageSetStatus(Gdiplus.Image* self, int status)
+    {
+        // Zero means success and returns without touching the image, so an earlier failure stays
+        // recorded; any other code overwrites the status at offset 8.
+        if (status != 0)
+        {
+            *(int*)((long)self + 8) = status;
+            return status;
+        }
+        else
+        {
+            return 0;
+        }
+    }
+
+    public static unsafe int ImageGetPropertySize(Gdiplus.Image* self, uint* totalBufferSize, uint* numProperties)
+    {
+        // On success the two out pointers hold the byte count and item count for the bulk read; on
+        // failure the code is stored on the image, following the rule in ImageSetStatus.
+        int native = GdipGetPropertySize(*(Gdiplus.GpImage**)((long)self + 4), totalBufferSize, numProperties);
+        if (native != 0)
+        {
+            *(int*)((long)self + 8) = native;
+            return native;
+        }
+        else
+        {
+            return 0;
+        }
+    }
+
+    [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe void GdipFree(void* p0);
+
+    public static unsafe void GdiplusFree(void* in_pVoid)
+    {
+        GdipFree(in_pVoid);
+    }
+
+    /// <summary>
+    /// This only overwrites the handle at offset 4 and never disposes the one it replaces, so
+    /// releasing the old handle with GdipDisposeImage stays with the caller.
+    /// </summary>
+    public static unsafe void ImageSetNativeImage(Gdiplus.Image* self, Gdiplus.GpImage* nativeImage)
+    {
+        *(Gdiplus.GpImage**)((long)self + 4) = nativeImage;
+    }
+
+    [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int GdipDisposeImage(Gdiplus.GpImage* p0);
+
+    [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int GdipCreateBitmapFromFile(ushort* p0, Gdiplus.GpBitmap** p1);
+
+    [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int GdipCreateBitmapFromFileICM(ushort* p0, Gdiplus.GpBitmap** p1);
+
+    [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe void* GlobalFree(void* p0);
+
+    [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe void* GlobalAlloc(uint p0, uint p1);
+
+    [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe void* GdipAlloc(uint p0);
+
+    [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int GdipCloneImage(Gdiplus.GpImage* p0, Gdiplus.GpImage** p1);
+
+    [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int GdipCloneStringFormat(Gdiplus.GpStringFormat* p0, Gdiplus.GpStringFormat** p1);
+
+    [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int GdipClonePath(Gdiplus.GpPath* p0, Gdiplus.GpPath** p1);
+
+    [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int NativeFunction(void* p0, uint p1, void* p2);
+
+    /// <summary>
+    /// Copies width and then height, the floats at offsets 0 and 4, and returns self so that
+    /// assignments can chain; the other assign helpers below do the same for ints and points.
+    /// </summary>
+    [System.Runtime.CompilerServices.SpecialName] public static unsafe Gdiplus.SizeF* SizeFAssign(Gdiplus.SizeF* self, Gdiplus.SizeF* size)
+    {
+        *(float*)self = *(float*)size;
+        *(float*)((long)self + 4) = *(float*)((long)size + 4);
+        return self;
+    }
+
+    [System.Runtime.CompilerServices.SpecialName] public static unsafe Gdiplus.Size* SizeAssign(Gdiplus.Size* self, Gdiplus.Size* size)
+    {
+        *(int*)self = *(int*)size;
+        *(int*)((long)self + 4) = *(int*)((long)size + 4);
+        return self;
+    }
+
+    [System.Runtime.CompilerServices.SpecialName] public static unsafe Gdiplus.PointF* PointFAssign(Gdiplus.PointF* self, Gdiplus.PointF* point)
+    {
+        *(float*)self = *(float*)point;
+        *(float*)((long)self + 4) = *(float*)((long)point + 4);
+        return self;
+    }
+
+    [System.Runtime.CompilerServices.SpecialName] public static unsafe Gdiplus.Point* PointAssign(Gdiplus.Point* self, Gdiplus.Point* point)
+    {
+        *(int*)self = *(int*)point;
+        *(int*)((long)self + 4) = *(int*)((long)point + 4);
+        return self;
+    }
+
+    /// <summary>
+    /// The handle slot at offset 0 is zeroed first, so a failed clone leaves no copied pointer.
+    /// GDI+ then writes the new handle into that slot, and the clone's status lands in the field at
+    /// offset 4, even when it is zero.
+    /// </summary>
+    [System.Runtime.CompilerServices.SpecialName] public static unsafe Gdiplus.StringFormat* CopyStringFormat(Gdiplus.StringFormat* self, Gdiplus.StringFormat* source)
+    {
+        *(int*)self = default;
+        *(int*)((long)self + 4) = GdipCloneStringFormat(*(Gdiplus.GpStringFormat**)source, (Gdiplus.GpStringFormat**)self);
+        return self;
+    }
+
+    public static unsafe void GraphicsPathSetNativePath(Gdiplus.GraphicsPath* self, Gdiplus.GpPath* nativePath)
+    {
+        *(Gdiplus.GpPath**)self = nativePath;
+    }
+
+    /// <summary>
+    /// Same status rule as ImageSetStatus, but a path keeps its handle at offset 0 and its status
+    /// at offset 4.
+    /// </summary>
+    public static unsafe int GraphicsPathSetStatus(Gdiplus.GraphicsPath* self, int status)
+    {
+        if (status != 0)
+        {
+            *(int*)((long)self + 4) = status;
+            return status;
+        }
+        else
+        {
+            return 0;
+        }
+    }
+
+}
+
+namespace PropItem
+{
+    /// <summary>
+    /// Managed copy of one native property item. Value holds exactly Len bytes, and Type is kept as
+    /// the raw GDI+ type code without being interpreted here.
+    /// </summary>
+    public class PropertyItem
+    {
+        public int Id;
+        public int Len;
+        public ushort Type;
+        public byte[] Value;
+
+        private unsafe PropertyItem(Gdiplus.PropertyItem* pprop)
+        {
+            Id = *(int*)pprop;
+
+            // The length at offset 4 sets both Len and the array size. A length of 0 gives an
+            // empty Value, and the value pointer is then never read.
+            uint d = *(uint*)((long)pprop + 4);
+            Len = (int)d;
+            Type = *(ushort*)((long)pprop + 8);
+
+            byte[] array = new byte[d];
+            array.Initialize();
+            if (d > 0) {
+                System.IntPtr n = default(System.IntPtr);
+                // The value pointer is read from offset 12, and d bytes are copied from it into
+                // the managed array. After that, Value no longer depends on the native buffer,
+                // which can be freed.
+                n = new System.IntPtr(*(int*)((byte*)pprop + 12));
+                System.Runtime.InteropServices.Marshal.Copy(n, array, 0, (int)d);
+            }
+
+            Value = array;
+        }
+
+        private static void Check(int status)
+        {
+            // Zero is success and returns quietly; any other GDI+ status is thrown, and the
+            // numeric code becomes part of the exception message.
+            if (status != 0) {
+                throw StatusException(status);
+            }
+        }
+
+        private static System.Exception StatusException(int status)
+        {
+            return new System.Runtime.InteropServices.ExternalException($"GDI+ エラー {status}");
+        }
+    }
+}
