@@ -8,11 +8,11 @@
 /// needs. Each filled item can then be copied into a managed PropertyItem, and its Check turns a
 /// nonzero status into an ExternalException.
 /// </summary>
-internal class Module
+internal partial class Module
 {
-    [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int GdipGetPropertySize(Gdiplus.GpImage* p0, uint* p1, uint* p2);
+    [System.Runtime.InteropServices.DllImport("gdiplus")] [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int GdipGetPropertySize(Gdiplus.GpImage* p0, uint* p1, uint* p2);
 
-    [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int GdipGetAllPropertyItems(Gdiplus.GpImage* p0, uint p1, uint p2, Gdiplus.PropertyItem* p3);
+    [System.Runtime.InteropServices.DllImport("gdiplus")] [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int GdipGetAllPropertyItems(Gdiplus.GpImage* p0, uint p1, uint p2, Gdiplus.PropertyItem* p3);
 
     public static unsafe int ImageGetAllPropertyItems(Gdiplus.Image* self, uint totalBufferSize, uint numProperties, Gdiplus.PropertyItem* allItems)
     {
@@ -20,7 +20,7 @@ internal class Module
         // InvalidParameter in GDI+, is recorded on the image and returned.
         if (allItems == null)
         {
-            *(int*)((long)self + 8) = 2;
+            *(int*)((long)self + 2 * sizeof(void*)) = 2;
             return 2;
         }
         else
@@ -28,10 +28,10 @@ internal class Module
             // GDI+ fills allItems with numProperties item headers followed by their value bytes,
             // so totalBufferSize and numProperties must be the pair that ImageGetPropertySize
             // reported for this same image.
-            int native = GdipGetAllPropertyItems(*(Gdiplus.GpImage**)((long)self + 4), totalBufferSize, numProperties, allItems);
+            int native = GdipGetAllPropertyItems(*(Gdiplus.GpImage**)((long)self + sizeof(void*)), totalBufferSize, numProperties, allItems);
             if (native != 0)
             {
-                *(int*)((long)self + 8) = native;
+                *(int*)((long)self + 2 * sizeof(void*)) = native;
                 return native;
             }
             else
@@ -47,7 +47,7 @@ internal class Module
         // recorded; any other code overwrites the status at offset 8.
         if (status != 0)
         {
-            *(int*)((long)self + 8) = status;
+            *(int*)((long)self + 2 * sizeof(void*)) = status;
             return status;
         }
         else
@@ -60,10 +60,10 @@ internal class Module
     {
         // On success the two out pointers hold the byte count and item count for the bulk read; on
         // failure the code is stored on the image, following the rule in ImageSetStatus.
-        int native = GdipGetPropertySize(*(Gdiplus.GpImage**)((long)self + 4), totalBufferSize, numProperties);
+        int native = GdipGetPropertySize(*(Gdiplus.GpImage**)((long)self + sizeof(void*)), totalBufferSize, numProperties);
         if (native != 0)
         {
-            *(int*)((long)self + 8) = native;
+            *(int*)((long)self + 2 * sizeof(void*)) = native;
             return native;
         }
         else
@@ -72,7 +72,7 @@ internal class Module
         }
     }
 
-    [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe void GdipFree(void* p0);
+    [System.Runtime.InteropServices.DllImport("gdiplus")] [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe void GdipFree(void* p0);
 
     public static unsafe void GdiplusFree(void* in_pVoid)
     {
@@ -85,26 +85,26 @@ internal class Module
     /// </summary>
     public static unsafe void ImageSetNativeImage(Gdiplus.Image* self, Gdiplus.GpImage* nativeImage)
     {
-        *(Gdiplus.GpImage**)((long)self + 4) = nativeImage;
+        *(Gdiplus.GpImage**)((long)self + sizeof(void*)) = nativeImage;
     }
 
-    [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int GdipDisposeImage(Gdiplus.GpImage* p0);
+    [System.Runtime.InteropServices.DllImport("gdiplus")] [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int GdipDisposeImage(Gdiplus.GpImage* p0);
 
-    [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int GdipCreateBitmapFromFile(ushort* p0, Gdiplus.GpBitmap** p1);
+    [System.Runtime.InteropServices.DllImport("gdiplus")] [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int GdipCreateBitmapFromFile(ushort* p0, Gdiplus.GpBitmap** p1);
 
-    [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int GdipCreateBitmapFromFileICM(ushort* p0, Gdiplus.GpBitmap** p1);
+    [System.Runtime.InteropServices.DllImport("gdiplus")] [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int GdipCreateBitmapFromFileICM(ushort* p0, Gdiplus.GpBitmap** p1);
 
-    [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe void* GlobalFree(void* p0);
+    [System.Runtime.InteropServices.DllImport("kernel32")] [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe void* GlobalFree(void* p0);
 
-    [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe void* GlobalAlloc(uint p0, uint p1);
+    [System.Runtime.InteropServices.DllImport("kernel32")] [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe void* GlobalAlloc(uint p0, nuint p1);
 
-    [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe void* GdipAlloc(uint p0);
+    [System.Runtime.InteropServices.DllImport("gdiplus")] [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe void* GdipAlloc(nuint p0);
 
-    [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int GdipCloneImage(Gdiplus.GpImage* p0, Gdiplus.GpImage** p1);
+    [System.Runtime.InteropServices.DllImport("gdiplus")] [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int GdipCloneImage(Gdiplus.GpImage* p0, Gdiplus.GpImage** p1);
 
-    [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int GdipCloneStringFormat(Gdiplus.GpStringFormat* p0, Gdiplus.GpStringFormat** p1);
+    [System.Runtime.InteropServices.DllImport("gdiplus")] [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int GdipCloneStringFormat(Gdiplus.GpStringFormat* p0, Gdiplus.GpStringFormat** p1);
 
-    [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int GdipClonePath(Gdiplus.GpPath* p0, Gdiplus.GpPath** p1);
+    [System.Runtime.InteropServices.DllImport("gdiplus")] [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int GdipClonePath(Gdiplus.GpPath* p0, Gdiplus.GpPath** p1);
 
     [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int NativeFunction(void* p0, uint p1, void* p2);
 
@@ -147,8 +147,8 @@ internal class Module
     /// </summary>
     [System.Runtime.CompilerServices.SpecialName] public static unsafe Gdiplus.StringFormat* CopyStringFormat(Gdiplus.StringFormat* self, Gdiplus.StringFormat* source)
     {
-        *(int*)self = default;
-        *(int*)((long)self + 4) = GdipCloneStringFormat(*(Gdiplus.GpStringFormat**)source, (Gdiplus.GpStringFormat**)self);
+        *(Gdiplus.GpStringFormat**)self = default;
+        *(int*)((long)self + sizeof(void*)) = GdipCloneStringFormat(*(Gdiplus.GpStringFormat**)source, (Gdiplus.GpStringFormat**)self);
         return self;
     }
 
@@ -165,7 +165,7 @@ internal class Module
     {
         if (status != 0)
         {
-            *(int*)((long)self + 4) = status;
+            *(int*)((long)self + sizeof(void*)) = status;
             return status;
         }
         else
@@ -182,7 +182,7 @@ namespace PropItem
     /// Managed copy of one native property item. Value holds exactly Len bytes, and Type is kept as
     /// the raw GDI+ type code without being interpreted here.
     /// </summary>
-    public class PropertyItem
+    public partial class PropertyItem
     {
         public int Id;
         public int Len;
@@ -203,10 +203,10 @@ namespace PropItem
             array.Initialize();
             if (d > 0) {
                 System.IntPtr n = default(System.IntPtr);
-                // The value pointer is read from offset 12, and d bytes are copied from it into
+                // The value pointer is read from offset 12 (16 on 64-bit), and d bytes are copied from it into
                 // the managed array. After that, Value no longer depends on the native buffer,
                 // which can be freed.
-                n = new System.IntPtr(*(int*)((byte*)pprop + 12));
+                n = new System.IntPtr(pprop->value);
                 System.Runtime.InteropServices.Marshal.Copy(n, array, 0, (int)d);
             }
 
