@@ -25,6 +25,7 @@ namespace GlueW32
 
 	using Microsoft.VisualC;
 
+#if GLUEW32_UNUSED // not built: nothing calls it (see README)
 	public partial class Clipboard
 	{
 		public static
@@ -48,6 +49,7 @@ namespace GlueW32
 		{
 		}
 	};
+#endif
 
 	public
 	partial class Drive
@@ -303,6 +305,7 @@ namespace GlueW32
 		}
 	};
 
+#if GLUEW32_UNUSED // not built: nothing calls it (see README)
 	public
 	partial class FileMapping
 	:
@@ -384,9 +387,10 @@ namespace GlueW32
 			}
 		}
 	};
+#endif
 
 	public
-	class FolderDialog
+	partial class FolderDialog
 	:
 		IDisposable
 	{
@@ -450,19 +454,20 @@ namespace GlueW32
 
 		protected internal
 		virtual
-		unsafe int OnBrowseCallback(HWND__* hwnd, uint uMsg, int lp)
+		unsafe int OnBrowseCallback(HWND__* hwnd, uint uMsg, nint lp)
 		{
 			switch(uMsg)
 			{
 			case BFFM_INITIALIZED:
 				if(SelectedItem != null)
-					Module.SendMessageA(hwnd, BFFM_SETSELECTIONA, 0, (int)SelectedItem.Pidl);
+					Module.SendMessageA(hwnd, BFFM_SETSELECTIONA, 0, (nint)SelectedItem.Pidl);
 				break;
 			}
 			return 0;
 		}
 	};
 
+#if GLUEW32_UNUSED // not built: nothing calls it (see README)
 	public
 	partial class ComStream
 	:
@@ -563,6 +568,7 @@ namespace GlueW32
 			return(marshaler);
 		}
 	};
+#endif
 
 	public
 	partial class ShellItem
@@ -848,6 +854,7 @@ namespace GlueW32
 			return( GetChildren(owner, SHCONTF_FOLDERS | SHCONTF_NONFOLDERS) );
 		}
 
+#if GLUEW32_UNUSED // not built: nothing calls it (see README)
 		public
 		unsafe Stream OpenStream()
 		{
@@ -861,6 +868,7 @@ namespace GlueW32
 			IntPtr	ptr = new IntPtr(pstrm);
 			return Marshal.GetObjectForIUnknown(ptr) as UCOMIStream;
 		}
+#endif
 
 		protected
 		unsafe IShellFolder* ParentIShellFolder
@@ -1127,6 +1135,7 @@ namespace GlueW32
 		enum CSIDL
 		{
 			MyPictures = 0x27
+		,	MYPICTURES = 0x27
 		,	Windows = 0x024
 		};
 
@@ -1145,6 +1154,7 @@ namespace GlueW32
 		}
 	};
 
+#if GLUEW32_UNUSED // not built: nothing calls it (see README)
 	public
 	partial class ShellFileInfo
 	:
@@ -1212,8 +1222,10 @@ namespace GlueW32
 			return index;
 		}
 	};
+#endif
 }
 
+#if GLUEW32_UNUSED // not built: nothing calls it (see README)
 namespace GlueW32
 {
 	using  System;
@@ -1562,3 +1574,4 @@ namespace GlueW32
 		}
 	};
 };
+#endif

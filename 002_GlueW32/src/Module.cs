@@ -6,7 +6,7 @@ using System.Security;
 using GlueW32;
 
 #pragma warning disable 626
-internal unsafe class Module
+internal unsafe partial class Module
 {
     [DllImport("user32", EntryPoint="MonitorFromWindow")]
     public static extern unsafe HMONITOR__* MonitorFromWindow(HWND__* hwnd, uint dwFlags);
@@ -19,7 +19,7 @@ internal unsafe class Module
     public static extern unsafe int SHChangeNotifyDeregister(void* hNotify);
     [DllImport("shell32.dll", EntryPoint="#2")] 
     public static extern unsafe void* SHChangeNotifyRegister(HWND__* hWnd, uint dwFlags, int wEventMask, uint uMsg, uint cItems, PIDLSTRUCT* lpItems);
-    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    [DllImport("netapi32")]
     public static extern unsafe byte Netbios(_NCB* p0);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
     public static extern unsafe int lstrlenA(sbyte* p0);
@@ -31,19 +31,19 @@ internal unsafe class Module
     public static extern unsafe int GetWindowTextA(HWND__* p0, sbyte* p1, int p2);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
     public static extern unsafe HWND__* GetOpenClipboardWindow();
-    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    [DllImport("kernel32")]
     public static extern unsafe int lstrcmpA(sbyte* p0, sbyte* p1);
-    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    [DllImport("kernel32", SetLastError=true)]
     public static extern unsafe uint QueryDosDeviceA(sbyte* p0, sbyte* p1, uint p2);
-    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    [DllImport("kernel32", SetLastError=true)]
     public static extern uint GetLogicalDrives();
-    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    [DllImport("kernel32", SetLastError=true)]
     public static extern unsafe void* GlobalFree(void* p0);
-    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    [DllImport("kernel32")]
     public static extern unsafe uint GetDriveTypeA(sbyte* p0);
-    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    [DllImport("kernel32", SetLastError=true)]
     public static extern unsafe int GetDiskFreeSpaceExA(sbyte* p0, _ULARGE_INTEGER* p1, _ULARGE_INTEGER* p2, _ULARGE_INTEGER* p3);
-    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    [DllImport("kernel32")]
     public static extern uint SetErrorMode(uint p0);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
     public static extern unsafe void* @new(uint p0);
@@ -53,7 +53,7 @@ internal unsafe class Module
     public static extern unsafe void* MapViewOfFile(void* p0, uint p1, uint p2, uint p3, uint p4);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
     public static extern unsafe int UnmapViewOfFile(void* p0);
-    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    [DllImport("kernel32", SetLastError=true)]
     public static extern unsafe int CloseHandle(void* p0);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
     public static extern unsafe void* CreateFileMappingA(void* p0, _SECURITY_ATTRIBUTES* p1, uint p2, uint p3, uint p4, sbyte* p5);
@@ -63,17 +63,17 @@ internal unsafe class Module
     public static extern unsafe uint GetFileSize(void* p0, uint* p1);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
     public static extern unsafe void* CreateFileA(sbyte* p0, uint p1, uint p2, _SECURITY_ATTRIBUTES* p3, uint p4, uint p5, void* p6);
-    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    [DllImport("shell32.dll")]
     public static extern unsafe int SHGetMalloc(IMalloc** p0);
-    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
-    public static extern unsafe int SendMessageA(HWND__* p0, uint p1, uint p2, int p3);
-    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    [DllImport("user32", SetLastError=true)]
+    public static extern unsafe int SendMessageA(HWND__* p0, uint p1, nuint p2, nint p3);
+    [DllImport("shell32.dll")]
     public static extern unsafe int SHGetPathFromIDListA(_ITEMIDLIST* p0, sbyte* p1);
-    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    [DllImport("shell32.dll")]
     public static extern unsafe int SHGetDesktopFolder(IShellFolder** p0);
-    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    [DllImport("shell32.dll")]
     public static extern unsafe _ITEMIDLIST* SHBrowseForFolderA(_browseinfoA* p0);
-    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    [DllImport("user32")]
     public static extern unsafe HWND__* GetActiveWindow();
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
     public static extern unsafe int InterlockedIncrement(int* p0);
@@ -85,19 +85,19 @@ internal unsafe class Module
     public static extern unsafe int InterlockedDecrement(int* p0);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
     public static extern unsafe int StrRetToBufA(_STRRET* p0, _ITEMIDLIST* p1, sbyte* p2, uint p3);
-    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    [DllImport("wininet", SetLastError=true)]
     public static extern unsafe int InternetGetConnectedState(uint* p0, uint p1);
-    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    [DllImport("wininet", SetLastError=true)]
     public static extern unsafe int InternetAutodial(uint p0, HWND__* p1);
-    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    [DllImport("wininet", SetLastError=true)]
     public static extern int InternetAutodialHangup(uint p0);
-    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    [DllImport("user32")]
     public static extern unsafe int IntersectRect(tagRECT* p0, tagRECT* p1, tagRECT* p2);
-    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    [DllImport("user32")]
     public static extern int GetSystemMetrics(int p0);
-    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    [DllImport("user32")]
     public static extern unsafe int SetRect(tagRECT* p0, int p1, int p2, int p3, int p4);
-    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    [DllImport("user32", SetLastError=true)]
     public static extern unsafe int SystemParametersInfoA(uint p0, uint p1, void* p2, uint p3);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
     public static extern unsafe int DestroyIcon(HICON__* p0);
@@ -115,13 +115,13 @@ internal unsafe class Module
     public static extern unsafe uint dn(HWND__* p0, sbyte* p1, uint p2);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
     public static extern unsafe void* dp(sbyte* p0);
-    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    [DllImport("user32", EntryPoint="FindWindowA", SetLastError=true)]
     public static extern unsafe HWND__* dq(sbyte* p0, sbyte* p1);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
     public static extern void Sleep(uint p0);
-    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    [DllImport("winmm")]
     public static extern uint waveOutGetNumDevs();
-    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    [DllImport("winmm")]
     public static extern unsafe int PlaySoundA(sbyte* p0, HINSTANCE__* p1, uint p2);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
     public static extern unsafe void __CxxUnregisterExceptionObject(void* p0, int p1);
@@ -133,7 +133,7 @@ internal unsafe class Module
     public static extern unsafe int __CxxDetectRethrow(void* p0);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
     public static extern unsafe int __CxxExceptionFilter(void* p0, void* p1, int p2, void* p3);
-    [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
+    [DllImport("kernel32", SetLastError=true)]
     public static extern unsafe uint GetWindowsDirectoryA(sbyte* p0, uint p1);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
     public static extern unsafe int ImageList_GetImageInfo(_IMAGELIST* p0, int p1, _IMAGEINFO* p2);
@@ -266,7 +266,7 @@ internal unsafe class Module
       }
 
 
-	public static unsafe int BrowseCallbackProc(HWND__* hwnd, uint uMsg, int lp, int pData) 
+	public static unsafe int BrowseCallbackProc(HWND__* hwnd, uint uMsg, nint lp, nint pData) 
 	{ 
 		GCHandle h = (GCHandle)(IntPtr)pData; 
 		return (h.Target as FolderDialog).OnBrowseCallback(hwnd, uMsg, lp);

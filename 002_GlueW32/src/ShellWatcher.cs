@@ -11,7 +11,7 @@ namespace GlueW32
 	/// <summary>
 	/// Event information in /ShellWatcher.
 	/// </summary>
-	public class ShellWatcherEventArgs : EventArgs
+	public partial class ShellWatcherEventArgs : EventArgs
 	{
 		public ShellWatcherEventType      EventType;
 		public string[]                   FullNames;
@@ -46,7 +46,7 @@ namespace GlueW32
 	/// <summary>
 	/// Monitoring file system change.
 	/// </summary>
-	public class ShellWatcher : NativeWindow, IDisposable
+	public partial class ShellWatcher : NativeWindow, IDisposable
 	{
 		/// <summary>Occurs when any event occurs.</summary>
 		public ShellWatcherEventHandler   AnyEventOccurred;

@@ -7,7 +7,7 @@ namespace GlueW32
 	using GlueW32.Win32;
 	using Module=GlueW32.Win32.Module;
 
-	public class SingleInstanceEventArgs : EventArgs
+	public partial class SingleInstanceEventArgs : EventArgs
 	{
 		protected unsafe tagCOPYDATASTRUCT * _pcds;
 

@@ -14,6 +14,7 @@ namespace GlueW32 {
 
 		protected uint fdwSound;
 
+#if GLUEW32_UNUSED // not built: MemorySound is left out (see README)
 		public static Sound FromManifestResource(Type type,string name) {
 			return FromManifestResource(Assembly.GetEntryAssembly(),type,name);
 		}
@@ -34,6 +35,7 @@ namespace GlueW32 {
 		public static Sound FromStream(Stream stm) {
 			return new MemorySound(stm);
 		}
+#endif
 
 		public static Sound FromFile(string path) {
 			return new FileSound(path);

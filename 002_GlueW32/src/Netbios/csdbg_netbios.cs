@@ -6,7 +6,7 @@ namespace GlueW32.Netbios
 {
 	
 	
-public class Adapter
+public partial class Adapter
 {
         	protected byte _LanaNumber;
         	protected byte _Type;
