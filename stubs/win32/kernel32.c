@@ -143,3 +143,29 @@ void *GlobalFree(void *mem)
 	free(mem);
 	return NULL;
 }
+
+/*
+ * glue: the Windows directory, whose Media folder holds the system's sounds. It is the folder named
+ * by the environment variable W32STUB_WINDIR, else the folder of this library (the program's folder).
+ */
+#include <dlfcn.h>
+#include <libgen.h>
+
+uint32_t GetWindowsDirectoryA(char *buffer, uint32_t size)
+{
+	const char *dir = getenv("W32STUB_WINDIR");
+	char *self = NULL;
+	Dl_info info;
+	size_t n;
+	if ((dir == NULL || dir[0] == 0) && dladdr((void *)GetWindowsDirectoryA, &info) && info.dli_fname != NULL)
+		dir = dirname(self = strdup(info.dli_fname));
+	if (dir == NULL)
+		dir = ".";
+	n = strlen(dir);
+	if (n < size)
+		memcpy(buffer, dir, n + 1);
+	else
+		n++;
+	free(self);
+	return (uint32_t)n;
+}
