@@ -32,7 +32,7 @@ public class ShellTests
 	public void NearestMonitorOfAnOffscreenRectangleIsTheScreen()
 	{
 		Monitor mon = Monitor.Find(new Rectangle(-5000, -5000, 100, 100), Monitor.FindDefault.Nearest);
-		Assert.Equal(Screen.PrimaryScreen.Bounds.Size, mon.Work.Size);
+		Assert.Equal(Screen.PrimaryScreen.WorkingArea, mon.Work);
 		Assert.Null(Monitor.Find(new Rectangle(-5000, -5000, 100, 100), Monitor.FindDefault.Null));
 	}
 
