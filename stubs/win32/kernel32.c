@@ -143,3 +143,80 @@ void *GlobalFree(void *mem)
 	free(mem);
 	return NULL;
 }
+
+/*
+ * glue2: named mutexes and the memory that WM_COPYDATA crosses processes in.
+ * A named mutex is a lock (flock) on the file w32stub-mutex.<uid>.<display>.<name> in $TMPDIR or /tmp:
+ * one X display is one Windows session. The handle is the file descriptor, so CloseHandle closes it.
+ * The copy memory is the POSIX shared memory /w32stub-copydata.<uid>, mapped at the same low address
+ * (below 2^31, as only 32 bits of a message value cross X) in every process that maps it; the first
+ * copy maps it when it creates its mutex, so that a second copy can copy data there for it.
+ */
+#include <fcntl.h>
+#include <pthread.h>
+#include <stdio.h>
+#include <sys/file.h>
+#include <sys/mman.h>
+#include <unistd.h>
+
+#define ERROR_ALREADY_EXISTS 183
+#define COPYDATA_BASE ((void *)0x30000000)
+#define COPYDATA_SIZE (256 * 1024)
+
+static int copydata_fd = -1;
+
+/* The copy memory at COPYDATA_BASE (mapped on the first call), or NULL; *fd is its lock. */
+void *w32stub_copydata(int *fd)
+{
+	static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
+	char name[64];
+	void *p;
+	pthread_mutex_lock(&lock);
+	if (copydata_fd < 0) {
+		snprintf(name, sizeof name, "/w32stub-copydata.%u", (unsigned)getuid());
+		copydata_fd = shm_open(name, O_RDWR | O_CREAT | O_CLOEXEC, 0600);
+		if (copydata_fd >= 0 && ftruncate(copydata_fd, COPYDATA_SIZE) == 0) {
+			p = mmap(COPYDATA_BASE, COPYDATA_SIZE, PROT_READ | PROT_WRITE, MAP_SHARED, copydata_fd, 0);
+			if (p != COPYDATA_BASE && p != MAP_FAILED)
+				munmap(p, COPYDATA_SIZE);
+			if (p != COPYDATA_BASE) {
+				close(copydata_fd);
+				copydata_fd = -1;
+			}
+		}
+	}
+	pthread_mutex_unlock(&lock);
+	*fd = copydata_fd;
+	return copydata_fd < 0 ? NULL : COPYDATA_BASE;
+}
+
+void *CreateMutexA(void *attributes, int initialOwner, const char *name)
+{
+	const char *dir = getenv("TMPDIR"), *display = getenv("DISPLAY");
+	char path[4096], *q;
+	int fd, n;
+	if (name == NULL)
+		return NULL;
+	n = snprintf(path, sizeof path, "%s/w32stub-mutex.%u.", dir ? dir : "/tmp", (unsigned)getuid());
+	snprintf(path + n, sizeof path - n, "%s.%s", display ? display : "", name);
+	for (q = path + n; *q; q++)
+		if (*q == '/')
+			*q = '_';
+	fd = open(path, O_RDWR | O_CREAT | O_CLOEXEC, 0600);
+	if (fd < 0) {
+		SetLastError(ERROR_PATH_NOT_FOUND);
+		return NULL;
+	}
+	if (flock(fd, LOCK_EX | LOCK_NB) != 0) {
+		SetLastError(ERROR_ALREADY_EXISTS);
+	} else {
+		w32stub_copydata(&n);
+		SetLastError(0);
+	}
+	return (void *)(intptr_t)fd;
+}
+
+int CloseHandle(void *handle)
+{
+	return close((int)(intptr_t)handle) == 0;
+}

@@ -43,3 +43,104 @@ int PostMessageA(void *hwnd, uint32_t msg, uintptr_t wParam, intptr_t lParam)
 	pthread_mutex_unlock(&display_lock);
 	return ok;
 }
+
+/*
+ * glue2: FindWindowA and SendMessageA.
+ * FindWindowA finds the top-level X window whose WM_NAME is the name (the class is not looked at) and
+ * returns its child, as a Mono window's handle is the child of its top-level X window.
+ * SendMessageA calls the window procedure of a window that a stand-in of this process registered with
+ * w32stub_local_window directly (as Windows does within a thread), and posts to any other window.
+ * For WM_COPYDATA it first copies the COPYDATASTRUCT and its data into kernel32's copy memory, which
+ * the receiver maps at the same address, and posts that address; so it returns before the receiver
+ * has read it.
+ */
+#include <string.h>
+#include <sys/file.h>
+#include <X11/Xutil.h>
+
+#define WM_COPYDATA 0x4A
+
+typedef struct {
+	uintptr_t dwData;
+	uint32_t cbData;
+	void *lpData;
+} COPYDATASTRUCT;
+
+typedef intptr_t (*w32stub_wndproc)(void *hwnd, uint32_t msg, uintptr_t wParam, intptr_t lParam);
+
+static void *local_hwnd;
+static w32stub_wndproc local_proc;
+
+void *w32stub_copydata(int *fd);
+
+void w32stub_local_window(void *hwnd, w32stub_wndproc proc)
+{
+	local_hwnd = hwnd;
+	local_proc = proc;
+}
+
+void *FindWindowA(const char *className, const char *windowName)
+{
+	Display *dpy = w32stub_display();
+	Window root, parent, *children = NULL, *sub, found = 0;
+	unsigned int n, m, i;
+	char *name;
+	if (dpy == NULL || windowName == NULL)
+		return NULL;
+	pthread_mutex_lock(&display_lock);
+	if (XQueryTree(dpy, DefaultRootWindow(dpy), &root, &parent, &children, &n)) {
+		for (i = 0; i < n && found == 0; i++) {
+			if (XFetchName(dpy, children[i], &name) && name != NULL) {
+				if (strcmp(name, windowName) == 0) {
+					found = children[i];
+					if (XQueryTree(dpy, found, &root, &parent, &sub, &m) && sub != NULL) {
+						if (m > 0)
+							found = sub[0];
+						XFree(sub);
+					}
+				}
+				XFree(name);
+			}
+		}
+		if (children != NULL)
+			XFree(children);
+	}
+	pthread_mutex_unlock(&display_lock);
+	return (void *)(uintptr_t)found;
+}
+
+/* Copies *cds and its data into the copy memory; returns the copy's address there, or 0. */
+static intptr_t copy_data(const COPYDATASTRUCT *cds)
+{
+	int fd;
+	char *base = w32stub_copydata(&fd);
+	uint32_t *next = (uint32_t *)base, at;
+	size_t size = sizeof *cds + cds->cbData;
+	COPYDATASTRUCT *copy;
+	if (base == NULL || size > 256 * 1024 - 64)
+		return 0;
+	flock(fd, LOCK_EX);
+	at = (*next + 15) & ~15u;
+	if (at < 64 || at + size > 256 * 1024)
+		at = 64;
+	*next = at + (uint32_t)size;
+	copy = (COPYDATASTRUCT *)(base + at);
+	copy->dwData = cds->dwData;
+	copy->cbData = cds->cbData;
+	copy->lpData = copy + 1;
+	memcpy(copy + 1, cds->lpData, cds->cbData);
+	flock(fd, LOCK_UN);
+	return (intptr_t)copy;
+}
+
+intptr_t SendMessageA(void *hwnd, uint32_t msg, uintptr_t wParam, intptr_t lParam)
+{
+	if (hwnd != NULL && hwnd == local_hwnd)
+		return local_proc(hwnd, msg, wParam, lParam);
+	if (msg == WM_COPYDATA) {
+		lParam = copy_data((const COPYDATASTRUCT *)lParam);
+		if (lParam == 0)
+			return 0;
+	}
+	return PostMessageA(hwnd, msg, wParam, lParam) && msg == WM_COPYDATA;
+}
