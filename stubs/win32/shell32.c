@@ -77,7 +77,7 @@ static struct drive_note *drive_notes;
 
 struct watch {
 	void *hwnd;
-	uint32_t events, msg;
+	uint32_t events, msg, drives, empty;
 	volatile int stop;
 	pthread_t thread;
 };
@@ -98,12 +98,9 @@ static int drive_is_empty(int i)
 static void *watch_drives(void *arg)
 {
 	struct watch *w = arg;
-	uint32_t drives = GetLogicalDrives(), empty = 0, now, t, event;
+	uint32_t drives = w->drives, empty = w->empty, now, t, event;
 	int i;
 	char root[4] = "A:\\";
-	for (i = 0; i < 26; i++)
-		if (drive_is_empty(i))
-			empty |= 1u << i;
 	while (!w->stop) {
 		usleep(100 * 1000);
 		now = GetLogicalDrives();
@@ -151,12 +148,17 @@ void *SHChangeNotifyRegister(void *hwnd, uint32_t sources, int events, uint32_t 
 {
 	static pthread_once_t once = PTHREAD_ONCE_INIT;
 	struct watch *w;
+	int i;
 	pthread_once(&once, make_drive_notes);
 	if (drive_notes == NULL || (w = calloc(1, sizeof *w)) == NULL)
 		return NULL;
 	w->hwnd = hwnd;
 	w->events = (uint32_t)events;
 	w->msg = msg;
+	w->drives = GetLogicalDrives();
+	for (i = 0; i < 26; i++)
+		if (drive_is_empty(i))
+			w->empty |= 1u << i;
 	if (pthread_create(&w->thread, NULL, watch_drives, w) != 0) {
 		free(w);
 		return NULL;
