@@ -1,22 +1,43 @@
 using System;
+using System.Runtime.InteropServices;
+
+internal unsafe partial class Module
+{
+	[DllImport("shell32.dll")]
+	public static extern unsafe _ITEMIDLIST* ILCreateFromPathA(sbyte* p0);
+}
 
 namespace GlueW32
 {
 	public partial class ShellItem
 	{
-		public void Attach(string displayName)
+		public unsafe void Attach(string displayName)
 		{
-			throw new NotImplementedException();
+			IntPtr name = Marshal.StringToHGlobalAnsi(displayName);
+			try
+			{
+				Attach(Module.ILCreateFromPathA((sbyte*)name));
+			}
+			finally
+			{
+				Marshal.FreeHGlobal(name);
+			}
 		}
 
-		public void ReleaseCachedObjects()
+		public unsafe void ReleaseCachedObjects()
 		{
-			throw new NotImplementedException();
+			if(_pshf != null)
+			{
+				// IUnknown::Release
+				((delegate* unmanaged[Stdcall]<IShellFolder*, uint>)(*(void***)_pshf)[2])(_pshf);
+				_pshf = null;
+			}
 		}
 
 		public static unsafe void Free(_ITEMIDLIST* pidl)
 		{
-			throw new NotImplementedException();
+			// The shell's allocator (SHGetMalloc) is the COM task allocator.
+			Marshal.FreeCoTaskMem((IntPtr)pidl);
 		}
 
 		public string GetDisplayName(uint flags)
@@ -39,9 +60,13 @@ namespace GlueW32
 			get { throw new NotImplementedException(); }
 		}
 
-		public string Path
+		public unsafe string Path
 		{
-			get { throw new NotImplementedException(); }
+			get
+			{
+				sbyte* path = stackalloc sbyte[260];
+				return Module.SHGetPathFromIDListA(_pidl, path) != 0 ? new string(path) : null;
+			}
 		}
 	}
 }

@@ -92,7 +92,7 @@ namespace GlueW32
 				return;
 			}
 
-			ShellWatcherEventType Event = (ShellWatcherEventType)m.LParam.ToInt32();
+			ShellWatcherEventType Event = (ShellWatcherEventType)unchecked((int)(long)m.LParam);
 			ShellWatcherEventArgs e = new ShellWatcherEventArgs(Event,(_ITEMIDLIST**)m.WParam.ToPointer());
 
 			if (AnyEventOccurred != null) {

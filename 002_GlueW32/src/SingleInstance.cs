@@ -13,16 +13,16 @@ namespace GlueW32
 
 		///<summary>Id of the received message.</summary>
 		public unsafe int Id {
-			get { return *((int*)_pcds); }
+			get { return (int)_pcds->dwData; }
 		}
 
 		/// <summary>The received data.</summary>
 		public unsafe byte[] Data {
 			get {
-				int size = *((int*)_pcds + 1);
+				int size = (int)_pcds->cbData;
 				byte[] bytes = new byte[size];
 				bytes.Initialize();
-				{	IntPtr ptr = new IntPtr(*((int*)_pcds+2));
+				{	IntPtr ptr = new IntPtr(_pcds->lpData);
 					Marshal.Copy(ptr,bytes,0,size);
 				}
 				return bytes;
@@ -31,7 +31,7 @@ namespace GlueW32
 
 		/// <summary>Returns data as /char *string.</summary>
 		public unsafe string StringData {
-			get { return new string((sbyte*)*((int*)_pcds + 2)); }
+			get { return new string((sbyte*)_pcds->lpData); }
 		}
 	}
 
