@@ -534,7 +534,7 @@ public class AppMessage : System.Windows.Forms.Form {
 		_sysenv["IE"] = IeVersion;
 		_sysenv["CLR"] = Environment.Version;
 		foreach (string key in _sysenv.Keys) {
-			GetErrorString(msg, key, _sysenv[key].ToString());
+			GetErrorString(msg, key, Convert.ToString(_sysenv[key]));
 		}
 		while (e != null) {
 			msg.Append("Message: " + e.Message + "\r\n" +
