@@ -7,6 +7,7 @@ namespace ObvaDex
 	using System.Windows.Forms;
 	using System.Text;
 	using GlueW32;
+	using Netbios = GlueW32.Netbios;
 	using Microsoft.Win32;
 	using System.Management;
 

@@ -6,10 +6,11 @@
 #
 #   python3 regsvc.py <port> <message-file>
 #
-# Listens on 127.0.0.1 only. ValidateUser / ValidateUser2 always refuse: State None (never Paid),
+# Listens on 127.0.0.1 only (port 0: a free port) and prints "ready <port>" once it listens. ValidateUser / ValidateUser2 always refuse: State None (never Paid),
 # id 0. AppMessage appends "p" (product) and "x" (text) to <message-file>, one record per call,
-# ended by a line holding only "----".
-import sys, datetime, xml.etree.ElementTree as ET
+# ended by a line holding only "----". When its standard input is a pipe (a test that started it),
+# it stops as soon as that pipe closes, so it never outlives the test run.
+import os, stat, sys, threading, datetime, xml.etree.ElementTree as ET
 from http.server import ThreadingHTTPServer, BaseHTTPRequestHandler
 from xml.sax.saxutils import escape
 
@@ -59,5 +60,7 @@ class Handler(BaseHTTPRequestHandler):
 if __name__ == "__main__":
     server = ThreadingHTTPServer(("127.0.0.1", int(sys.argv[1])), Handler)
     server.message_file = sys.argv[2]
-    print("ready", flush=True)
+    if stat.S_ISFIFO(os.fstat(0).st_mode):
+        threading.Thread(target=lambda: (sys.stdin.read(), os._exit(0)), daemon=True).start()
+    print("ready", server.server_address[1], flush=True)
     server.serve_forever()
