@@ -10,7 +10,7 @@ namespace DeviceManager
 
         protected unsafe void GetDeviceRegitryProperty(uint dwProperty, byte* pbProperty, uint cbProperty)
         {
-            GetDeviceRegitryProperty(dwProperty, 0, pbProperty, cbProperty, 0);
+            GetDeviceRegitryProperty(dwProperty, null, pbProperty, cbProperty, null);
         }
 
         public bool IsDisableable

@@ -337,7 +337,7 @@ namespace DeviceManager
 
         public unsafe void RequestEject()
         {
-            RequestEject(0, null, 0);
+            RequestEject(null, null, 0);
         }
     }
 }
