@@ -143,3 +143,104 @@ void *GlobalFree(void *mem)
 	free(mem);
 	return NULL;
 }
+
+/*
+ * devmgr (004 DeviceManager): the device files of the setupapi/cfgmgr32 stand-in's disks, and the
+ * DOS device names of the drives.
+ * A disk's interface path (setupapi) ends in "#w32stub_<letter>&0#{guid}"; CreateFileA opens the
+ * folder of that drive and the handle is the file descriptor (CloseHandle closes it).
+ * QueryDosDeviceA("X:") names the drive's volume "\Device\HarddiskVolume<n>", n = index + 1.
+ */
+#include <fcntl.h>
+#include <stdio.h>
+#include <unistd.h>
+
+#define DEVMGR_ERROR_FILE_NOT_FOUND 2
+#define DEVMGR_ERROR_INVALID_HANDLE 6
+#define DEVMGR_ERROR_INVALID_FUNCTION 1
+#define DEVMGR_ERROR_INSUFFICIENT_BUFFER 122
+#define IOCTL_STORAGE_GET_DEVICE_NUMBER 0x2D1080
+
+int lstrlenA(const char *s)
+{
+	return s == NULL ? 0 : (int)strlen(s);
+}
+
+void *CreateFileA(const char *name, uint32_t access, uint32_t share, void *security, uint32_t disposition,
+                  uint32_t flags, void *templateFile)
+{
+	const char *p = name != NULL && strncmp(name, "\\\\?\\", 4) == 0 ? strstr(name, "#w32stub_") : NULL;
+	char drive[3] = { p != NULL ? (char)(p[9] & ~0x20) : 0, ':', 0 };
+	int fd = drive_root_index(drive) < 0 ? -1 : open(drive, O_RDONLY | O_DIRECTORY | O_CLOEXEC);
+	if (fd < 0) {
+		SetLastError(DEVMGR_ERROR_FILE_NOT_FOUND);
+		return (void *)(intptr_t)-1;
+	}
+	SetLastError(0);
+	return (void *)(intptr_t)fd;
+}
+
+int CloseHandle(void *handle)
+{
+	return close((int)(intptr_t)handle) == 0;
+}
+
+/* The drive (0..25) whose folder the descriptor opens, or -1. */
+static int drive_of_fd(int fd)
+{
+	struct stat a, b;
+	char name[3] = { 0, ':', 0 };
+	int i;
+	if (fstat(fd, &a) != 0)
+		return -1;
+	for (i = 0; i < 26; i++) {
+		name[0] = (char)('A' + i);
+		if (stat(name, &b) == 0 && a.st_dev == b.st_dev && a.st_ino == b.st_ino)
+			return i;
+	}
+	return -1;
+}
+
+int DeviceIoControl(void *handle, uint32_t code, void *in, uint32_t inSize, void *out, uint32_t outSize,
+                    uint32_t *returned, void *overlapped)
+{
+	int index = drive_of_fd((int)(intptr_t)handle);
+	uint32_t *number = out;
+	if (index < 0) {
+		SetLastError(DEVMGR_ERROR_INVALID_HANDLE);
+		return 0;
+	}
+	if (code != IOCTL_STORAGE_GET_DEVICE_NUMBER) {
+		SetLastError(DEVMGR_ERROR_INVALID_FUNCTION);
+		return 0;
+	}
+	if (out == NULL || outSize < 12) {
+		SetLastError(DEVMGR_ERROR_INSUFFICIENT_BUFFER);
+		return 0;
+	}
+	number[0] = 7;                  /* FILE_DEVICE_DISK */
+	number[1] = (uint32_t)index;    /* DeviceNumber */
+	number[2] = 0;                  /* PartitionNumber: the whole disk */
+	if (returned)
+		*returned = 12;
+	SetLastError(0);
+	return 1;
+}
+
+uint32_t QueryDosDeviceA(const char *device, char *target, uint32_t size)
+{
+	int index = drive_root_index(device), n;
+	char name[32];
+	if (index < 0 || device[2] != 0 || !drive_exists(index)) {
+		SetLastError(DEVMGR_ERROR_FILE_NOT_FOUND);
+		return 0;
+	}
+	n = snprintf(name, sizeof name, "\\Device\\HarddiskVolume%d", index + 1);
+	if (target == NULL || size < (uint32_t)n + 2) {
+		SetLastError(DEVMGR_ERROR_INSUFFICIENT_BUFFER);
+		return 0;
+	}
+	memcpy(target, name, (size_t)n + 1);
+	target[n + 1] = 0;
+	return (uint32_t)n + 2;
+}
