@@ -143,3 +143,87 @@ void *GlobalFree(void *mem)
 	free(mem);
 	return NULL;
 }
+
+/* ---- 005 Solveto: GetTempFileName and FormatMessage (IOUtilities.GetTempFileName, Win32Error.GetMessage) ---- */
+#include <fcntl.h>
+#include <stdio.h>
+#include <time.h>
+#include <unistd.h>
+
+#define ERROR_FILE_EXISTS 80
+#define ERROR_INSUFFICIENT_BUFFER 122
+#define ERROR_DIRECTORY 267
+#define ERROR_MR_MID_NOT_FOUND 317
+
+/* "<dir>/<first 3 of prefix><hex>.tmp": with unique 0 a new empty file is made (its number comes from
+   the clock, counting up past names in use); otherwise the name is only built. Returns the number. */
+uint32_t GetTempFileNameA(const char *dir, const char *prefix, uint32_t unique, char *tempFileName)
+{
+	char *path = native_path(dir);
+	size_t n = strlen(path);
+	uint32_t u = unique ? unique : (uint32_t)time(NULL) & 0xFFFF, i;
+	struct stat st;
+	int fd;
+	while (n > 1 && path[n - 1] == '/')
+		path[--n] = 0;
+	if (stat(path, &st) != 0 || !S_ISDIR(st.st_mode)) {
+		free(path);
+		SetLastError(ERROR_DIRECTORY);
+		return 0;
+	}
+	for (i = 0; i < 0x10000; i++, u = (u + 1) & 0xFFFF) {
+		if (u == 0)
+			u = 1;
+		snprintf(tempFileName, 260, "%s/%.3s%X.tmp", path, prefix ? prefix : "", u);
+		if (unique)
+			break;
+		fd = open(tempFileName, O_CREAT | O_EXCL | O_WRONLY, 0666);
+		if (fd >= 0) {
+			close(fd);
+			break;
+		}
+		if (errno != EEXIST) {
+			free(path);
+			SetLastError(errno == EACCES ? 5 : ERROR_DIRECTORY);
+			return 0;
+		}
+	}
+	free(path);
+	if (i == 0x10000) {
+		SetLastError(ERROR_FILE_EXISTS);
+		return 0;
+	}
+	return u;
+}
+
+/* Only FORMAT_MESSAGE_FROM_SYSTEM texts, for the system errors that this project names. */
+uint32_t FormatMessageA(uint32_t flags, const void *source, uint32_t messageId, uint32_t languageId,
+	char *buffer, uint32_t size, void *arguments)
+{
+	static const struct { uint32_t id; const char *text; } messages[] = {
+		{ 0, "The operation completed successfully." },
+		{ 2, "The system cannot find the file specified." },
+		{ 3, "The system cannot find the path specified." },
+		{ 5, "Access is denied." },
+		{ 80, "The file exists." },
+		{ 87, "The parameter is incorrect." },
+		{ 122, "The data area passed to a system call is too small." },
+		{ 183, "Cannot create a file when that file already exists." },
+		{ 259, "No more data is available." },
+		{ 267, "The directory name is invalid." },
+	};
+	size_t i, len;
+	for (i = 0; i < sizeof messages / sizeof messages[0]; i++) {
+		if (messages[i].id != messageId || !(flags & 0x1000))
+			continue;
+		len = strlen(messages[i].text) + 2;
+		if (buffer == NULL || size < len + 1) {
+			SetLastError(ERROR_INSUFFICIENT_BUFFER);
+			return 0;
+		}
+		snprintf(buffer, size, "%s\r\n", messages[i].text);
+		return (uint32_t)len;
+	}
+	SetLastError(ERROR_MR_MID_NOT_FOUND);
+	return 0;
+}

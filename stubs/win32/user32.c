@@ -43,3 +43,158 @@ int PostMessageA(void *hwnd, uint32_t msg, uintptr_t wParam, intptr_t lParam)
 	pthread_mutex_unlock(&display_lock);
 	return ok;
 }
+
+/* ---- 005 Solveto: RegisterHotKey / UnregisterHotKey (HotKey) ----
+ * A hot key is an X key grab on the root window of this process's X connection (with and without
+ * Caps Lock and Num Lock, which Windows ignores). A thread reads the grabbed key presses and posts
+ * WM_HOTKEY (wParam = id, lParam = (vk << 16) | modifiers) to the registering window. */
+#include <poll.h>
+#include <stdlib.h>
+#include <X11/keysym.h>
+
+#define WM_HOTKEY 0x0312
+#define ERROR_HOTKEY_ALREADY_REGISTERED 1409
+#define ERROR_HOTKEY_NOT_REGISTERED 1419
+void SetLastError(uint32_t err);	/* kernel32 */
+
+struct hotkey { void *hwnd; int id, mods, vk; KeyCode code; unsigned int mask; struct hotkey *next; };
+static struct hotkey *hotkeys;
+static int hotkey_thread_started, grab_failed;
+
+static KeySym vk_keysym(int vk)
+{
+	static const struct { int vk; KeySym sym; } keys[] = {
+		{ 0x08, XK_BackSpace }, { 0x09, XK_Tab }, { 0x0D, XK_Return }, { 0x13, XK_Pause }, { 0x1B, XK_Escape },
+		{ 0x20, XK_space }, { 0x21, XK_Prior }, { 0x22, XK_Next }, { 0x23, XK_End }, { 0x24, XK_Home },
+		{ 0x25, XK_Left }, { 0x26, XK_Up }, { 0x27, XK_Right }, { 0x28, XK_Down }, { 0x2C, XK_Print },
+		{ 0x2D, XK_Insert }, { 0x2E, XK_Delete },
+	};
+	size_t i;
+	if ((vk >= '0' && vk <= '9') || (vk >= 'A' && vk <= 'Z'))
+		return vk >= 'A' ? XK_a + (vk - 'A') : XK_0 + (vk - '0');
+	if (vk >= 0x60 && vk <= 0x69)
+		return XK_KP_0 + (vk - 0x60);
+	if (vk >= 0x70 && vk <= 0x87)
+		return XK_F1 + (vk - 0x70);
+	for (i = 0; i < sizeof keys / sizeof keys[0]; i++)
+		if (keys[i].vk == vk)
+			return keys[i].sym;
+	return NoSymbol;
+}
+
+static unsigned int mods_mask(int mods)
+{
+	return (mods & 1 ? Mod1Mask : 0) | (mods & 2 ? ControlMask : 0) | (mods & 4 ? ShiftMask : 0) | (mods & 8 ? Mod4Mask : 0);
+}
+
+static int on_grab_error(Display *dpy, XErrorEvent *e)
+{
+	grab_failed = 1;
+	return 0;
+}
+
+/* With grab set, grabs the key with each lock combination, else ungrabs it; returns 0 if X refused. */
+static int grab(Display *dpy, KeyCode code, unsigned int mask, int set)
+{
+	static const unsigned int locks[] = { 0, LockMask, Mod2Mask, LockMask | Mod2Mask };
+	Window root = DefaultRootWindow(dpy);
+	XErrorHandler old = XSetErrorHandler(on_grab_error);
+	size_t i;
+	grab_failed = 0;
+	for (i = 0; i < 4; i++) {
+		if (set)
+			XGrabKey(dpy, code, mask | locks[i], root, False, GrabModeAsync, GrabModeAsync);
+		else
+			XUngrabKey(dpy, code, mask | locks[i], root);
+	}
+	XSync(dpy, False);
+	XSetErrorHandler(old);
+	return !grab_failed;
+}
+
+static void *hotkey_loop(void *arg)
+{
+	Display *dpy = arg;
+	struct pollfd pfd = { ConnectionNumber(dpy), POLLIN, 0 };
+	for (;;) {
+		struct hotkey hit[8];
+		int n = 0, i;
+		XEvent ev;
+		poll(&pfd, 1, 100);
+		pthread_mutex_lock(&display_lock);
+		while (XPending(dpy)) {
+			struct hotkey *h;
+			XNextEvent(dpy, &ev);
+			if (ev.type != KeyPress)
+				continue;
+			for (h = hotkeys; h != NULL && n < 8; h = h->next)
+				if (h->code == ev.xkey.keycode && h->mask == (ev.xkey.state & (ShiftMask | ControlMask | Mod1Mask | Mod4Mask)))
+					hit[n++] = *h;
+		}
+		pthread_mutex_unlock(&display_lock);
+		for (i = 0; i < n; i++)
+			PostMessageA(hit[i].hwnd, WM_HOTKEY, (uintptr_t)hit[i].id, (intptr_t)((hit[i].vk << 16) | hit[i].mods));
+	}
+	return NULL;
+}
+
+int RegisterHotKey(void *hwnd, int id, uint32_t fsModifiers, uint32_t vk)
+{
+	Display *dpy = w32stub_display();
+	struct hotkey *h;
+	KeySym sym = vk_keysym((int)vk);
+	unsigned int mask = mods_mask((int)fsModifiers);
+	KeyCode code;
+	pthread_t thread;
+	if (dpy == NULL) {
+		SetLastError(ERROR_HOTKEY_ALREADY_REGISTERED);
+		return 0;
+	}
+	pthread_mutex_lock(&display_lock);
+	code = sym == NoSymbol ? 0 : XKeysymToKeycode(dpy, sym);
+	for (h = hotkeys; h != NULL; h = h->next)
+		if (h->vk == (int)vk && h->mask == mask)
+			break;
+	if (h != NULL || (code != 0 && !grab(dpy, code, mask, 1))) {
+		pthread_mutex_unlock(&display_lock);
+		SetLastError(ERROR_HOTKEY_ALREADY_REGISTERED);
+		return 0;
+	}
+	h = calloc(1, sizeof *h);
+	h->hwnd = hwnd;
+	h->id = id;
+	h->mods = (int)(fsModifiers & 0xF);
+	h->vk = (int)vk;
+	h->code = code;
+	h->mask = mask;
+	h->next = hotkeys;
+	hotkeys = h;
+	if (!hotkey_thread_started && pthread_create(&thread, NULL, hotkey_loop, dpy) == 0) {
+		pthread_detach(thread);
+		hotkey_thread_started = 1;
+	}
+	pthread_mutex_unlock(&display_lock);
+	return 1;
+}
+
+int UnregisterHotKey(void *hwnd, int id)
+{
+	Display *dpy = w32stub_display();
+	struct hotkey **p, *h;
+	pthread_mutex_lock(&display_lock);
+	for (p = &hotkeys; *p != NULL; p = &(*p)->next)
+		if ((*p)->hwnd == hwnd && (*p)->id == id)
+			break;
+	h = *p;
+	if (h == NULL) {
+		pthread_mutex_unlock(&display_lock);
+		SetLastError(ERROR_HOTKEY_NOT_REGISTERED);
+		return 0;
+	}
+	*p = h->next;
+	if (h->code != 0 && dpy != NULL)
+		grab(dpy, h->code, h->mask, 0);
+	pthread_mutex_unlock(&display_lock);
+	free(h);
+	return 1;
+}
