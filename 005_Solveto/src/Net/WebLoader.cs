@@ -347,7 +347,7 @@ namespace Solveto.Net {
 			XmlAutoCorrectStream correct = new XmlAutoCorrectStream(stream);
 			XmlTextReader xmltext = new XmlTextReader(correct);
 			xmltext.XmlResolver = null;
-			XmlValidatingReader xml = new XmlValidatingReader(new XmlTextReader(correct));
+			XmlValidatingReader xml = new XmlValidatingReader(xmltext);
 			xml.ValidationType = ValidationType.None ;
 			xml.XmlResolver = null;
 			try {

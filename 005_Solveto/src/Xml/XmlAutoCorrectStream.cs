@@ -65,18 +65,23 @@ namespace Solveto.Xml
 
 			int p; // position
 			p = p = Array.IndexOf(buffer, (byte)'&', offset, read);
-			while (p >= 0) {
+			while (p >= 0 && p < end) { // an '&' pushed past end is read again with the overflow
 				// &...;
 				p++;
 				int l = end - p; // buffer max length
 				int ch = Array.IndexOf(buffer, (byte)';', p, l);
 				int nextamp = Array.IndexOf(buffer, (byte)'&', p, l);
+				if (ch < 0 && nextamp < 0 && l < 10 && p - 1 > offset) {
+					// an entity may go on in the next read: give this tail again then
+					byte[] tail = new byte[end - p + 1];
+					Array.Copy(buffer, p - 1, tail, 0, tail.Length);
+					Overflowed.Push(tail);
+					return p - 1 - offset;
+				}
 				if (ch < 0 || nextamp >= 0 && nextamp < ch) {
-                    if (l >= AmpChars.Length) {
 					    Insert(buffer, p, l, AmpChars);
                         if (nextamp >= 0)
                             nextamp += AmpChars.Length;
-                    }
 				}
             
 				p = nextamp;
@@ -101,6 +106,16 @@ namespace Solveto.Xml
 			//           cch
 			int ic = insert.Length;
 			byte[] overflow = new byte[ic];
+			if (cch < ic) {
+				// fewer bytes left than inserted: the end of insert and the rest go to the overflow
+				byte[] all = new byte[ic + cch];
+				Array.Copy(insert, 0, all, 0, ic);
+				Array.Copy(buffer, ich, all, ic, cch);
+				Array.Copy(all, 0, buffer, ich, cch);
+				Array.Copy(all, cch, overflow, 0, ic);
+				Overflowed.Push(overflow);
+				return;
+			}
 			Array.Copy(buffer, ich + cch - ic, overflow, 0, ic);
             Overflowed.Push(overflow);
 			Array.Copy(buffer, ich, buffer, ich + ic, cch - ic);
@@ -115,6 +130,13 @@ namespace Solveto.Xml
 				byte[] bufo = (byte[])Overflowed.Pop();
 				// read from overflowed buffer
 				int x = bufo.Length;
+				if (x > count) {
+					// only count bytes fit: keep the rest for the next read
+					byte[] rest = new byte[x - count];
+					Array.Copy(bufo, count, rest, 0, rest.Length);
+					Overflowed.Push(rest);
+					x = count;
+				}
 				Array.Copy(bufo, 0, buffer, index, x);
 				index += x;
 				retSize += x;

@@ -49,7 +49,7 @@ namespace Solveto.Web.Mail
 		{
 			DateTimeFormatInfo dateTimeFormatInfo =
 				DateTimeFormatInfo.InvariantInfo;
-			DateTimeStyles dateTimeStyles = DateTimeStyles.None;
+			DateTimeStyles dateTimeStyles = DateTimeStyles.AllowWhiteSpaces;
 			try
 			{
 				/*
@@ -75,7 +75,7 @@ namespace Solveto.Web.Mail
 				{
 					sb.Append("ddd, ");
 				}
-				sb.Append("dd MMM ");
+				sb.Append("d MMM ");
 				if (m.Groups["y"].Length == 2)
 				{
 					sb.Append("yy");
@@ -84,7 +84,7 @@ namespace Solveto.Web.Mail
 				{
 					sb.Append("yyyy");
 				}
-				sb.Append(" HH:mm:ss");
+				sb.Append(m.Groups["s"].Success ? " HH:mm:ss" : " HH:mm");
 				Group zGroup = m.Groups["z"];
 				if (zGroup.Success)
 				{

@@ -58,8 +58,11 @@ namespace Solveto.Web.Mail
                 {
                     Stream = new NetworkStream(value, true);
                     Encoding encoding = Encoding.Default;
+                    if (encoding is UTF8Encoding)
+                        encoding = new UTF8Encoding(false); // Mono's Default follows LANG: no BOM before the greeting
                     Reader = new StreamReader(Stream, encoding, false, 1024);
                     Writer = new StreamWriter(Stream, encoding, 1024);
+                    Writer.NewLine = "\r\n"; // POP3 lines end in CRLF, as Environment.NewLine does on Windows
                 }
             }
         }
@@ -287,7 +290,18 @@ namespace Solveto.Web.Mail
                 WriteCommandResponse("{0} octets",
                     this.MessageStore.GetLength(imsg));
                 Writer.Flush();
-                this.MessageStore.WriteMessageTo(imsg, Stream);
+                MemoryStream message = new MemoryStream();
+                this.MessageStore.WriteMessageTo(imsg, message);
+                MemoryStream stuffed = new MemoryStream();
+                byte[] bytes = message.ToArray();
+                for (int i = 0; i < bytes.Length; i++)
+                {
+                    // RFC 1939: a line that starts with '.' is sent with one more '.'
+                    if (bytes[i] == '.' && (i == 0 || bytes[i - 1] == '\n'))
+                        stuffed.WriteByte((byte)'.');
+                    stuffed.WriteByte(bytes[i]);
+                }
+                stuffed.WriteTo(Stream);
                 WriteLine("\r\n.");
             }
         }

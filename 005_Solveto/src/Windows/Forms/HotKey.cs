@@ -61,7 +61,14 @@ namespace Solveto.Windows.Forms
 		{
 			// Registered ids are tied to this window, so destroying it stops their messages
 			// reaching KeyPress.
-			DestroyHandle();
+			try {
+				DestroyHandle();
+			}
+			catch (InvalidCastException) {
+				// Mono's X11 driver takes every window for a control's and throws before destroying
+				// this one; letting go of the handle still stops its messages reaching KeyPress.
+				ReleaseHandle();
+			}
 		}
 
 		// This procedure creates the handle that is used for the hotkey.
