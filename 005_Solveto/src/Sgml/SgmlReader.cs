@@ -2,7 +2,7 @@
  * The SgmlReader that HtmlReader derives from: the NuGet package SgmlReader (namespace Sgml), with what
  * HtmlReader expects of it beyond the package: the HTML DTD loaded for DocType "HTML" (the package
  * embeds it as "Html.dtd" but looks for another name), names folded to lower case (the XPaths in
- * WebLoader and UrlCache are lower case), and a NameTable for XPathDocument.
+ * WebLoader and UrlCache are lower case), and a NameTable, holding the names, for XPathDocument.
  */
 namespace Solveto.Sgml
 {
@@ -14,8 +14,37 @@ namespace Solveto.Sgml
 	{
 		static global::Sgml.SgmlDtd HtmlDtd;
 
-		public SgmlReader() : base(new NameTable())
+		XmlNameTable nameTable = new NameTable();
+
+		public override XmlNameTable NameTable
 		{
+			get { return nameTable; }
+		}
+
+		// XPathDocument takes the names as they come, and XPath matches them as atoms of NameTable.
+		public override string Name
+		{
+			get { return Atomize(base.Name); }
+		}
+
+		public override string LocalName
+		{
+			get { return Atomize(base.LocalName); }
+		}
+
+		public override string Prefix
+		{
+			get { return Atomize(base.Prefix); }
+		}
+
+		public override string NamespaceURI
+		{
+			get { return Atomize(base.NamespaceURI); }
+		}
+
+		string Atomize(string name)
+		{
+			return name == null ? null : nameTable.Add(name);
 		}
 
 		public override bool Read()

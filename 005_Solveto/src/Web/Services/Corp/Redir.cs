@@ -68,6 +68,12 @@ public class Redir
     {
         try {
             string value = System.Configuration.ConfigurationSettings.AppSettings[name];
+            if (value == null) {
+                // Mono: once a web service client has started System.Web, AppSettings reads the web
+                // configuration instead of the program's .config, so read that file itself.
+                KeyValueConfigurationElement setting = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).AppSettings.Settings[name];
+                value = setting == null ? null : setting.Value;
+            }
             if (value != null && value.Length > 0) {
                 return value;
             }
