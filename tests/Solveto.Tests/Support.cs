@@ -76,10 +76,23 @@ static class Ui
 		return (T)parent.Controls.Find(name, true)[0];
 	}
 
-	// Runs the message loop until done() holds (or 5 s pass).
+	// The wininet stand-in keeps its offline flag, URL cache and cookies in a folder of the tests' own.
+	public static void UseTempWininetStore()
+	{
+		if (Environment.GetEnvironmentVariable("W32STUB_WININET") == null)
+			Environment.SetEnvironmentVariable("W32STUB_WININET", Path.Combine(Path.GetTempPath(), "solveto-wininet-" + Guid.NewGuid()));
+	}
+
+	// Runs a message loop (a modal one, which also raises Application.Idle) until done() holds or 5 s pass.
 	public static void RunUntil(Func<bool> done)
 	{
-		for (var end = DateTime.Now.AddSeconds(5); !done() && DateTime.Now < end; Thread.Sleep(10))
-			Application.DoEvents();
+		var end = DateTime.Now.AddSeconds(5);
+		using (var loop = new Form { ShowInTaskbar = false, Size = new System.Drawing.Size(1, 1) })
+		using (var timer = new System.Windows.Forms.Timer { Interval = 20 })
+		{
+			timer.Tick += (s, e) => { if (done() || DateTime.Now > end) { timer.Stop(); loop.Close(); } };
+			timer.Start();
+			loop.ShowDialog();
+		}
 	}
 }

@@ -22,7 +22,7 @@ public class WebTests
 
 	static WebTests()
 	{
-		Environment.SetEnvironmentVariable("W32STUB_WININET", Path.Combine(Path.GetTempPath(), "solveto-wininet-" + Guid.NewGuid()));
+		Ui.UseTempWininetStore();
 		Web.Add("/page.html", "text/html", "<HTML><HEAD><META HTTP-EQUIV=\"Content-Type\" CONTENT=\"text/html; charset=Shift_JIS\">"
 			+ "<TITLE>日本語ページ</TITLE><LINK REL=stylesheet HREF=style.css><LINK rel=alternate type=application/rss+xml href=feed.xml>"
 			+ "</HEAD><BODY><P>本文<BR><IMG SRC=img.png><A HREF=rdf.rdf>RDF</A></BODY></HTML>", Encoding.GetEncoding(932));

@@ -57,8 +57,17 @@ namespace Solveto.Drawing.Imaging
 		/// for a tag without throwing.
 		/// </summary>
 		static public object GetValue( Image img, Tag tag ) {
-			PropertyItem item = img.GetPropertyItem( (int) tag );
+			PropertyItem item = GetPropertyItem( img, tag );
 			return GetValue( item );
+		}
+
+		// libgdiplus throws System.Exception for a missing tag; this throws ArgumentException for
+		// it, as GDI+ does, which is what the callers catch.
+		static PropertyItem GetPropertyItem( Image img, Tag tag ) {
+			if ( Array.IndexOf( img.PropertyIdList, (int) tag ) < 0 ) {
+				throw new ArgumentException( "Property not found: " + tag );
+			}
+			return img.GetPropertyItem( (int) tag );
 		}
 		
 		static public object GetValue( PropertyItem item ) {
@@ -89,7 +98,7 @@ namespace Solveto.Drawing.Imaging
 		
 		static public PropertyItem GetPropertyItemOrNull( Image img, Tag tag ) {
 			try {
-				return img.GetPropertyItem( (int) tag );
+				return GetPropertyItem( img, tag );
 			}
 			catch ( System.ArgumentException ) {
 				return null;
