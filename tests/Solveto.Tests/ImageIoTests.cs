@@ -45,12 +45,19 @@ public class ImageIoTests
 			Assert.Equal(new Size(20, 40), editor.Image.Size);
 			Assert.Equal(2, changed);
 
+			// Saved upright, without the tag.
+			editor.Open(Jpeg("rot6.jpg", 6));
+			string upright = Path.Combine(Dir, "upright.jpg");
+			editor.SaveAdjustExifOrientation(upright);
+			using (var saved = Image.FromFile(upright))
+				Assert.Equal(new Size(20, 40), saved.Size);
+
 			// Without the tag the image stays as it is.
 			editor.Open(Jpeg("plain.jpg", 0));
 			editor.AdjustExifOrientation();
 			Assert.Equal(new Size(40, 20), editor.Image.Size);
 			Assert.Null(Exif.GetPropertyItemOrNull(editor.Image, Exif.Tag.Orientation));
-			Assert.Equal(3, changed);
+			Assert.Equal(4, changed);
 		}
 	}
 

@@ -362,6 +362,11 @@ namespace Solveto.Drawing.Imaging
 			Image img = ImageOrThrow;
 			EncoderParameters eps = GetEncoderParametersToAdjustExifOrientation();
 			
+			// libgdiplus (Mono) ignores Encoder.Transformation, so there the pixels are turned here.
+			if ( null != eps && Type.GetType( "Mono.Runtime" ) != null ) {
+				img.RotateFlip( Exif.GetRotateFlipType( img ) );
+			}
+
 			// The tag is removed only when a transform is applied, so a viewer won't rotate the
 			// already upright file a second time.
 			if ( null != eps ) {
