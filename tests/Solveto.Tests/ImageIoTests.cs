@@ -7,13 +7,18 @@ using Solveto.Drawing.Imaging;
 using Solveto.IO;
 using Xunit;
 
-public class ImageIoTests
+public class ImageIoTests : IDisposable
 {
-	static readonly string Dir = Path.Combine(Path.GetTempPath(), "solveto-io-" + Guid.NewGuid());
+	readonly string Dir = Path.Combine(Path.GetTempPath(), "solveto-io-" + Guid.NewGuid());
+
+	public void Dispose()
+	{
+		Directory.Delete(Dir, true);
+	}
 
 	// A 40x20 JPEG; with an orientation, an EXIF APP1 block holding only that tag is spliced in
 	// after SOI (libgdiplus cannot set property items itself).
-	static string Jpeg(string name, ushort orientation)
+	string Jpeg(string name, ushort orientation)
 	{
 		Directory.CreateDirectory(Dir);
 		var jpeg = new MemoryStream();

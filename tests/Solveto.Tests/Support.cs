@@ -79,8 +79,11 @@ static class Ui
 	// The wininet stand-in keeps its offline flag, URL cache and cookies in a folder of the tests' own.
 	public static void UseTempWininetStore()
 	{
-		if (Environment.GetEnvironmentVariable("W32STUB_WININET") == null)
-			Environment.SetEnvironmentVariable("W32STUB_WININET", Path.Combine(Path.GetTempPath(), "solveto-wininet-" + Guid.NewGuid()));
+		if (Environment.GetEnvironmentVariable("W32STUB_WININET") != null)
+			return;
+		string store = Path.Combine(Path.GetTempPath(), "solveto-wininet-" + Guid.NewGuid());
+		Environment.SetEnvironmentVariable("W32STUB_WININET", store);
+		AppDomain.CurrentDomain.DomainUnload += (s, e) => { if (Directory.Exists(store)) Directory.Delete(store, true); };
 	}
 
 	// Runs a message loop (a modal one, which also raises Application.Idle) until done() holds or 5 s pass.
