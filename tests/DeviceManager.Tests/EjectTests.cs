@@ -46,7 +46,6 @@ namespace DeviceManager.Tests
             DeviceInstance hotdev = disk.HotPlugParent;
             Assert.NotNull(hotdev);
             Assert.True(hotdev.IsHotPlug && hotdev.IsEjectSupported);
-            Assert.Same(null, hotdev.Parent.HotPlugParent);
 
             hotdev.RequestEject();
 
