@@ -443,6 +443,8 @@ namespace AutoDCF
 			}
 			else
 			{
+				// Mono ignores WM_CLOSE for a disabled form, and the standby form is disabled
+				StandbyForm.Current.Enabled = true;
 				StandbyForm.Current.Close();
 			}
 		}

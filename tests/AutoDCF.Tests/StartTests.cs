@@ -1,9 +1,10 @@
 /*
  * Start: the README's start command (mono AutoDCF.exe in its own working directory, stubs/bin on
  * PATH, a fresh HOME so that the registry is new) opens the main window with its title and its
- * File and Help menus; the test then closes the program through its hidden standby window.
- * The window is found on the X display by its title; the menus are seen being drawn, through Mono's
- * own trace of MenuItem.Text, which the child process prints.
+ * File and Help menus; the test then closes the program as a session end does.
+ * The window is found on the X display by its title; the menus are seen being drawn, and the start
+ * ending, through Mono's own trace (of MenuItem.Text and StandbyForm.StartMainForm), which the child
+ * process prints.
  */
 using System;
 using System.Diagnostics;
@@ -32,7 +33,7 @@ namespace AutoDCF.Tests
 			info.WorkingDirectory = Path.Combine(dir, "run");
 			info.EnvironmentVariables["HOME"] = Path.Combine(dir, "home");
 			info.EnvironmentVariables["PATH"] = StubBin() + ":" + Environment.GetEnvironmentVariable("PATH");
-			info.EnvironmentVariables["MONO_ENV_OPTIONS"] = "--trace=M:System.Windows.Forms.MenuItem:get_Text";
+			info.EnvironmentVariables["MONO_ENV_OPTIONS"] = "--trace=M:System.Windows.Forms.MenuItem:get_Text,M:AutoDCF.StandbyForm:StartMainForm";
 
 			StringBuilder output = new StringBuilder();
 			using (Process p = new Process())
@@ -47,8 +48,8 @@ namespace AutoDCF.Tests
 				try
 				{
 					IntPtr window = IntPtr.Zero;
-					bool menus = false;
-					for (int i = 0; i < 600 && !(window != IntPtr.Zero && menus) && !p.HasExited; i++)
+					bool menus = false, started = false;
+					for (int i = 0; i < 600 && !(window != IntPtr.Zero && menus && started) && !p.HasExited; i++)
 					{
 						Thread.Sleep(100);
 						window = FindWindow(Title);
@@ -56,15 +57,19 @@ namespace AutoDCF.Tests
 						{
 							string s = output.ToString();
 							menus = s.Contains("get_Text ()[STRING:") && s.Contains(":ファイル(&F)]") && s.Contains(":ヘルプ(&H)]");
+							started = s.Contains("LEAVE: AutoDCF.StandbyForm:StartMainForm");
 						}
 					}
 					Assert.False(p.HasExited, "the program ended");
 					Assert.NotEqual(IntPtr.Zero, window);
 					Assert.True(menus, "the File and Help menus were not drawn");
+					Assert.True(started, "the start did not end");
 
-					// The main window only hides while AutoStart is on; closing the standby window ends the program.
-					PostMessageA(FindWindow("AutoDCFStandbyForm"), 0x0010 /* WM_CLOSE */, UIntPtr.Zero, IntPtr.Zero);
-					p.WaitForExit(10000);
+					// Closing the main window only hides it while AutoStart is on (the default), unless the
+					// session is ending: then it closes the standby form, which ends the program.
+					PostMessageA(window, 0x0011 /* WM_QUERYENDSESSION */, UIntPtr.Zero, IntPtr.Zero);
+					PostMessageA(window, 0x0010 /* WM_CLOSE */, UIntPtr.Zero, IntPtr.Zero);
+					Assert.True(p.WaitForExit(10000), "the program did not end");
 				}
 				finally
 				{
