@@ -366,7 +366,9 @@ namespace AutoDCF
 						string file = _files[i];
 						if (file == null)
 							continue;
-						dests[i] = Path.Combine(dir, s + Path.GetExtension(file));
+						// 大文字小文字だけが違う場合は、元のファイル名のまま
+						string b = Path.GetFileNameWithoutExtension(file);
+						dests[i] = Path.Combine(dir, (string.Compare(b, s, true) == 0 ? b : s) + Path.GetExtension(file));
 						fDrop[i] = false;
 						CopyJob writer = (CopyJob)Writing[dests[i]];
 						if (dests[i] == file)
