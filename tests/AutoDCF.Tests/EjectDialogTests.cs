@@ -39,7 +39,7 @@ namespace AutoDCF.Tests
 		}
 
 		// Shows the dialog and clicks its Eject button; a message box that this brings up is read
-		// and answered with its OK button, as a user would.
+		// (Mono's message box draws its text from a string field) and answered with its OK button.
 		void ClickEject(EjectDialog dlg)
 		{
 			Timer timer = new Timer();
