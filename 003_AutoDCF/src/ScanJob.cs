@@ -210,11 +210,18 @@ namespace AutoDCF {
     protected virtual void OnSourceReleased(CopyJob job) {
       // The value returned by the increment is used instead of the field, so only the thread that
       // brings the count to the total goes on to OnAllSourcesReleased.
-      int count = Interlocked.Increment(ref _cSourceReleased);
-      int total = _jobs.Count;
+      // The count and the scanning flag are taken together with Run's end of scanning (lock), so
+      // exactly one of them sees the last release after the scan.
+      int count, total;
+      bool fScanning;
+      lock (_jobs) {
+        count = Interlocked.Increment(ref _cSourceReleased);
+        total = _jobs.Count;
+        fScanning = _isScanning;
+      }
       OnProgressChanged(count,_cDone,total);
       if (count != total) return;
-      if (_isScanning) return;
+      if (fScanning) return;
       OnAllSourcesReleased();
     }
     protected virtual void OnAllSourcesReleased() {
@@ -222,10 +229,17 @@ namespace AutoDCF {
     //-------------------------------------------------------------
     protected void OnDone(CopyJob job) {
       // As with release, only the single call whose increment equals the total runs OnAllDone.
-      int count = Interlocked.Increment(ref _cDone);
-      int total = _jobs.Count;
-      OnProgressChanged(_cSourceReleased,count,total);
+      int count, total, released;
+      bool fScanning;
+      lock (_jobs) {
+        released = _cSourceReleased;
+        count = Interlocked.Increment(ref _cDone);
+        total = _jobs.Count;
+        fScanning = _isScanning;
+      }
+      OnProgressChanged(released,count,total);
       if (count != total) return;
+      if (fScanning) return;
       OnAllDone();
     }
 
@@ -310,12 +324,21 @@ namespace AutoDCF {
       OnProgressChanged(0,0,1);
       _isScanning = true;
       Run();
-      _isScanning = false;
+      // Jobs that ended while scanning did not finish the scan job: the last ones are looked at
+      // here, once the scan is over.
+      bool fReleased, fDone;
+      lock (_jobs) {
+        _isScanning = false;
+        fReleased = _jobs.Count > 0 && _cSourceReleased == _jobs.Count;
+        fDone = _jobs.Count > 0 && _cDone == _jobs.Count;
+      }
       LogForm.Add("{0} 個のファイルが見つかりました",_jobs.Count);
       if (_jobs.Count == 0) {
         OnProgressChanged(1,1,1);
         OnAllDone();
       }
+      if (fReleased) OnAllSourcesReleased();
+      if (fDone) OnAllDone();
     }
 
     public virtual string EndSound {
