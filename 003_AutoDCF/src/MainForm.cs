@@ -534,6 +534,12 @@ namespace AutoDCF
 
 		void OnAllDone(ScanJob job)
 		{
+			// ジョブの完了はスレッド プールから呼ばれる
+			if( this.InvokeRequired)
+			{
+				this.BeginInvoke(new ScanJob.ScanJobEvent(OnAllDone), new object[]{job});
+				return;
+			}
 			this.statusBar.Text = "完了";
 			FileSound.PlayAsync(job.EndSound);
 			UpdateEnabled();
