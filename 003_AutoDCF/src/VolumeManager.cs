@@ -3,6 +3,10 @@
  */
 using System;
 using System.Threading;
+using System.Windows.Forms;
+
+using DeviceManager;
+using ObvaDex;
 
 namespace AutoDCF
 {
@@ -13,8 +17,9 @@ namespace AutoDCF
 		}
 
 		/// <summary>
-		/// Starts ejecting the drive (0 = A:) on a pool thread and returns at once; EjectDialog
-		/// shows its own message if the eject fails.
+		/// Starts ejecting the drive (0 = A:) on a pool thread and returns at once: the hot-plug
+		/// device that holds the drive's disk is ejected, as EjectDialog does (whose own EjectDrive
+		/// is for Windows NT only); a failure is shown in a message box.
 		/// </summary>
 		public static void EjectDriveNoWait(int driveIndex)
 		{
@@ -25,10 +30,19 @@ namespace AutoDCF
 		{
 			try
 			{
-				EjectDialog.EjectDrive((int)state);
+				foreach (DeviceInstance dev in DeviceInstance.DiskDevicesByDeviceName.Values)
+				{
+					if ((dev.DriveIndexList & (1 << (int)state)) == 0)
+						continue;
+					DeviceInstance hotdev = dev.HotPlugParent;
+					if (hotdev != null && hotdev.IsHotPlug)
+						hotdev.RequestEject();
+					return;
+				}
 			}
-			catch (Exception)
+			catch (Exception e)
 			{
+				MessageBox.Show("取り外しができませんでした。\n\nエラー : " + e.Message, Application2.Title);
 			}
 		}
 	}
