@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Reflection.Emit;
 using System.Threading;
 using System.Windows.Forms;
 using ObvaDex;
@@ -37,7 +38,12 @@ namespace AutoDCF.Tests
 				Environment.SetEnvironmentVariable("PATH", StubBin() + ":" + path);
 			if (!Application2.HasMainAssembly)
 				Application2.MainAssembly = typeof(MainForm).Assembly;
+			if (Assembly.GetEntryAssembly() == null)
+				RunEntry();
 
+			_user.Interval = 100;
+			_user.Tick += delegate { Answer(); };
+			_user.Start();
 			// Controls are touched on their own thread only, as WinForms checks under a debugger.
 			Control.CheckForIllegalCrossThreadCalls = true;
 			Form = new MainForm();
@@ -56,10 +62,6 @@ namespace AutoDCF.Tests
 			Options.UseFileDate = false;
 			Options.Viewer = "Explorer";
 			Tags(0, "yyyyMMdd", "{0}", PropertyTags.PropertyTag.ExifDTOrig);
-
-			_user.Interval = 100;
-			_user.Tick += delegate { Answer(); };
-			_user.Start();
 		}
 
 		public string Card { get { return Path.Combine(Dir, "X:"); } }
@@ -183,6 +185,22 @@ namespace AutoDCF.Tests
 		static void Assert(bool b, string message)
 		{
 			Xunit.Assert.True(b, message);
+		}
+
+		// Options.Save writes the Run key under the entry assembly's file name; xunit's domain has no
+		// entry assembly, so an empty program is run in it first (Mono takes it as the entry).
+		static void RunEntry()
+		{
+			string name = "autodcf-tests-entry-" + Guid.NewGuid().ToString("N") + ".exe";
+			AssemblyBuilder ab = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName(Path.GetFileNameWithoutExtension(name)), AssemblyBuilderAccess.Save, Path.GetTempPath());
+			TypeBuilder tb = ab.DefineDynamicModule(name, name).DefineType("Entry");
+			MethodBuilder main = tb.DefineMethod("Main", MethodAttributes.Public | MethodAttributes.Static, typeof(void), Type.EmptyTypes);
+			main.GetILGenerator().Emit(OpCodes.Ret);
+			tb.CreateType();
+			ab.SetEntryPoint(main);
+			ab.Save(name);
+			AppDomain.CurrentDomain.ExecuteAssembly(Path.Combine(Path.GetTempPath(), name));
+			File.Delete(Path.Combine(Path.GetTempPath(), name));
 		}
 
 		static string StubBin()
