@@ -1148,7 +1148,7 @@ namespace AutoDCF
 			options.StartSound = this.txtStartSound.EnabledText;
 			options.CopyEndSound = this.txtCopyEndSound.EnabledText;
 			options.EndSound = this.txtEndSound.EnabledText;
-			options.BackupEndSound = this.txtBackupEndSound.Text;
+			options.BackupEndSound = this.txtBackupEndSound.EnabledText;
 			this.DialogResult = DialogResult.OK;
 		}
 
