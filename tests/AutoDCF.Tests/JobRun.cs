@@ -32,7 +32,7 @@ namespace AutoDCF.Tests
 			if (fCard)
 				Directory.CreateDirectory(Card);
 			Directory.SetCurrentDirectory(Dir);
-			Environment.SetEnvironmentVariable("W32STUB_EXPLORER_LOG", Path.Combine(Dir, "viewer.log"));
+			Environment.SetEnvironmentVariable("EXPLORER_STUB_LOG", Path.Combine(Dir, "viewer.log"));
 			string path = Environment.GetEnvironmentVariable("PATH");
 			if (!path.Contains("stubs/bin"))
 				Environment.SetEnvironmentVariable("PATH", StubBin() + ":" + path);
