@@ -138,7 +138,7 @@ namespace AutoDCF
 					case OptionMode.DispatchOnly:
 						Text = DispatchTab.Text;
 						bOK.Text = "実行";
-						foreach (TabPage tp in tab.TabPages)
+						foreach (TabPage tp in new ArrayList(tab.TabPages))
 						{
 							if (tp != DispatchTab)
 							{
