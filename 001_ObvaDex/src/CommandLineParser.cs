@@ -224,12 +224,19 @@ namespace ObvaDex
 			ArrayList list = new ArrayList();
 			if (_arguments != null)
 				list.AddRange(_arguments);
+			try
+			{
 			while (Read())
 			{
 				if (Option == 0)
 					list.Add(Argument);
 			}
+			}
+			finally
+			{
+			// kept when an invalid option throws, so that Arguments holds those read before it
 			_arguments = (String[])list.ToArray(typeof(string));
+			}
 		}
 
 		public string[] Arguments
