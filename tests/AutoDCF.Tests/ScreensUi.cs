@@ -30,6 +30,8 @@ namespace AutoDCF.Tests
 			string tmp = Environment.GetEnvironmentVariable("TMPDIR"), home = Environment.GetEnvironmentVariable("HOME");
 			Environment.SetEnvironmentVariable("TMPDIR", dir);
 			Environment.SetEnvironmentVariable("HOME", dir);
+			string cwd = Directory.GetCurrentDirectory();
+			Directory.SetCurrentDirectory(dir);	// where the kernel32 stand-in finds the X: drive entries
 			AppDomainSetup setup = new AppDomainSetup();
 			setup.ApplicationBase = Path.GetDirectoryName(typeof(MainForm).Assembly.Location);
 			setup.ConfigurationFile = Path.Combine(dir, "AutoDCF.exe.config");
@@ -52,6 +54,7 @@ namespace AutoDCF.Tests
 				AppDomain.Unload(domain);
 				Environment.SetEnvironmentVariable("TMPDIR", tmp);
 				Environment.SetEnvironmentVariable("HOME", home);
+				Directory.SetCurrentDirectory(cwd);
 				Directory.Delete(dir, true);
 			}
 		}
@@ -67,6 +70,27 @@ namespace AutoDCF.Tests
 				Set("error", e.ToString());	// xunit's exceptions do not cross domains
 			}
 		}
+
+		/// <summary>
+		/// stubs/regsvc/regsvc.py on a free 127.0.0.1 port, storing what AppMessage sends in dir/messages.txt;
+		/// returns its URL. It stops when this process ends (its standard input closes).
+		/// </summary>
+		public static string StartRegSvc(string messages)
+		{
+			string stubs = Path.GetDirectoryName(typeof(ScreensUi).Assembly.Location);
+			while (!File.Exists(Path.Combine(stubs, "stubs/regsvc/regsvc.py")))
+				stubs = Path.GetDirectoryName(stubs);
+			stubs = Path.Combine(stubs, "stubs");
+			ProcessStartInfo psi = new ProcessStartInfo("python3",
+				string.Format("\"{0}\" 0 \"{1}\"", Path.Combine(stubs, "regsvc/regsvc.py"), messages));
+			psi.UseShellExecute = false;
+			psi.RedirectStandardOutput = true;
+			psi.RedirectStandardInput = true;
+			Process server = Process.Start(psi);
+			_servers.Add(server);
+			return "http://127.0.0.1:" + server.StandardOutput.ReadLine().Substring("ready ".Length) + "/Regist/RegSvc.asmx";
+		}
+		static System.Collections.Generic.List<Process> _servers = new System.Collections.Generic.List<Process>();
 
 		/// <summary>In the program's domain: its working folder (HOME).</summary>
 		public static string Dir

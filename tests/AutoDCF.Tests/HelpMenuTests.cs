@@ -1,0 +1,41 @@
+/*
+ * The Help menu of the running program (ScreensUi.RunProgram): 動作記録の表示 lists the jobs' log lines,
+ * エラーの内容を送信 (enabled only while a row has an error) sends the rows' errors to the error-report
+ * stand-in, and says so when it is down; 製品登録 is refused by the licence-server stand-in and the
+ * trial goes on, its offline-key dialog shows the machine id; the web-page items open the redirect URL;
+ * an error nobody handles on the UI thread opens the error-report dialog.
+ */
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using ObvaDex;
+using Xunit;
+
+namespace AutoDCF.Tests
+{
+	public class HelpMenuTests
+	{
+		static void ClickLink(Form f, string name)
+		{
+			LinkLabel link = ScreensUi.Get<LinkLabel>(f, name);
+			typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.NonPublic | BindingFlags.Instance)
+				.Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) });
+		}
+
+		[Fact]
+		public void ShowLogListsTheLinesOfTheJobs()
+		{
+			ScreensUi.RunProgram("", () => ScreensUi.OnMainWindow(main => {
+				// a removable drive X: without pictures: the copy reads it (and finds nothing to copy)
+				Directory.CreateDirectory(Path.Combine(ScreensUi.Dir, "X:"));
+				Environment.SetEnvironmentVariable("W32STUB_DRIVETYPES", "");
+				ScreensUi.Menu(main, "コピー && 振り分け開始(&S)").PerformClick();
+				ScreensUi.Menu(main, "動作記録の表示...").PerformClick();
+				Form log = Application.OpenForms["LogForm"];
+				ScreensUi.Set("lines", string.Join("\n", ScreensUi.Get<ListBox>(log, "lstLog").Items.Cast<object>()));
+			}), () => Assert.Matches(@"^\d\d:\d\d:\d\d ドライブ X: \(.+\) の読み取りを開始します$", (string)ScreensUi.Data("lines")));
+		}
+	}
+}
