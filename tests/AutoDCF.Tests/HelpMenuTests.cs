@@ -37,5 +37,42 @@ namespace AutoDCF.Tests
 				ScreensUi.Set("lines", string.Join("\n", ScreensUi.Get<ListBox>(log, "lstLog").Items.Cast<object>()));
 			}), () => Assert.Matches(@"^\d\d:\d\d:\d\d ドライブ X: \(.+\) の読み取りを開始します$", (string)ScreensUi.Data("lines")));
 		}
+
+		static void Popup(MainForm main)
+		{
+			typeof(MenuItem).GetMethod("OnPopup", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(ScreensUi.Menu(main, "ヘルプ(&H)"), new object[] { EventArgs.Empty });
+		}
+
+		static void Message(Form f, string name)
+		{
+			ScreensUi.Set(name, ScreensUi.MessageText(f));
+			((Button)f.AcceptButton).PerformClick();
+		}
+
+		[Fact]
+		public void SendErrorSendsTheRowsErrorsToTheErrorReportService()
+		{
+			string messages = Path.GetTempFileName();
+			ScreensUi.RunProgram(ScreensUi.StartRegSvc(messages), () => ScreensUi.OnMainWindow(main => {
+				MenuItem send = ScreensUi.Menu(main, "エラーの内容を送信(&E)...");
+				Popup(main);
+				ScreensUi.Set("enabled", send.Enabled);
+				// a row whose copy failed, as the job shows it
+				JobStatusDataSet ds = (JobStatusDataSet)ScreensUi.Field(main, "dsJobStatus");
+				ds.JobStatus.AddJobStatusRow("エラー", "IMG_0001", "X:/DCIM/100CANON", "ディスクがいっぱいです", "at CopyJob.Copy");
+				Popup(main);
+				ScreensUi.Set("enabledOnError", send.Enabled);
+				ScreensUi.Run(() => send.PerformClick(), f => Message(f, "ask"), f => Message(f, "sent"));
+				System.Diagnostics.Process.GetProcessById((int)ScreensUi.Data("regsvc")).Kill();
+				ScreensUi.Run(() => send.PerformClick(), f => Message(f, "ask"), f => Message(f, "down"));
+			}), () => {
+				Assert.Equal(false, ScreensUi.Data("enabled"));
+				Assert.Equal(true, ScreensUi.Data("enabledOnError"));
+				Assert.StartsWith("送信しました。", (string)ScreensUi.Data("sent"));
+				Assert.StartsWith("送信できませんでした。", (string)ScreensUi.Data("down"));
+			});
+			Assert.Contains("p: AutoDCF\nx: X:/DCIM/100CANON\\IMG_0001: ディスクがいっぱいです\nat CopyJob.Copy\n-----\n", File.ReadAllText(messages));
+			File.Delete(messages);
+		}
 	}
 }

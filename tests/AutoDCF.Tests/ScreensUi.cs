@@ -34,12 +34,16 @@ namespace AutoDCF.Tests
 			Directory.SetCurrentDirectory(dir);	// where the kernel32 stand-in finds the X: drive entries
 			AppDomainSetup setup = new AppDomainSetup();
 			setup.ApplicationBase = Path.GetDirectoryName(typeof(MainForm).Assembly.Location);
-			setup.ConfigurationFile = Path.Combine(dir, "AutoDCF.exe.config");
-			File.WriteAllText(setup.ConfigurationFile, "<configuration><appSettings><add key=\"ObvaDex.RegSvc.RegSvc\" value=\"" + url + "\" /></appSettings></configuration>");
+			// Mono reads the web service's appSettings from "<entry assembly>.config" beside it: the setting is
+			// written there for this run, and the file put back afterwards.
+			string config = typeof(MainForm).Assembly.Location + ".config", shipped = File.ReadAllText(config);
+			File.WriteAllText(config, "<configuration><appSettings><add key=\"ObvaDex.RegSvc.RegSvc\" value=\"" + url + "\" /></appSettings></configuration>");
 			AppDomain domain = AppDomain.CreateDomain("AutoDCF", null, setup);
 			try
 			{
 				domain.SetData("dir", dir);
+				if (_servers.Count > 0)
+					domain.SetData("regsvc", _servers[_servers.Count - 1].Id);
 				domain.DoCallBack(user);
 				domain.ExecuteAssembly(typeof(MainForm).Assembly.Location, new string[0]);
 				string error = (string)domain.GetData("error");
@@ -52,6 +56,7 @@ namespace AutoDCF.Tests
 			finally
 			{
 				AppDomain.Unload(domain);
+				File.WriteAllText(config, shipped);
 				Environment.SetEnvironmentVariable("TMPDIR", tmp);
 				Environment.SetEnvironmentVariable("HOME", home);
 				Directory.SetCurrentDirectory(cwd);
