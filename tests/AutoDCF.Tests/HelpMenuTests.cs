@@ -2,8 +2,7 @@
  * The Help menu of the running program (ScreensUi.RunProgram): 動作記録の表示 lists the jobs' log lines,
  * エラーの内容を送信 (enabled only while a row has an error) sends the rows' errors to the error-report
  * stand-in, and says so when it is down; 製品登録 is refused by the licence-server stand-in and the
- * trial goes on, its offline-key dialog shows the machine id; the web-page items open the redirect URL;
- * an error nobody handles on the UI thread opens the error-report dialog.
+ * trial goes on, its offline-key dialog shows the machine id; an error nobody handles on the UI thread opens the error-report dialog.
  */
 using System;
 using System.IO;
@@ -72,6 +71,68 @@ namespace AutoDCF.Tests
 				Assert.StartsWith("送信できませんでした。", (string)ScreensUi.Data("down"));
 			});
 			Assert.Contains("p: AutoDCF\nx: X:/DCIM/100CANON\\IMG_0001: ディスクがいっぱいです\nat CopyJob.Copy\n-----\n", File.ReadAllText(messages));
+			File.Delete(messages);
+		}
+
+		[Fact]
+		public void RegisterIsRefusedAndTheTrialGoesOn()
+		{
+			ScreensUi.RunProgram(ScreensUi.StartRegSvc(Path.Combine(Path.GetTempPath(), "autodcf-regsvc.txt")), () => ScreensUi.OnMainWindow(main => {
+				ScreensUi.Run(() => ScreensUi.Menu(main, "製品登録(&R)...").PerformClick(),
+					f => {
+						ScreensUi.Get<TextBox>(f, "tMail").Text = "user@example.com";
+						ScreensUi.Get<TextBox>(f, "tKey").Text = "ABCDEFGHJK";
+						ScreensUi.Click(f, "bOK");
+					},
+					f => Message(f, "refused"),
+					f => ClickLink(f, "lnkOfflineKey"),
+					f => {
+						ScreensUi.Set("mid", ScreensUi.Get<TextBox>(f, "txtMacAddress").Text);
+						ScreensUi.Click(f, "bCancel");
+					},
+					f => {
+						ScreensUi.Set("continue", ScreensUi.Get<Button>(f, "bCancel").Text);
+						ScreensUi.Click(f, "bCancel");
+					});
+			}), () => {
+				Assert.StartsWith("この入力内容でのお支払いが確認できませんでした。", (string)ScreensUi.Data("refused"));
+				Assert.Equal("試用を続ける", ScreensUi.Data("continue"));
+				Assert.Equal(Register.StateValues.NotRegistered, Register.State);
+				Assert.True(Register.DaysLeft > 0);
+				string mid = (string)ScreensUi.Data("mid");	// the first network adapter's address, as the NetBIOS stand-in gives it
+				Assert.Matches("^([0-9A-F]{12})?$", mid);
+			});
+		}
+
+		[Fact]
+		public void UnhandledErrorOnTheUiThreadOpensTheErrorReport()
+		{
+			string messages = Path.GetTempFileName();
+			ScreensUi.RunProgram(ScreensUi.StartRegSvc(messages), () => ScreensUi.OnMainWindow(main => {
+				ScreensUi.Run(() => {
+						// an event handler that fails while the window paints
+						bool thrown = false;
+						main.Paint += delegate {
+							if (!thrown && (thrown = true))
+								throw new InvalidOperationException("テストの失敗");
+						};
+						main.Invalidate();
+						for (int i = 0; i < 600 && ScreensUi.Data("sent") == null; i++)
+						{
+							Application.DoEvents();
+							System.Threading.Thread.Sleep(50);
+						}
+					},
+					f => {
+						ScreensUi.Set("title", f.Text);
+						ScreensUi.Click(f, "bOK");	// 送る
+					},
+					f => Message(f, "sent"));
+			}), () => {
+				Assert.Equal("AutoDCF : エラーが発生しました", ScreensUi.Data("title"));
+				Assert.Equal("送信しました。", ScreensUi.Data("sent"));
+			});
+			Assert.Contains("Message: テストの失敗\nType: System.InvalidOperationException", File.ReadAllText(messages));
 			File.Delete(messages);
 		}
 	}
