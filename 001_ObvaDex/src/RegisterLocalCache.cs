@@ -55,6 +55,7 @@ internal class RegisterLocalCache {
 	}
 
 	private void Load(byte[] rgb) {
+		rgb = (byte[])rgb.Clone();	// Mono's registry hands out its own array: unscrambling it in place stored it plain
 		Scrambler.ReversibleScramble(rgb);
 		BinaryFormatter bf = new BinaryFormatter();
 		bf.Binder = new CacheBinder();

@@ -133,6 +133,14 @@ namespace AutoDCF.Tests
 					timer.Stop();
 					return;
 				}
+				Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => IsMessage(f) && f.Visible);
+				if (box != null)
+				{
+					// a message at the start (e.g. a licence cache that an older build stored unreadable): OK
+					Set("start message", MessageText(box));
+					((Button)box.AcceptButton).PerformClick();
+					return;
+				}
 				MainForm main = Application.OpenForms.OfType<MainForm>().FirstOrDefault(f => f.Visible);
 				if (main == null || ++seen < 5)	// the start (StandbyForm's Load) has ended
 					return;
