@@ -55,6 +55,7 @@ namespace AutoDCF.Tests
 			}
 			finally
 			{
+				domain.DoCallBack(CloseWindows);
 				AppDomain.Unload(domain);
 				File.WriteAllText(config, shipped);
 				Environment.SetEnvironmentVariable("TMPDIR", tmp);
@@ -62,6 +63,28 @@ namespace AutoDCF.Tests
 				Directory.SetCurrentDirectory(cwd);
 				Directory.Delete(dir, true);
 			}
+		}
+
+		// The program's windows outlive its domain (a hidden main window, the single-instance watcher): they are
+		// destroyed, so that later tests do not find them on the display.
+		static void CloseWindows()
+		{
+			foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
+				f.Dispose();
+			System.Collections.Hashtable windows = (System.Collections.Hashtable)typeof(NativeWindow)
+				.GetField("window_collection", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+			// Mono's DestroyHandle takes only a control's window: the watcher's X window goes through its X calls.
+			Assembly swf = typeof(Form).Assembly;
+			BindingFlags any = BindingFlags.Static | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+			Type x11 = swf.GetType("System.Windows.Forms.XplatUIX11"), hwnd = swf.GetType("System.Windows.Forms.Hwnd");
+			object display = x11.GetField("DisplayHandle", any).GetValue(null);
+			foreach (NativeWindow w in new System.Collections.ArrayList(windows.Values))
+				if (w is GlueW32.SingleInstance && w.Handle != IntPtr.Zero)
+				{
+					object h = hwnd.GetMethod("ObjectFromHandle", any).Invoke(null, new object[] { w.Handle });
+					x11.GetMethod("XDestroyWindow", any).Invoke(null, new object[] { display, hwnd.GetField("whole_window", any).GetValue(h) });
+				}
+			x11.GetMethod("XFlush", any).Invoke(null, new object[] { display });
 		}
 
 		static void Check()
