@@ -14,7 +14,6 @@ namespace AutoDCF.Tests
 {
 	public class CommandLineTests : IDisposable
 	{
-		const string Title = "デジカメ コピー さすけ!";
 		const string Started = "LEAVE: AutoDCF.StandbyForm:StartMainForm";
 		readonly string _dir = Path.Combine(Path.GetTempPath(), "autodcf-cmd-" + Guid.NewGuid().ToString("N"));
 		readonly StringBuilder _output = new StringBuilder();
@@ -22,7 +21,7 @@ namespace AutoDCF.Tests
 
 		Process Start(string args)
 		{
-			return _first = ProgramWindows.Start(_dir, args, "M:AutoDCF.StandbyForm:StartMainForm,M:AutoDCF.MainForm:DispatchFiles", _output);
+			return _first = ProgramWindows.Start(_dir, args, "M:AutoDCF.StandbyForm:StartMainForm,M:AutoDCF.MainForm:DispatchFiles,M:System.Windows.Forms.Control:Show,M:System.Windows.Forms.Form:ShowDialog,M:ObvaDex.AppMessage:TrySend", _output);
 		}
 
 		public void Dispose()
@@ -49,10 +48,7 @@ namespace AutoDCF.Tests
 				Assert.Equal(0, second.ExitCode);
 			}
 			Assert.True(ProgramWindows.WaitFor(first, _output, "ENTER: AutoDCF.MainForm:DispatchFiles"));
-			IntPtr dialog = IntPtr.Zero;
-			for (int i = 0; i < 100 && dialog == IntPtr.Zero; i++, System.Threading.Thread.Sleep(100))
-				dialog = ProgramWindows.FindWindow("振り分け");	// the sort-only dialog of the running copy
-			Assert.NotEqual(IntPtr.Zero, dialog);
+			Assert.True(ProgramWindows.WaitFor(first, _output, "ENTER: System.Windows.Forms.Form:ShowDialog"));	// the sort-only dialog
 		}
 
 		[Fact]
@@ -62,7 +58,8 @@ namespace AutoDCF.Tests
 			Assert.True(ProgramWindows.WaitFor(p, _output, Started));
 			System.Threading.Thread.Sleep(1000);
 			Assert.False(p.HasExited);
-			Assert.Equal(IntPtr.Zero, ProgramWindows.FindWindow(Title));
+			lock (_output)
+				Assert.DoesNotContain("ENTER: System.Windows.Forms.Control:Show", _output.ToString());	// the main window stays hidden
 			p.Kill();
 			p.WaitForExit();
 
@@ -80,8 +77,11 @@ namespace AutoDCF.Tests
 		{
 			Process p = Start("-x");
 			Assert.True(ProgramWindows.WaitFor(p, _output, Started), "the start did not end");
-			Assert.NotEqual(IntPtr.Zero, ProgramWindows.FindWindow(Title));
-			Assert.Equal(IntPtr.Zero, ProgramWindows.FindWindow("AutoDCF : エラーが発生しました"));
+			lock (_output)
+			{
+				Assert.Contains("ENTER: System.Windows.Forms.Control:Show", _output.ToString());	// the main window
+				Assert.DoesNotContain("ENTER: ObvaDex.AppMessage:TrySend", _output.ToString());	// no error report
+			}
 		}
 	}
 }
