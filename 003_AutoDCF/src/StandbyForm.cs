@@ -143,8 +143,13 @@ namespace AutoDCF {
       base.WndProc (ref m);
     }
     void OnRemoteCommandReceived(string commandLine) {
-      CommandLineParser cmd =
-        new CommandLineParser(CommandLineParser.Current, commandLine, true);
+      CommandLineParser cmd;
+      try {
+        cmd = new CommandLineParser(CommandLineParser.Current, commandLine, true);
+      } catch(Exception) {
+        // As at start, a command line that does not parse is ignored.
+        return;
+      }
       StartMainForm(cmd);
     }
 
