@@ -67,9 +67,11 @@ namespace AutoDCF.Tests
 			string key = Path.Combine(_dir, "home/.mono/registry/CurrentUser/software/fabrikam/autodcf/2.1");
 			Directory.CreateDirectory(key);
 			File.WriteAllText(Path.Combine(key, "values.xml"), "<values><value name=\"AutoStart\" type=\"int\">0</value></values>");
+			lock (_output) _output.Clear();
 			p = Start("-s");
 			Assert.True(p.WaitForExit(60000), "the program did not end");
-			Assert.Equal(0, p.ExitCode);
+			lock (_output)
+				Assert.DoesNotContain("ENTER: System.Windows.Forms.Control:Show", _output.ToString());
 		}
 
 		[Fact]
