@@ -4,6 +4,7 @@
  * them through the user32 stand-in.
  */
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -64,12 +65,13 @@ namespace AutoDCF.Tests
 			return "";
 		}
 
-		// The handle of the form whose top-level X window has this title (the handle is its child window).
-		public static IntPtr FindWindow(string title)
+		// The handles of the forms whose top-level X windows have this title (a handle is its child window).
+		public static List<IntPtr> FindWindows(string title)
 		{
+			List<IntPtr> found = new List<IntPtr>();
 			IntPtr dpy = XOpenDisplay(IntPtr.Zero);
 			if (dpy == IntPtr.Zero)
-				return IntPtr.Zero;
+				return found;
 			try
 			{
 				IntPtr atom = XInternAtom(dpy, "_NET_WM_NAME", false);
@@ -85,9 +87,9 @@ namespace AutoDCF.Tests
 					XFree(data);
 					IntPtr[] children = Children(dpy, w);
 					if (Encoding.UTF8.GetString(b) == title && children.Length > 0)
-						return children[0];
+						found.Add(children[0]);
 				}
-				return IntPtr.Zero;
+				return found;
 			}
 			finally
 			{

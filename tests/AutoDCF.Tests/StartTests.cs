@@ -7,6 +7,8 @@
  * process prints.
  */
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -25,6 +27,8 @@ namespace AutoDCF.Tests
 		{
 			string dir = Path.Combine(Path.GetTempPath(), "autodcf-start-" + Guid.NewGuid().ToString("N"));
 			StringBuilder output = new StringBuilder();
+			// Windows of this title that other tests of this process left on the display are not the program's.
+			List<IntPtr> others = ProgramWindows.FindWindows(Title);
 			using (Process p = ProgramWindows.Start(dir, "", "M:System.Windows.Forms.MenuItem:get_Text,M:AutoDCF.StandbyForm:StartMainForm", output))
 			{
 				try
@@ -34,7 +38,7 @@ namespace AutoDCF.Tests
 					for (int i = 0; i < 600 && !(window != IntPtr.Zero && menus && started) && !p.HasExited; i++)
 					{
 						Thread.Sleep(100);
-						window = ProgramWindows.FindWindow(Title);
+						window = ProgramWindows.FindWindows(Title).Except(others).FirstOrDefault();
 						lock (output)
 						{
 							string s = output.ToString();
