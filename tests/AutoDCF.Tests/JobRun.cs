@@ -35,7 +35,7 @@ namespace AutoDCF.Tests
 			Environment.SetEnvironmentVariable("EXPLORER_STUB_LOG", Path.Combine(Dir, "viewer.log"));
 			string path = Environment.GetEnvironmentVariable("PATH");
 			if (!path.Contains("stubs/bin"))
-				Environment.SetEnvironmentVariable("PATH", StubBin() + ":" + path);
+				Environment.SetEnvironmentVariable("PATH", ProgramWindows.StubBin() + ":" + path);
 			if (!Application2.HasMainAssembly)
 				Application2.MainAssembly = typeof(MainForm).Assembly;
 			if (Assembly.GetEntryAssembly() == null)
@@ -201,14 +201,6 @@ namespace AutoDCF.Tests
 			ab.Save(name);
 			AppDomain.CurrentDomain.ExecuteAssembly(Path.Combine(Path.GetTempPath(), name));
 			File.Delete(Path.Combine(Path.GetTempPath(), name));
-		}
-
-		static string StubBin()
-		{
-			for (string d = Path.GetDirectoryName(typeof(JobRun).Assembly.Location); d != null; d = Path.GetDirectoryName(d))
-				if (File.Exists(Path.Combine(d, "stubs/bin/Explorer")))
-					return Path.Combine(d, "stubs/bin");
-			return "";
 		}
 
 		public void Dispose()
