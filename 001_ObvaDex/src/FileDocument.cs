@@ -64,7 +64,7 @@ namespace ObvaDex
 			NewFile(FindForm(sender));
 		}
 		public virtual void NewFile(IWin32Window owner) {NewFile();}
-		public virtual void NewFile() { IsDirty = false; }
+		public virtual void NewFile() { IsDirty = false; FileName = null; }
 
 		//
 		// (1) File.(2) Open File

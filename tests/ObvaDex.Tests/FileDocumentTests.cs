@@ -68,6 +68,14 @@ namespace ObvaDex.Tests
 				Assert.Equal("three", doc.Text);
 				Assert.Equal(a, doc.FileName);
 
+				items[0].PerformClick();	// 新規作成 after 開く: 上書き保存 asks for a name, the opened file stays
+				doc.Text = "four";
+				doc.IsDirty = true;
+				string c = Path.Combine(dir, "c.txt");
+				Ui.Run(() => items[2].PerformClick(), Choose(c));
+				Assert.Equal("three", File.ReadAllText(a));
+				Assert.Equal("four", File.ReadAllText(c));
+
 				items[5].PerformClick();	// 終了
 				Assert.True(form.IsDisposed);
 			}
