@@ -344,7 +344,7 @@ namespace AutoDCF
 		//------------------------------------------------------------------
 		public ulong GetDiskFreeSpace()
 		{
-			return Drive.GetFreeBytesAvailable(Directory.GetDirectoryRoot(CopyPath));
+			return Drive.GetFreeBytesAvailable(CopyPath);
 		}
 
 		//-----------
