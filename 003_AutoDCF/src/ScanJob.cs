@@ -313,7 +313,13 @@ namespace AutoDCF {
     protected void ScanFiles(string path, string[] destinations,
                              bool fHandleNonDcfFiles)
     {
-      DirectoryInfo dir = new DirectoryInfo(path);
+      DirectoryInfo dir;
+      try {
+        dir = new DirectoryInfo(path);
+      } catch (Exception exp) {
+        ShowError(string.Format("フォルダ {0} を読み取り中にエラーが発生しました\n\nエラーの内容 : {1}", path, exp.Message));
+        return;
+      }
       ScanFiles(dir, destinations, fHandleNonDcfFiles);
     }
 
