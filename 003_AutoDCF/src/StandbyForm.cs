@@ -143,12 +143,12 @@ namespace AutoDCF {
       base.WndProc (ref m);
     }
     void OnRemoteCommandReceived(string commandLine) {
-      CommandLineParser cmd;
+      CommandLineParser cmd =
+        new CommandLineParser(CommandLineParser.Current, commandLine, false);
       try {
-        cmd = new CommandLineParser(CommandLineParser.Current, commandLine, true);
+        cmd.ReadToEnd();
       } catch(Exception) {
-        // As at start, a command line that does not parse is ignored.
-        return;
+        // As at start, reading stops at an option that does not parse; what was read before it counts.
       }
       StartMainForm(cmd);
     }

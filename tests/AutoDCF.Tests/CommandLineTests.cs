@@ -2,7 +2,7 @@
  * Single instance and command line, with the README's start command as child processes: a second
  * start hands its command line to the running copy and exits (-d DIR opens the sort of DIR there);
  * -s starts hidden while AutoStart is on and exits while it is off; an unknown option starts the
- * program as usual, and is ignored when a second start hands it over.
+ * program as usual, also when a second start hands it over.
  */
 using System;
 using System.Diagnostics;
@@ -84,10 +84,11 @@ namespace AutoDCF.Tests
 				Assert.Contains("ENTER: System.Windows.Forms.Control:Show", _output.ToString());	// the main window
 				Assert.DoesNotContain("ENTER: ObvaDex.AppMessage:TrySend", _output.ToString());	// no error report
 			}
-			// a second start with it, handed to the running copy
+			// a second start with it, handed to the running copy, shows its window
+			lock (_output) _output.Clear();
 			using (Process second = ProgramWindows.Start(_dir, "-x", "M:AutoDCF.StandbyForm:Main", new StringBuilder()))
 				Assert.True(second.WaitForExit(60000) && second.ExitCode == 0);
-			System.Threading.Thread.Sleep(2000);
+			Assert.True(ProgramWindows.WaitFor(p, _output, "ENTER: System.Windows.Forms.Control:Show"));
 			lock (_output)
 				Assert.DoesNotContain("ENTER: ObvaDex.AppMessage:TrySend", _output.ToString());
 		}
