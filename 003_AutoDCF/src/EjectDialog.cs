@@ -84,7 +84,7 @@ namespace AutoDCF {
 
 	public static void ShowEjectDialog(IWin32Window owner)
 	{
-		if (Environment.OSVersion.Platform != PlatformID.Win32NT) {
+		if (Environment.OSVersion.Platform == PlatformID.Win32Windows) {
 			MessageBox.Show(owner, "この機能は Windows 98/Me では使用できません",
 								Application2.Title);
 			return;
@@ -219,7 +219,7 @@ namespace AutoDCF {
 	{
 		OperatingSystem os = Environment.OSVersion;
 
-		if (os.Platform != PlatformID.Win32NT) {
+		if (os.Platform == PlatformID.Win32Windows) {
 			return false;
 		}
 

@@ -1003,7 +1003,7 @@ namespace AutoDCF
 			chkCopyFixed.Checked = options.CopyFixedDrive;
 			chkCopyNonDcfFiles.Checked = options.CopyNonDcfFiles;
 			chkAutoEject.Checked = options.AutoEject;
-			chkAutoEject.Visible = (Environment.OSVersion.Platform == PlatformID.Win32NT);
+			chkAutoEject.Visible = (Environment.OSVersion.Platform != PlatformID.Win32Windows);
 
 			if (DispatchDirectories != null)
 			{

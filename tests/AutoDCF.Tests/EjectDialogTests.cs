@@ -1,14 +1,14 @@
 /*
- * The eject dialog (File menu → デバイスの取り外し) on the Win32 stand-in's removable drive X:: it
- * lists the drive with its hot-plug parent and its Eject button ejects it; when a file on the drive
- * is open the eject is vetoed, the dialog says so in a message box and lists the drive again.
+ * The eject dialog (File menu → デバイスの取り外し, EjectDialog.ShowEjectDialog) on the Win32 stand-in's
+ * removable drive X:: it lists the drive with its hot-plug parent and its Eject button ejects it; when
+ * a file on the drive is open the eject is vetoed, the dialog says so in a message box and lists the
+ * drive again.
  */
 using System;
 using System.IO;
-using System.Reflection;
+using System.Linq;
 using System.Windows.Forms;
 using DeviceManager;
-using ObvaDex;
 using Xunit;
 
 // These tests change the working directory, where the stand-in's drives are.
@@ -16,87 +16,66 @@ using Xunit;
 
 namespace AutoDCF.Tests
 {
-	public class EjectDialogTests : IDisposable
+	public class EjectDialogTests
 	{
-		readonly string _dir = Path.Combine(Path.GetTempPath(), "autodcf-eject-" + Guid.NewGuid().ToString("N"));
-		readonly string _cwd = Directory.GetCurrentDirectory();
-		string _message;
-
-		public EjectDialogTests()
+		// Opens the dialog from the menu; act runs on it once it shows (JobRun answers the message boxes) and
+		// only keeps what it sees: the asserts come after the dialog.
+		static void OnEjectDialog(JobRun run, Action<EjectDialog, TreeView> act)
 		{
-			Directory.CreateDirectory(Path.Combine(_dir, "X:", "DCIM"));
-			File.WriteAllText(Path.Combine(_dir, "X:", "DCIM", "IMG_0001.JPG"), "jpeg");
-			Directory.SetCurrentDirectory(_dir);
-			// The program's message boxes are titled after it, its entry assembly.
-			if (!Application2.HasMainAssembly)
-				Application2.MainAssembly = typeof(EjectDialog).Assembly;
-		}
-
-		public void Dispose()
-		{
-			Directory.SetCurrentDirectory(_cwd);
-			Directory.Delete(_dir, true);
-		}
-
-		// Shows the dialog and clicks its Eject button; a message box that this brings up is read
-		// (Mono's message box draws its text from a string field) and answered with its OK button.
-		void ClickEject(EjectDialog dlg)
-		{
+			File.WriteAllText(Path.Combine(run.Card, "IMG_0001.JPG"), "jpeg");
+			run.Expected = typeof(EjectDialog);
 			Timer timer = new Timer();
 			timer.Interval = 100;
 			timer.Tick += delegate {
-				foreach (Form form in Application.OpenForms) {
-					if (form.GetType().DeclaringType != typeof(MessageBox))
-						continue;
-					timer.Stop();
-					foreach (FieldInfo field in form.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
-						if (field.FieldType == typeof(string))
-							_message += field.GetValue(form);
-					((Button)form.AcceptButton).PerformClick();
+				EjectDialog dlg = Application.OpenForms.OfType<EjectDialog>().FirstOrDefault(f => f.Visible);
+				if (dlg == null)
 					return;
-				}
+				timer.Stop();
+				act(dlg, (TreeView)dlg.Controls["DeviceTree"]);
 			};
 			timer.Start();
-			dlg.Show();
-			((Button)dlg.Controls["bEject"]).PerformClick();
+			run.Click("menuItemEject");
 			timer.Dispose();
 		}
 
 		[Fact]
 		public void EjectButtonEjectsTheListedDrive()
 		{
-			using (EjectDialog dlg = new EjectDialog()) {
-				TreeView tree = (TreeView)dlg.Controls["DeviceTree"];
-				Assert.Equal(1, tree.Nodes.Count);
-				Assert.StartsWith("X: ", tree.Nodes[0].Text);
-				Assert.True(((DeviceInstance)tree.Nodes[0].Tag).IsHotPlug);
+			using (JobRun run = new JobRun())
+			{
+				bool listed = false;
+				OnEjectDialog(run, (dlg, tree) => {
+					listed = tree.Nodes.Count == 1 && tree.Nodes[0].Text.StartsWith("X: ") && ((DeviceInstance)tree.Nodes[0].Tag).IsHotPlug;
+					((Button)dlg.Controls["bEject"]).PerformClick();
+				});
 
-				ClickEject(dlg);
-
-				Assert.Null(_message);
-				Assert.Equal(DialogResult.OK, dlg.DialogResult);
+				Assert.True(listed);
+				Assert.Empty(run.Messages);
+				Assert.False(Directory.Exists(run.Card));
 			}
-			Assert.False(Directory.Exists("X:"));
 		}
 
 		[Fact]
 		public void VetoedEjectIsToldAndTheDriveListedAgain()
 		{
-			using (File.OpenRead(Path.Combine("X:", "DCIM", "IMG_0001.JPG")))
-			using (EjectDialog dlg = new EjectDialog()) {
-				TreeView tree = (TreeView)dlg.Controls["DeviceTree"];
-				TreeNode before = tree.Nodes[0];
+			using (JobRun run = new JobRun())
+			{
+				bool listedAgain = false;
+				OnEjectDialog(run, (dlg, tree) => {
+					using (File.OpenRead(Path.Combine(run.Card, "IMG_0001.JPG")))
+					{
+						TreeNode before = tree.Nodes[0];
+						((Button)dlg.Controls["bEject"]).PerformClick();
+						listedAgain = tree.Nodes.Count == 1 && tree.Nodes[0] != before && tree.Nodes[0].Text.StartsWith("X: ")
+							&& dlg.Controls["bEject"].Enabled && dlg.Visible;
+					}
+					((Button)dlg.Controls["bCancel"]).PerformClick();
+				});
 
-				ClickEject(dlg);
-
-				Assert.Contains("取り外しができませんでした", _message);
-				Assert.NotEqual(DialogResult.OK, dlg.DialogResult);
-				Assert.Equal(1, tree.Nodes.Count);
-				Assert.NotSame(before, tree.Nodes[0]);
-				Assert.StartsWith("X: ", tree.Nodes[0].Text);
-				Assert.True(dlg.Controls["bEject"].Enabled);
+				Assert.Contains(run.Messages, m => m.Contains("取り外しができませんでした"));
+				Assert.True(listedAgain);
+				Assert.True(Directory.Exists(run.Card));
 			}
-			Assert.True(Directory.Exists("X:"));
 		}
 	}
 }
