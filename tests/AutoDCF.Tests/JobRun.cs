@@ -2,7 +2,8 @@
  * One run of the program for the job tests: a run folder as working directory (where the Win32
  * stand-in finds the drive X:), the program's main window with its DcfManager and Options, and a
  * user who answers the dialogs a job opens: the registration dialog of the trial gate (試用を続ける),
- * the sort and backup dialogs (実行) and message boxes (OK, their text kept in Messages).
+ * the sort and backup dialogs (実行) and message boxes (OK, their text kept in Messages). Any other
+ * window that opens (an error report, say) is closed and fails the test with its text.
  */
 using System;
 using System.Collections.Generic;
@@ -20,6 +21,8 @@ namespace AutoDCF.Tests
 		public readonly string Dir = Path.Combine(Path.GetTempPath(), "autodcf-job-" + Guid.NewGuid().ToString("N"));
 		public readonly List<string> Answered = new List<string>();
 		public readonly List<string> Messages = new List<string>();
+		public readonly List<string> Unexpected = new List<string>();
+		public Type Expected;	// a window the test answers itself
 		public MainForm Form;
 		public Options Options;
 		public int AllDone;
@@ -38,6 +41,7 @@ namespace AutoDCF.Tests
 				Environment.SetEnvironmentVariable("PATH", ProgramWindows.StubBin() + ":" + path);
 			if (!Application2.HasMainAssembly)
 				Application2.MainAssembly = typeof(MainForm).Assembly;
+			Application2.UserAppDataRegistryFormat = "\\{0}.{1}";	// as StandbyForm.Main sets it before the main window
 			if (Assembly.GetEntryAssembly() == null)
 				RunEntry();
 
@@ -105,7 +109,7 @@ namespace AutoDCF.Tests
 		public void WaitDone(int count = 1)
 		{
 			Pump(() => AllDone >= count, 30000);
-			Assert(AllDone >= count, "the job did not end");
+			Assert(AllDone >= count, "the job did not end " + string.Join("; ", Unexpected));
 			Pump(() => false, 300);
 		}
 
@@ -168,7 +172,21 @@ namespace AutoDCF.Tests
 						return;
 					}
 				}
+				if (text == null && f.Modal && f.Visible && f.GetType() != Expected)
+				{
+					Unexpected.Add(f.GetType().Name + ": " + Texts(f));
+					f.Close();
+					return;
+				}
 			}
+		}
+
+		static string Texts(Control c)
+		{
+			string s = c.Text;
+			foreach (Control child in c.Controls)
+				s += " " + Texts(child);
+			return s;
 		}
 
 		static IEnumerable<Button> Buttons(Control c)
@@ -210,6 +228,7 @@ namespace AutoDCF.Tests
 			Form.Dispose();
 			Directory.SetCurrentDirectory(_cwd);
 			try { Directory.Delete(Dir, true); } catch (IOException) { }
+			Assert(Unexpected.Count == 0, "unexpected window: " + string.Join("; ", Unexpected));
 		}
 	}
 }

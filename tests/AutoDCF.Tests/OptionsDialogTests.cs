@@ -6,6 +6,7 @@
  * only its own tab. Each test runs the program (ScreensUi.RunProgram) and acts as its user.
  */
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
@@ -28,6 +29,7 @@ namespace AutoDCF.Tests
 				o.Viewer = "Explorer";
 				o.StartSound = "start.wav";
 				o.AutoStart = o.CopyVerify = false;
+				o.AutoEject = true;
 				o.PropertyTags.DateFormat = "yyyyMMdd";
 				o.Save();
 				ScreensUi.Run(() => ScreensUi.Menu(main, "設定(&O)...").PerformClick(),
@@ -39,6 +41,9 @@ namespace AutoDCF.Tests
 						ScreensUi.Get<RadioButton>(dlg, "chkModeAuto").Checked = true;
 						ScreensUi.Get<CheckBox>(dlg, "chkStartNoCopy").Checked = false;
 						ScreensUi.Get<CheckBox>(dlg, "chkCopyVerify").Checked = true;
+						CheckBox autoEject = ScreensUi.Front<CheckBox>(dlg, "chkAutoEject");
+						ScreensUi.Set("autoEject", autoEject.Visible && autoEject.Checked);
+						autoEject.Checked = false;
 						ScreensUi.Click(dlg, "bBrowse");
 						ScreensUi.Get<RadioButton>(dlg, "chkViewerApp").Checked = true;
 						ScreensUi.Get<TextBox>(dlg, "txtViewer").Text = "/usr/bin/viewer";
@@ -73,6 +78,8 @@ namespace AutoDCF.Tests
 				Assert.Equal(1, key.GetValue("AutoStart"));	// Cancel kept it
 				Assert.Equal(1, key.GetValue("HandleEvent"));
 				Assert.Equal(1, key.GetValue("CopyVerify"));
+				Assert.Equal(true, ScreensUi.Data("autoEject"));	// shown, with the option on
+				Assert.Equal(0, key.GetValue("AutoEject"));
 				Assert.Equal(ScreensUi.Dir, key.GetValue("CopyPath"));
 				Assert.Equal("/usr/bin/viewer", key.GetValue("Viewer"));
 				Assert.Equal("", key.GetValue("StartSound"));
@@ -94,14 +101,36 @@ namespace AutoDCF.Tests
 				click.Invoke(bar, new object[] { new ToolBarButtonClickEventArgs(bar.Buttons[4]) });	// コピー先変更
 				ScreensUi.Set("unknown", free.Text);
 
+				string shm = Path.Combine("/dev/shm", "autodcf-" + Guid.NewGuid());	// a file system other than the root's
+				Directory.CreateDirectory(shm);
+				Environment.SetEnvironmentVariable("W32STUB_FOLDERPICKER", "echo " + shm);
+				click.Invoke(bar, new object[] { new ToolBarButtonClickEventArgs(bar.Buttons[4]) });
+				ScreensUi.Set("shm", free.Text);
+				ScreensUi.Set("shmFree", string.Format("空き容量 : {0:F1}GB", FreeBytes(shm) / (1024.0 * 1024 * 1024)));
+				Directory.Delete(shm);
+
 				Environment.SetEnvironmentVariable("W32STUB_FOLDERPICKER", "echo " + ScreensUi.Dir);
 				click.Invoke(bar, new object[] { new ToolBarButtonClickEventArgs(bar.Buttons[4]) });
 				ScreensUi.Set("free", free.Text);
 			}), () => {
 				Assert.Equal("空き容量 : 不明", ScreensUi.Data("unknown"));
+				Assert.Equal(ScreensUi.Data("shmFree"), ScreensUi.Data("shm"));
 				Assert.Matches(@"^空き容量 : [0-9.]+(GB|MB|KB)$", (string)ScreensUi.Data("free"));
 				Assert.Equal(ScreensUi.Dir, ScreensUi.Key.GetValue("CopyPath"));
 			});
+		}
+
+		// The free bytes of the file system that holds dir, as stat(1) tells them.
+		static double FreeBytes(string dir)
+		{
+			ProcessStartInfo psi = new ProcessStartInfo("stat", "-f -c \"%a %S\" \"" + dir + "\"");
+			psi.UseShellExecute = false;
+			psi.RedirectStandardOutput = true;
+			using (Process p = Process.Start(psi))
+			{
+				string[] blocks = p.StandardOutput.ReadToEnd().Split(' ');
+				return double.Parse(blocks[0]) * double.Parse(blocks[1]);
+			}
 		}
 
 		[Fact]

@@ -18,8 +18,9 @@ namespace AutoDCF.Tests
 	static class ScreensUi
 	{
 		/// <summary>
-		/// Runs the program (AutoDCF.exe's Main) in a new application domain of this process, with its own HOME (so its
-		/// own registry) and TMPDIR (its own single-instance mutex of the Win32 stand-in), and the licence and
+		/// Runs the program (AutoDCF.exe's Main) in a new application domain of this process, with its own HOME (Mono
+		/// keeps the registry of the HOME that the process started with, so the registry is this process's) and TMPDIR
+		/// (its own single-instance mutex of the Win32 stand-in), and the licence and
 		/// error-report setting pointed at url. user runs first in that domain (e.g. to start a timer that acts once the
 		/// main window shows); check runs there after the program has ended. Exceptions of check come back here.
 		/// </summary>

@@ -33,6 +33,21 @@ namespace AutoDCF.Tests
 		}
 
 		[Fact]
+		public void SortWithAnEmptyFolderFieldShowsTheReadError()
+		{
+			using (JobRun run = new JobRun(false))
+			{
+				run.Options.CopyPath = "";	// the sort dialog's folder field emptied
+				// The scan tells its error from a pool thread; Mono's message box there looks at the main window.
+				System.Windows.Forms.Control.CheckForIllegalCrossThreadCalls = false;
+				run.Click("menuItemDispatch");
+				run.WaitDone();
+
+				Assert.Contains(run.Messages, m => m.StartsWith("フォルダ  を読み取り中にエラーが発生しました"));
+			}
+		}
+
+		[Fact]
 		public void BackupToTwoFolders()
 		{
 			using (JobRun run = new JobRun(false))
