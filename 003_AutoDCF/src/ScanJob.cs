@@ -306,8 +306,12 @@ namespace AutoDCF {
       } catch (DirectoryNotFoundException) {
         ShowError(string.Format("フォルダ {0} が見つかりませんでした", dir.FullName));
       } catch (Exception exp) {
-        ShowError(string.Format("フォルダ {0} を読み取り中にエラーが発生しました\n\nエラーの内容 : {1}", dir.FullName, exp.Message));
+        ShowReadError(dir.FullName, exp);
       }
+    }
+
+    static void ShowReadError(string path, Exception exp) {
+      ShowError(string.Format("フォルダ {0} を読み取り中にエラーが発生しました\n\nエラーの内容 : {1}", path, exp.Message));
     }
 
     protected void ScanFiles(string path, string[] destinations,
@@ -317,7 +321,7 @@ namespace AutoDCF {
       try {
         dir = new DirectoryInfo(path);
       } catch (Exception exp) {
-        ShowError(string.Format("フォルダ {0} を読み取り中にエラーが発生しました\n\nエラーの内容 : {1}", path, exp.Message));
+        ShowReadError(path, exp);
         return;
       }
       ScanFiles(dir, destinations, fHandleNonDcfFiles);
