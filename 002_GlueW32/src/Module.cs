@@ -195,21 +195,20 @@ internal unsafe partial class Module
   public static unsafe uint CcwAddRef(CustomCCW* pThis) 
   {
 	int* pRef = (int*)((byte*)pThis + 8);
-	InterlockedIncrement(pRef);
-	return (uint)*pRef;
+	return (uint)InterlockedIncrement(pRef);
   }
 
   public static unsafe uint CcwRelease(CustomCCW* pThis)
   {
 	int* pRef = (int*)((byte*)pThis + 8);
-	InterlockedDecrement(pRef);
-	if (*pRef == 0) { // If there are no remaining references, this object should be freed
+	int count = InterlockedDecrement(pRef);
+	if (count == 0) { // If there are no remaining references, this object should be freed
 		CcwCloseStream(pThis);
 		CcwFreeStreamHandle(pThis);
 		delete(pThis);
 		return 0;
 	}
-	return (uint)*pRef;	
+	return (uint)count;	
   }
 
 
