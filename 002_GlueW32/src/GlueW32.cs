@@ -1544,7 +1544,7 @@ namespace GlueW32
 			{
 				int len = str.Length;
 				int total = 0;
-				sbyte** wide = (sbyte**)Module.@new((uint)len << 2);
+				sbyte** wide = (sbyte**)Module.@new((uint)(len * sizeof(sbyte*)));
 				int i = 0;
 				do
 				{
