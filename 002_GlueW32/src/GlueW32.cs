@@ -1565,6 +1565,7 @@ namespace GlueW32
 					++i;
 				}
 				while(i < len);
+				Module.delete(wide);
 				// Endmark
 				*p = 0;
 				return buffer;
