@@ -866,7 +866,14 @@ namespace GlueW32
 		{
 			IStream* pstrm = OpenIStream();
 			IntPtr	ptr = new IntPtr(pstrm);
-			return Marshal.GetObjectForIUnknown(ptr) as UCOMIStream;
+			try
+			{
+				return Marshal.GetObjectForIUnknown(ptr) as UCOMIStream;
+			}
+			finally
+			{
+				Marshal.Release(ptr);
+			}
 		}
 #endif
 
