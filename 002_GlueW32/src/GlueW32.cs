@@ -58,8 +58,9 @@ namespace GlueW32
 
 		public
 		Drive(string path)
+		:
+			this(ToDriveIndex(path))
 		{
-			_DriveIndex = ToDriveIndex(path);
 		}
 
 		public
