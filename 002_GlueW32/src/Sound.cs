@@ -27,7 +27,8 @@ namespace GlueW32 {
 		        result = FromStream(stm);
 	        }
 	        finally {
-	        	stm.Close();
+	        	if (stm != null)
+	        		stm.Close();
 	        }
 	        return result;
 		}
