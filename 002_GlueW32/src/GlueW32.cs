@@ -58,8 +58,9 @@ namespace GlueW32
 
 		public
 		Drive(string path)
+		:
+			this(ToDriveIndex(path))
 		{
-			_DriveIndex = ToDriveIndex(path);
 		}
 
 		public
@@ -866,7 +867,14 @@ namespace GlueW32
 		{
 			IStream* pstrm = OpenIStream();
 			IntPtr	ptr = new IntPtr(pstrm);
-			return Marshal.GetObjectForIUnknown(ptr) as UCOMIStream;
+			try
+			{
+				return Marshal.GetObjectForIUnknown(ptr) as UCOMIStream;
+			}
+			finally
+			{
+				Marshal.Release(ptr);
+			}
 		}
 #endif
 
@@ -1544,7 +1552,7 @@ namespace GlueW32
 			{
 				int len = str.Length;
 				int total = 0;
-				sbyte** wide = (sbyte**)Module.@new((uint)len << 2);
+				sbyte** wide = (sbyte**)Module.@new((uint)(len * sizeof(sbyte*)));
 				int i = 0;
 				do
 				{
@@ -1565,6 +1573,7 @@ namespace GlueW32
 					++i;
 				}
 				while(i < len);
+				Module.delete(wide);
 				// Endmark
 				*p = 0;
 				return buffer;
