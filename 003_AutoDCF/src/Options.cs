@@ -755,7 +755,7 @@ namespace AutoDCF
 		//---------
 		/// <summary>
 		/// EXIF の撮影日に基づいて、出力すべきサブディレクトリ名と、リネーム後のファイル名との連結を取得する。
-		/// 撮影日付の項目がない場合はファイル名のみを返す
+		/// 撮影日付の項目が選ばれていない場合はフォルダなしで、リネーム後のファイル名のみを返す
 		/// </summary>
 		public string GetPathWithoutExtension(string path, string fileNameWithoutExtension, DateTime dt)
 		{
@@ -764,12 +764,12 @@ namespace AutoDCF
 			{
 				if (entry.Id == PropertyTag.ExifDTOrig)
 				{
-					fFound = true;
+					fFound = entry.Checked;
 					break;
 				}
 			}
 			if (!fFound)
-				return fileNameWithoutExtension;
+				return GetFileNameWithoutExtension(fileNameWithoutExtension, dt);
 
 			return GetDateString(dt) + '\\' + GetFileNameWithoutExtension(fileNameWithoutExtension, dt);
 		}

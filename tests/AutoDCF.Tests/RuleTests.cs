@@ -1,8 +1,9 @@
 /*
  * The rules the jobs rest on, each path once: the sort folders (checked entries in list order, a
  * nested date format, TimeOffset, a rename format), a name already taken (with and without
- * CheckContents), the file date for a picture without EXIF, RemoveSource removing the emptied card
- * folders, and the refusal when the card holds more than the destination has free.
+ * CheckContents), the file date for a picture without EXIF (a date folder only while 撮影日付 is
+ * ticked), RemoveSource removing the emptied card folders, and the refusal when the card holds
+ * more than the destination has free.
  */
 using System;
 using System.IO;
@@ -56,17 +57,21 @@ namespace AutoDCF.Tests
 			}
 		}
 
-		[Fact]
-		public void FileDateForPictureWithoutExif()
+		[Theory]
+		[InlineData(true, "20230102/IMG_0001.JPG")]
+		[InlineData(false, "IMG_0001.JPG")]
+		public void FileDateForPictureWithoutExif(bool date, string expected)
 		{
 			using (JobRun run = new JobRun(false))
 			{
 				run.Options.UseFileDate = true;
+				if (!date)
+					run.Tags(0, "yyyyMMdd", "{0}");	// 撮影日付 unticked: no date folder
 				File.SetLastWriteTime(run.Jpeg("S/IMG_0001.JPG", null, null), new DateTime(2023, 1, 2, 12, 0, 0));
 
 				Sort(run, "S");
 
-				Assert.Equal(new string[] { "20230102/IMG_0001.JPG" }, run.Files("S"));
+				Assert.Equal(new string[] { expected }, run.Files("S"));
 			}
 		}
 
