@@ -59,7 +59,12 @@ namespace AutoDCF {
                     }
                 }
 
-                job.DynamicInvoke();
+                // A job's exception is reported as on the UI thread; it does not end the worker or the process.
+                try {
+                    job.DynamicInvoke();
+                } catch (System.Reflection.TargetInvocationException e) {
+                    ObvaDex.AppMessage.TrySend(null, e.InnerException);
+                }
             }
         }
     }
