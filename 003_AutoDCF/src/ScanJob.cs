@@ -451,7 +451,7 @@ namespace AutoDCF {
             if (job.QueueFinalCheck()) ++count;
           }
           if (count > 0) {
-            _cDone -= count;
+            Interlocked.Add(ref _cDone, -count);
             return;
           }
         }
