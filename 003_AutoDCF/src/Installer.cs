@@ -46,6 +46,8 @@ namespace AutoDCF {
 
 	public override void Commit(IDictionary savedState)
 	{
+		base.Commit(savedState);
+
 		try {
 			Assembly myAsm = Assembly.GetExecutingAssembly();
 			string myPath = myAsm.Location;
@@ -66,7 +68,13 @@ namespace AutoDCF {
 		int id = Process.GetCurrentProcess().Id;
 
 		foreach (Process proc in procs) {
-			if (proc.Id != id) proc.Kill();
+			try {
+				if (proc.Id != id) proc.Kill();
+			} catch (System.InvalidOperationException) {
+				;	// already exited
+			} finally {
+				proc.Dispose();
+			}
 		}
 	}
  }
