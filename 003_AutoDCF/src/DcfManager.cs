@@ -36,6 +36,9 @@ namespace AutoDCF {
 
   public void Dispose()
   {
+	SystemEvents.PowerModeChanged -=
+				new PowerModeChangedEventHandler(OnPowerModeChanged);
+
 	this.Watcher.Dispose();
   }
 
