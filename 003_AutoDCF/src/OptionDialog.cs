@@ -1347,9 +1347,11 @@ namespace AutoDCF
 			ofd.Filter = "アプリケーション (*.exe)|*.exe|すべてのファイル (*.*)|*.*";
 			if (ofd.ShowDialog() != DialogResult.OK)
 			{
+				ofd.Dispose();
 				return;
 			}
 			txtViewer.Text = ofd.FileName;
+			ofd.Dispose();
 		}
 
 		public enum OptionMode

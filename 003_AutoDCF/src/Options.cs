@@ -409,6 +409,7 @@ namespace AutoDCF
 				}
 			}
 			
+			runKey.Close();
 			return (value != null);
 		}
 		private void SetAutoRun()
