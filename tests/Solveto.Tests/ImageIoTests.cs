@@ -48,6 +48,9 @@ public class ImageIoTests : IDisposable
 			Assert.Equal(RotateFlipType.Rotate90FlipNone, Exif.GetRotateFlipType(editor.Image));
 			editor.AdjustExifOrientation();
 			Assert.Equal(new Size(20, 40), editor.Image.Size);
+			// Upright now and without the tag, so a second call leaves it as it is.
+			editor.AdjustExifOrientation();
+			Assert.Equal(new Size(20, 40), editor.Image.Size);
 			Assert.Equal(2, changed);
 
 			// Saved upright, without the tag.

@@ -324,8 +324,10 @@ namespace Solveto.Drawing.Imaging
 			}
 			
 			// Rotates the pixels in memory, so the result applies both to display and to a later
-			// save in any format.
+			// save in any format. The tag goes with it, so neither a second call nor a viewer of the
+			// saved file turns the upright pixels again.
 			img.RotateFlip( type );
+			img.RemovePropertyItem( (int) Exif.Tag.Orientation );
 			OnImageChanged();
 		}
 		
