@@ -101,9 +101,12 @@ namespace Solveto.Drawing.Imaging
 		}
 
 		public void Open( string path ) {
-			// Image.FromFile keeps the file open until the image is disposed, so the file stays
-			// locked while it is current; if loading throws, the previous image and path remain.
-			SetImageCore( Image.FromFile( path ) );
+			// Under GDI+, Image.FromFile keeps the file locked while the image is current, and saving
+			// over it (the name the save dialog offers) fails, so there the image is read from a copy
+			// in memory. libgdiplus (Mono) locks nothing but reads no EXIF tags from a stream, so there
+			// it is read from the file. If loading throws, the previous image and path remain.
+			SetImageCore( Type.GetType( "Mono.Runtime" ) != null ? Image.FromFile( path )
+				: Image.FromStream( new MemoryStream( File.ReadAllBytes( path ) ) ) );
 			_path = path;			
 			OnImageChanged();
 		}
