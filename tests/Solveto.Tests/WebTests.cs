@@ -189,6 +189,26 @@ public class WebTests
 	}
 
 	[Fact]
+	public void ProxyDialogStaysOpenOnAPortThatIsNoNumber()
+	{
+		bool open = false;
+		using (var later = new Timer { Interval = 200 })
+		{
+			var dr = Ui.Modal(() => DefaultProxy.ShowCustomizeDialog(null), f => {
+				Ui.Find<CheckBox>(f, "UseDefault").Checked = false;
+				Ui.Find<CheckBox>(f, "EnableProxy").Checked = true;
+				Ui.Find<TextBox>(f, "Address").Text = "127.0.0.1";
+				Ui.Find<TextBox>(f, "Port").Text = "abc";
+				Ui.Find<Button>(f, "bOK").PerformClick();
+				later.Tick += (s, e) => { later.Stop(); open = f.Visible; Ui.Find<Button>(f, "bCancel").PerformClick(); };
+				later.Start();
+			});
+			Assert.True(open);
+			Assert.Equal(DialogResult.Cancel, dr);
+		}
+	}
+
+	[Fact]
 	public void ServiceClientsUseTheUrlSettings()
 	{
 		Web.Add("/Regist/RegSvc.asmx", "text/xml; charset=utf-8", "<?xml version='1.0' encoding='utf-8'?><soap:Envelope xmlns:soap='http://schemas.xmlsoap.org/soap/envelope/'><soap:Body>"

@@ -331,6 +331,19 @@ namespace Solveto.Net {
 			grpProxy.Enabled = !UseDefault.Checked;
 		}
 
+		protected override void OnClosing(CancelEventArgs e) {
+			// Apply runs after the dialog has closed and makes no proxy address of a port that is not
+			// a number from 0 to 65535, so OK keeps the dialog open on the port box instead.
+			string port = Port.Text.Trim();
+			ushort number;
+			if (DialogResult == DialogResult.OK && EnableProxy.Checked && Address.Text.Trim().Length > 0
+				&& port.Length > 0 && !ushort.TryParse(port, System.Globalization.NumberStyles.None, null, out number)) {
+				e.Cancel = true;
+				Port.Focus();
+			}
+			base.OnClosing(e);
+		}
+
 		public void Apply() {
 			Mode = UseDefault.Checked ? ProxyMode.Default : ProxyMode.Own;
 
