@@ -81,6 +81,28 @@ public class MailTests : IMessageStoreFactory
 	}
 
 	[Fact]
+	public void Pop3ServerListsAnEmptyMaildrop()
+	{
+		var server = new Pop3Server(this) { Port = 18111 };
+		server.Start();
+		var client = new TcpClient();
+		for (int i = 0; !client.Connected; i++)
+			try { client.Connect(Dns.Resolve(Dns.GetHostName()).AddressList[0], 18111); }
+			catch (SocketException) { if (i > 50) throw; System.Threading.Thread.Sleep(100); }
+		var s = client.GetStream();
+		var r = new StreamReader(s, Encoding.ASCII);
+		Func<string, string> cmd = c => { var b = Encoding.ASCII.GetBytes(c + "\r\n"); s.Write(b, 0, b.Length); return r.ReadLine(); };
+		r.ReadLine();
+		cmd("USER taro");
+		Assert.StartsWith("+OK", cmd("PASS secret"));
+		Assert.StartsWith("+OK", cmd("UIDL"));
+		Assert.Equal(".", r.ReadLine());
+		Assert.StartsWith("+OK", cmd("QUIT"));
+		client.Close();
+		server.Stop();
+	}
+
+	[Fact]
 	public void Rfc822WriterEncodesHeadersAndBody()
 	{
 		string text = Encoding.UTF8.GetString(Message("日本語の件名", "本文"));

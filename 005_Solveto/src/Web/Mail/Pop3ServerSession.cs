@@ -332,7 +332,10 @@ namespace Solveto.Web.Mail
             int msgCount = this.MessageCount;
             if (args.Length <= 1)
             {
-                GetUidl(0); // Just to make sure that the GetUidl function works.
+                if (msgCount > 0)
+                {
+                    GetUidl(0); // Just to make sure that the GetUidl function works.
+                }
                 WriteLine(OkPrefix);
                 for (int imsg = 0; imsg < msgCount; imsg++)
                 {
