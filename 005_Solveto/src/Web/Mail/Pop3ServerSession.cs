@@ -241,8 +241,19 @@ namespace Solveto.Web.Mail
         private void OnStatus()
         {
             EnsureTransactionState();
+            // RFC 1939: messages marked as deleted are not counted.
+            int msgCount = 0;
+            long msgBytes = 0;
+            for (int imsg = 0; imsg < this.MessageCount; imsg++)
+            {
+                if (!this.DeleteMsgs[imsg])
+                {
+                    msgCount++;
+                    msgBytes += this.MessageStore.GetLength(imsg);
+                }
+            }
             WriteCommandResponse("{0} {1}",
-                this.MessageCount, this.MessageBytes);
+                msgCount, msgBytes);
         }
         private void OnList(string[] args)
         {
