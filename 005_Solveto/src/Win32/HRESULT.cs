@@ -4,7 +4,7 @@ namespace Solveto.Win32
 	{
 		S_OK = 0,
 		S_FALSE = 1,
-		E_NOTIMPL = 0x80000001,
+		E_NOTIMPL = 0x80004001,
 		E_FAIL = 0x80004005,
 	}
 }
