@@ -93,11 +93,17 @@ namespace Solveto.Net
 
 			// write the file
 			FileStream fileStream = new FileStream(LocalPath, FileMode.Create);
-			if (buffer != null)
-				buffer.WriteTo(fileStream);
-			else
-				loader.WriteResponseTo(fileStream);
-			fileStream.Close();
+			try
+			{
+				if (buffer != null)
+					buffer.WriteTo(fileStream);
+				else
+					loader.WriteResponseTo(fileStream);
+			}
+			finally
+			{
+				fileStream.Close();
+			}
 
 			System.Net.HttpWebResponse httpResponse = response as System.Net.HttpWebResponse;
 
