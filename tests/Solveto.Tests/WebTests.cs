@@ -60,6 +60,23 @@ public class WebTests
 		}
 	}
 
+	// A network stream gives what has come so far, here a few bytes at a time.
+	class Trickle : MemoryStream
+	{
+		public Trickle(string s) : base(Encoding.UTF8.GetBytes(s)) { }
+		public override int Read(byte[] buffer, int offset, int count) { return base.Read(buffer, offset, Math.Min(count, 3)); }
+	}
+
+	[Fact]
+	public void XmlAutoCorrectStreamKeepsEntitiesThatComeInPieces()
+	{
+		var rss = new RssNavigator(new XPathDocument(new XmlAutoCorrectStream(new Trickle(string.Format(Rss2, "Tom &amp; Jerry &lt;3 & co")))));
+		XPathNodeIterator items = rss.ItemNodes;
+		Assert.True(items.MoveNext());
+		Assert.Equal("Feed & Co", rss.Title);
+		Assert.Equal("Tom & Jerry <3 & co", rss.GetItemDescription(items.Current));
+	}
+
 	[Theory]
 	[InlineData("<rss version='0.91'><channel><title>T</title><link>http://a/</link><item><title>I</title><link>http://a/1</link></item></channel></rss>")]
 	[InlineData("<rdf:RDF xmlns:rdf='http://www.w3.org/1999/02/22-rdf-syntax-ns#' xmlns='http://my.netscape.com/rdf/simple/0.9/'><channel><title>T</title><link>http://a/</link></channel><item><title>I</title><link>http://a/1</link></item></rdf:RDF>")]

@@ -56,8 +56,10 @@ namespace Solveto.Xml
 			// Check if buffer is already filled
 			int read = this.ReadFromOverflowedBuffer(buffer, offset, count);
 
-			// If read data is smaller than count then just read from _base
-			read += this._base.Read(buffer, offset + read, count - read);
+			// If read data is smaller than count then read from _base until count or its end,
+			// so that a short read does not cut an entity at the start of the data
+			for (int n; read < count && (n = this._base.Read(buffer, offset + read, count - read)) > 0; )
+				read += n;
 
 			if (read <= 0)
 				return read;
