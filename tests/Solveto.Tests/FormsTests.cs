@@ -110,4 +110,27 @@ public class FormsTests
 			Assert.False(WebConnection.IsGlobalOffline);
 		}
 	}
+
+	[Fact]
+	public void CommandStateReachesItemsMadeLater()
+	{
+		var cm = new CommandManager();
+		cm.Add("FileSave", "保存(&S)", (s, e) => { }).Enabled = false;
+		int hits = 0;
+		var free = new Command("Free", "単独(&U)", -1, (s, e) => hits++, null, Shortcut.None) { Checked = true };	// in no manager
+		var file = new MenuItem("ファイル(&F)");
+		var toolbar = new ToolBar();
+		using (var form = new Form { Menu = new MainMenu(new[] { file }) })
+		{
+			form.Controls.Add(toolbar);
+			cm.AddTo(file, "FileSave");
+			cm.AddTo(toolbar, "FileSave");
+			Assert.False(file.MenuItems[0].Enabled);
+			Assert.False(toolbar.Buttons[0].Enabled);
+			free.AddTo(file);
+			Assert.True(file.MenuItems[1].Checked);
+			file.MenuItems[1].PerformClick();
+			Assert.Equal(1, hits);
+		}
+	}
 }

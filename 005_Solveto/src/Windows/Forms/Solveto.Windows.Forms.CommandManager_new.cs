@@ -44,7 +44,7 @@ namespace Solveto.Windows.Forms {
 
         ArrayList Controls = new ArrayList();
         public void Add(params object[] controls) {
-            foreach (object control in controls) { Assign(control); }
+            foreach (object control in controls) { Assign(control); UpdateState(control); }
             Controls.AddRange(controls);
         }
 		
@@ -111,7 +111,8 @@ namespace Solveto.Windows.Forms {
         }
 
         protected void Assign(object control) {
-            CommandManager.AddControl(this, control);
+            CommandManager cm = CommandManager;
+            if (cm != null) { cm.AddControl(this, control); }
 
             MenuItem mi = control as MenuItem;
             if (mi != null) {
