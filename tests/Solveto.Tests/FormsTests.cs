@@ -57,6 +57,19 @@ public class FormsTests
 	}
 
 	[Fact]
+	public void DelayedTreeViewFindsNoNodeForAPathNotInTheTree()
+	{
+		var tree = new DelayedTreeView();
+		tree.Nodes.Add(new TreeNode("tree", new[] { new TreeNode("a", new[] { new TreeNode("b") }), new TreeNode("z") }));
+		Assert.Same(tree.Nodes[0].Nodes[0].Nodes[0], tree.FindNode("tree/a/b"));
+		Assert.Null(tree.FindNode("tree/a/missing"));
+		Assert.Null(tree.FindNode("tree/missing/a"));
+		tree.SelectedFullPath = new[] { "tree", "z" };
+		tree.SelectedFullPath = new[] { "tree", "z", "missing" };
+		Assert.Equal(new[] { "tree", "z" }, tree.SelectedFullPath);
+	}
+
+	[Fact]
 	public void SafeProgressBarTakesProgressFromAnyThread()
 	{
 		using (var form = new Form())

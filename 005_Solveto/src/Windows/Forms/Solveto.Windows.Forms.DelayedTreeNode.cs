@@ -76,6 +76,7 @@ namespace Solveto.Windows.Forms {
             TreeNode found = null;
 
             foreach (string entry in path) {
+                found = null;
                 foreach (TreeNode node in nodes) {
                     if (node.Text != entry) { continue; }
                     found = node;
@@ -84,6 +85,7 @@ namespace Solveto.Windows.Forms {
                     nodes = found.Nodes;
                     break;
                 }
+                if (found == null) { return null; }
             }
             return found;
         }
