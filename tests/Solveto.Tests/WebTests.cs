@@ -82,6 +82,7 @@ public class WebTests
 	[InlineData("<rdf:RDF xmlns:rdf='http://www.w3.org/1999/02/22-rdf-syntax-ns#' xmlns='http://my.netscape.com/rdf/simple/0.9/'><channel><title>T</title><link>http://a/</link></channel><item><title>I</title><link>http://a/1</link></item></rdf:RDF>")]
 	[InlineData("<rdf:RDF xmlns:rdf='http://www.w3.org/1999/02/22-rdf-syntax-ns#' xmlns='http://purl.org/rss/1.0/'><channel rdf:about='http://a/'><title>T</title><link>http://a/</link></channel><item rdf:about='http://a/1'><title>I</title><link>http://a/1</link></item></rdf:RDF>")]
 	[InlineData("<rss version='2.0'><channel><title>T</title><link>http://a/</link><item><title>I</title><guid>http://a/1</guid></item></channel></rss>")]
+	[InlineData("<?xml-stylesheet type='text/xsl' href='rss.xsl'?><!-- feed --><rss version='2.0'><channel><title>T</title><link>http://a/</link><item><title>I</title><link>http://a/1</link></item></channel></rss>")]
 	public void RssNavigatorAndDocumentReadEachFeedKind(string xml)
 	{
 		var nav = new RssNavigator(new XPathDocument(new StringReader(xml)));

@@ -41,7 +41,7 @@ namespace Solveto.Xml
 			// get channel navigator
 			XPathNavigator nav = this.Navigator;
 			nav.MoveToRoot();
-			nav.MoveToFirstChild();
+			nav.MoveToChild(XPathNodeType.Element); // the root element, past comments and processing instructions
 			string rssnsUri;
 			XPathNavigator ch = nav.Clone(); // avoid changing current position
 			switch (string.IsInterned(nav.LocalName)) {
