@@ -120,12 +120,14 @@ namespace Solveto.Windows.Forms
 
 		protected void OnHotKey(int lParam)
 		{
-			if (keyPressHandler == null)
+			// Read once: another thread may remove the last handler after the check.
+			HotKeyEventHandler handler = keyPressHandler;
+			if (handler == null)
 				return;
 
 			HotKeyEventArgs e = new HotKeyEventArgs(lParam);
 
-			keyPressHandler(this, e); // Raise event
+			handler(this, e); // Raise event
 		}
 
 		protected override void WndProc(ref Message m)
