@@ -65,7 +65,7 @@ public class FormsTests
 		Assert.Null(tree.FindNode("tree/a/missing"));
 		Assert.Null(tree.FindNode("tree/missing/a"));
 		tree.SelectedFullPath = new[] { "tree", "z" };
-		tree.SelectedFullPath = new[] { "tree", "z", "missing" };
+		tree.SelectedFullPath = new[] { "tree", "a", "missing" };
 		Assert.Equal(new[] { "tree", "z" }, tree.SelectedFullPath);
 	}
 
