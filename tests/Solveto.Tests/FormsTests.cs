@@ -57,6 +57,19 @@ public class FormsTests
 	}
 
 	[Fact]
+	public void DelayedTreeViewFindsNoNodeForAPathNotInTheTree()
+	{
+		var tree = new DelayedTreeView();
+		tree.Nodes.Add(new TreeNode("tree", new[] { new TreeNode("a", new[] { new TreeNode("b") }), new TreeNode("z") }));
+		Assert.Same(tree.Nodes[0].Nodes[0].Nodes[0], tree.FindNode("tree/a/b"));
+		Assert.Null(tree.FindNode("tree/a/missing"));
+		Assert.Null(tree.FindNode("tree/missing/a"));
+		tree.SelectedFullPath = new[] { "tree", "z" };
+		tree.SelectedFullPath = new[] { "tree", "a", "missing" };
+		Assert.Equal(new[] { "tree", "z" }, tree.SelectedFullPath);
+	}
+
+	[Fact]
 	public void SafeProgressBarTakesProgressFromAnyThread()
 	{
 		using (var form = new Form())
@@ -108,6 +121,29 @@ public class FormsTests
 			Assert.True(file.MenuItems[2].Checked);
 			cm.Execute("WebConnection.Offline");
 			Assert.False(WebConnection.IsGlobalOffline);
+		}
+	}
+
+	[Fact]
+	public void CommandStateReachesItemsMadeLater()
+	{
+		var cm = new CommandManager();
+		cm.Add("FileSave", "保存(&S)", (s, e) => { }).Enabled = false;
+		int hits = 0;
+		var free = new Command("Free", "単独(&U)", -1, (s, e) => hits++, null, Shortcut.None) { Checked = true };	// in no manager
+		var file = new MenuItem("ファイル(&F)");
+		var toolbar = new ToolBar();
+		using (var form = new Form { Menu = new MainMenu(new[] { file }) })
+		{
+			form.Controls.Add(toolbar);
+			cm.AddTo(file, "FileSave");
+			cm.AddTo(toolbar, "FileSave");
+			Assert.False(file.MenuItems[0].Enabled);
+			Assert.False(toolbar.Buttons[0].Enabled);
+			free.AddTo(file);
+			Assert.True(file.MenuItems[1].Checked);
+			file.MenuItems[1].PerformClick();
+			Assert.Equal(1, hits);
 		}
 	}
 }
