@@ -93,6 +93,12 @@ namespace ObvaDex
 			_args.CopyTo(argv, 0);
 			Array.Copy(args, startIndex, argv, n0, n1);
 			_args = argv;
+			if (_iarg > 0 && _iarg >= n0)
+			{
+				// reading had passed the last argument: the next Read starts at the first appended one
+				_iarg = n0 - 1;
+				_ich = 0;
+			}
 			if (fReadToEnd)
 				this.ReadToEnd();
 		}
@@ -126,7 +132,7 @@ namespace ObvaDex
 				return false;
 
 			String s = _args[_iarg];
-			if (s.Length > 0 && s[0] == '-')
+			if (s.Length > 1 && s[0] == '-')
 			{
 				_ich = 1;
 				char option = Option;
