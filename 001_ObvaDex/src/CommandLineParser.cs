@@ -118,6 +118,8 @@ namespace ObvaDex
 				{
 					if (more)
 					{
+						if (Option >= MaxOptionChars || _optionTypes[Option] == null)
+							throw new InvalidOptionException(Option);
 						_optionArguments[Option] = OptionArgument;
 						return true;	// bool option not last
 					}
@@ -182,6 +184,8 @@ namespace ObvaDex
 					return true;
 				int i = _ich + 1;
 				string s = _args[_iarg];
+				if (i >= s.Length && _iarg + 1 >= _args.Length)
+					throw new InvalidOptionException(Option, string.Format("Option -{0} needs an argument", Option));
 				s = i < s.Length ? s.Substring(i) : _args[_iarg+1];
 				return s;
 			}
