@@ -86,7 +86,7 @@ namespace ObvaDex
 				}
 				else if (i == count - 1 && nv.Name == (string)nv.Value)
 				{
-					items.Remove(item);
+					items.Remove(nv);
 					count--;
 				}
 			}

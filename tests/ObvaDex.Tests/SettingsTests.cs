@@ -84,6 +84,18 @@ namespace ObvaDex.Tests
 		}
 
 		[Fact]
+		public void NameValuePair_SelectsAValueThatIsNotInTheList()
+		{
+			using (ComboBox list = new ComboBox())
+			{
+				list.Items.AddRange(new object[] { "年月日\tyyyyMMdd", "yyyy-MM" });	// the last item a plain value
+				NameValuePair.Create(list, "yyMMdd");	// as OptionDialog after a user format
+				Assert.Equal(2, list.Items.Count);	// the plain value gives way to it
+				Assert.Equal("yyMMdd", ((NameValuePair)list.SelectedItem).Value);
+			}
+		}
+
+		[Fact]
 		public void FormStateSaver_RestoresTheSavedPositionAndSize()
 		{
 			TestEnv.FirstStart();
