@@ -86,7 +86,12 @@ namespace ObvaDex
 		{
 			if (!IsAttached)
 				throw new NullReferenceException("ComLateBindObject is already released");
-			return _type.InvokeMember(name, BindingFlags.InvokeMethod, null, _object, new object[] {arg});
+			object[] args = new object[] {arg};
+			ParameterModifier byRef = new ParameterModifier(1);
+			byRef[0] = true;
+			object result = _type.InvokeMember(name, BindingFlags.InvokeMethod, null, _object, args, new ParameterModifier[] {byRef}, null, null);
+			arg = args[0];
+			return result;
 		}
 		public object GetProperty(String name, params object[] args)
 		{
