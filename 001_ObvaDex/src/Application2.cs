@@ -471,8 +471,8 @@ public class AppMessage : System.Windows.Forms.Form {
 		get {
 			// http://msdn.microsoft.com/library/default.asp?url=/library/en-us/shellcc/platform/shell/programmersguide/shell_basics/shell_basics.asp
 			try {
-				RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Internet Explorer");
-				return key.GetValue("Version").ToString();
+				using (RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Internet Explorer"))
+					return key.GetValue("Version").ToString();
 			} catch {
 				return null;
 			}
