@@ -5,7 +5,8 @@
  * The devices are those of the cfgmgr32 stand-in's tree. A set opened for the device interface class
  * GUID_DEVINTERFACE_DISK holds the disks (device IDs "USBSTOR\..."), each with one interface whose path
  * is "\\?\" + the device ID in lower case with '\' as '#' + "#{53f56307-b6bf-11d0-94f2-00a0c91efb8b}",
- * as Windows forms it; kernel32's CreateFileA opens it. Sets of any other class are empty.
+ * as Windows forms it; kernel32's CreateFileA opens it. A set opened for their setup class
+ * GUID_DEVCLASS_DISKDRIVE (without DIGCF_DEVICEINTERFACE) holds the same disks. Sets of any other class are empty.
  */
 #include <ctype.h>
 #include <stddef.h>
@@ -92,7 +93,7 @@ void *SetupDiGetClassDevsA(const GUID *guid, const char *enumerator, void *hwnd,
 	s = calloc(1, sizeof *s);
 	s->magic = SET_MAGIC;
 	s->guid = *guid;
-	if ((flags & DIGCF_DEVICEINTERFACE) && memcmp(guid, &disk_interface, sizeof(GUID)) == 0
+	if (memcmp(guid, (flags & DIGCF_DEVICEINTERFACE) ? &disk_interface : &disk_class, sizeof(GUID)) == 0
 	    && CM_Locate_DevNodeA(&root, NULL, 0) == 0)
 		add_disks(s, root);
 	SetLastError(0);

@@ -54,6 +54,20 @@ namespace DeviceManager.Tests
             Assert.Null(DiskOfDrive(X));
         }
 
+        // One ClassDevices opened for the disk interfaces, then for the disk drive class.
+        [Fact]
+        public unsafe void ClassDevicesReopenedForAClassListsThatClass()
+        {
+            Guid diskInterface = new Guid("53f56307-b6bf-11d0-94f2-00a0c91efb8b");	// GUID_DEVINTERFACE_DISK
+            Guid diskDrive = new Guid("4d36e967-e325-11ce-bfc1-08002be10318");	// GUID_DEVCLASS_DISKDRIVE
+            using (ClassDevices devices = new ClassDevices()) {
+                devices.OpenInterfaceDevices((_GUID*)&diskInterface);
+                Assert.Single(devices.Devices);
+                devices.Open((_GUID*)&diskDrive);
+                Assert.Single(devices.Devices);	// the disk of X:, as a member of its class
+            }
+        }
+
         [Fact]
         public void EjectIsVetoedWhileAFileOnTheDriveIsOpen()
         {

@@ -26,6 +26,7 @@ namespace DeviceManager
             Close();
             pguidClass = pguid;
             hDevInfo = Module.SetupDiGetClassDevsA(pguid, null, null, Flags);
+            Flags &= ~(4u | 0x10u);	// DIGCF_ALLCLASSES and DIGCF_DEVICEINTERFACE hold for this open only
             if (hDevInfo == (void*)-1)
                 Module.ThrowWin32Exception("SetupDiGetClassDevs");
             GetDeviceInfoArray();
