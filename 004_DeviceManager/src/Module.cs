@@ -197,12 +197,14 @@ internal class Module
     
     public static void ThrowWin32Exception(string msg)
     {
-        uint hrors = GetLastError();
+        uint hrors = (uint) Marshal.GetLastWin32Error();
         if (hrors == 8)
             throw new OutOfMemoryException();
         int hr = (int) hrors;
         if (hr > 0)
             hr = unchecked((int) ((hr & 0xffff | 0x80070000)));
+        else if (hr == 0)
+            hr = unchecked((int) 0x80004005);	// E_FAIL: the call failed without a last error
         Marshal.ThrowExceptionForHR(hr);
     }
 

@@ -14,7 +14,7 @@ namespace DeviceManager
                 devinfo = new _SP_DEVINFO_DATA();
                 devinfo.cbSize = (uint)sizeof(_SP_DEVINFO_DATA);
                 if (Module.SetupDiEnumDeviceInfo(hDevInfo, i, &devinfo) == 0) {
-                    if (Module.GetLastError() == 259)	// ERROR_NO_MORE_ITEMS
+                    if (System.Runtime.InteropServices.Marshal.GetLastWin32Error() == 259)	// ERROR_NO_MORE_ITEMS
                         break;
                     Module.ThrowWin32Exception("SetupDiEnumDeviceInfo");
                 }

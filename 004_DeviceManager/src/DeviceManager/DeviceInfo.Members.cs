@@ -36,7 +36,7 @@ namespace DeviceManager
                         data.cbSize = (uint)sizeof(_SP_DEVICE_INTERFACE_DATA);
                         if (Module.SetupDiEnumDeviceInterfaces(_ClassDevices.hDevInfo, pdevinfo,
                                 _ClassDevices.pguidClass, i, &data) == 0) {
-                            if (Module.GetLastError() == 259)	// ERROR_NO_MORE_ITEMS
+                            if (System.Runtime.InteropServices.Marshal.GetLastWin32Error() == 259)	// ERROR_NO_MORE_ITEMS
                                 break;
                             Module.ThrowWin32Exception("SetupDiEnumDeviceInterfaces");
                         }

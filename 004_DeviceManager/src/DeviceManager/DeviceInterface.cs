@@ -20,7 +20,7 @@ namespace DeviceManager
 
                 fixed (_SP_DEVICE_INTERFACE_DATA* pdata = &data) {
                     if (Module.SetupDiGetDeviceInterfaceDetailA(_ClassDevices.hDevInfo, pdata, null, 0, &cb, null) == 0
-                            && Module.GetLastError() != 122)	// ERROR_INSUFFICIENT_BUFFER
+                            && System.Runtime.InteropServices.Marshal.GetLastWin32Error() != 122)	// ERROR_INSUFFICIENT_BUFFER
                         Module.ThrowWin32Exception("SetupDiGetDeviceInterfaceDetail");
                     byte* pb = stackalloc byte[(int)cb];
                     _SP_DEVICE_INTERFACE_DETAIL_DATA_A* pdetail = (_SP_DEVICE_INTERFACE_DETAIL_DATA_A*)pb;
