@@ -93,6 +93,12 @@ namespace ObvaDex
 			_args.CopyTo(argv, 0);
 			Array.Copy(args, startIndex, argv, n0, n1);
 			_args = argv;
+			if (_iarg > 0 && _iarg >= n0)
+			{
+				// reading had passed the last argument: the next Read starts at the first appended one
+				_iarg = n0 - 1;
+				_ich = 0;
+			}
 			if (fReadToEnd)
 				this.ReadToEnd();
 		}
@@ -112,6 +118,8 @@ namespace ObvaDex
 				{
 					if (more)
 					{
+						if (Option >= MaxOptionChars || _optionTypes[Option] == null)
+							throw new InvalidOptionException(Option);
 						_optionArguments[Option] = OptionArgument;
 						return true;	// bool option not last
 					}
@@ -126,7 +134,7 @@ namespace ObvaDex
 				return false;
 
 			String s = _args[_iarg];
-			if (s.Length > 0 && s[0] == '-')
+			if (s.Length > 1 && s[0] == '-')
 			{
 				_ich = 1;
 				char option = Option;
@@ -176,6 +184,8 @@ namespace ObvaDex
 					return true;
 				int i = _ich + 1;
 				string s = _args[_iarg];
+				if (i >= s.Length && _iarg + 1 >= _args.Length)
+					throw new InvalidOptionException(Option, string.Format("Option -{0} needs an argument", Option));
 				s = i < s.Length ? s.Substring(i) : _args[_iarg+1];
 				return s;
 			}
