@@ -35,6 +35,16 @@ public class MailTests : IMessageStoreFactory
 		return ms.ToArray();
 	}
 
+	// The server listens on the first address of this host's name.
+	static TcpClient Connect(int port)
+	{
+		var client = new TcpClient();
+		for (int i = 0; !client.Connected; i++)
+			try { client.Connect(Dns.Resolve(Dns.GetHostName()).AddressList[0], port); }
+			catch (SocketException) { if (i > 50) throw; System.Threading.Thread.Sleep(100); }
+		return client;
+	}
+
 	[Fact]
 	public void Pop3ServerServesTheStore()
 	{
@@ -42,11 +52,7 @@ public class MailTests : IMessageStoreFactory
 		store.Messages.Add(Message("second", "two"));
 		var server = new Pop3Server(this) { Port = 18110 };
 		server.Start();
-		// The server listens on the first address of this host's name.
-		var client = new TcpClient();
-		for (int i = 0; !client.Connected; i++)
-			try { client.Connect(Dns.Resolve(Dns.GetHostName()).AddressList[0], 18110); }
-			catch (SocketException) { if (i > 50) throw; System.Threading.Thread.Sleep(100); }
+		TcpClient client = Connect(18110);
 		var s = client.GetStream();
 		var r = new StreamReader(s, Encoding.ASCII);
 		Func<string, string> cmd = c => { var b = Encoding.ASCII.GetBytes(c + "\r\n"); s.Write(b, 0, b.Length); return r.ReadLine(); };
@@ -85,10 +91,7 @@ public class MailTests : IMessageStoreFactory
 	{
 		var server = new Pop3Server(this) { Port = 18111 };
 		server.Start();
-		var client = new TcpClient();
-		for (int i = 0; !client.Connected; i++)
-			try { client.Connect(Dns.Resolve(Dns.GetHostName()).AddressList[0], 18111); }
-			catch (SocketException) { if (i > 50) throw; System.Threading.Thread.Sleep(100); }
+		TcpClient client = Connect(18111);
 		var s = client.GetStream();
 		var r = new StreamReader(s, Encoding.ASCII);
 		Func<string, string> cmd = c => { var b = Encoding.ASCII.GetBytes(c + "\r\n"); s.Write(b, 0, b.Length); return r.ReadLine(); };

@@ -183,8 +183,15 @@ public class WebTests
 				Ui.Find<CheckBox>(f, "UseDefault").Checked = false;
 				Ui.Find<CheckBox>(f, "EnableProxy").Checked = true;
 				Ui.Find<TextBox>(f, "Address").Text = "127.0.0.1";
-				Ui.Find<TextBox>(f, "Port").Text = "18005";
+				Ui.Find<TextBox>(f, "Port").Text = "abc";	// no number: OK leaves the dialog open, nothing applied
 				Ui.Find<Button>(f, "bOK").PerformClick();
+				var later = new Timer { Interval = 200 };
+				later.Tick += (s, e) => {
+					later.Stop();
+					Ui.Find<TextBox>(f, "Port").Text = "18005";
+					Ui.Find<Button>(f, "bOK").PerformClick();
+				};
+				later.Start();
 			});
 			Assert.Equal(DialogResult.OK, dr);
 			using (key = Registry.CurrentUser.OpenSubKey(Settings))
@@ -203,26 +210,6 @@ public class WebTests
 			foreach (var v in new[] { Tuple.Create("ProxyMode", mode), Tuple.Create("WebProxy", proxy) })
 				if (v.Item2 == null) key.DeleteValue(v.Item1, false); else key.SetValue(v.Item1, v.Item2);
 			key.Close();
-		}
-	}
-
-	[Fact]
-	public void ProxyDialogStaysOpenOnAPortThatIsNoNumber()
-	{
-		bool open = false;
-		using (var later = new Timer { Interval = 200 })
-		{
-			var dr = Ui.Modal(() => DefaultProxy.ShowCustomizeDialog(null), f => {
-				Ui.Find<CheckBox>(f, "UseDefault").Checked = false;
-				Ui.Find<CheckBox>(f, "EnableProxy").Checked = true;
-				Ui.Find<TextBox>(f, "Address").Text = "127.0.0.1";
-				Ui.Find<TextBox>(f, "Port").Text = "abc";
-				Ui.Find<Button>(f, "bOK").PerformClick();
-				later.Tick += (s, e) => { later.Stop(); open = f.Visible; Ui.Find<Button>(f, "bCancel").PerformClick(); };
-				later.Start();
-			});
-			Assert.True(open);
-			Assert.Equal(DialogResult.Cancel, dr);
 		}
 	}
 
