@@ -1,4 +1,4 @@
-// Run: dotnet build 005_Solveto/example && mono 005_Solveto/example/bin/Debug/net48/Example.exe
+// Run: dotnet build Solveto/example && mono Solveto/example/bin/Debug/net48/Example.exe
 using System;
 using System.IO;
 using System.Xml.XPath;
