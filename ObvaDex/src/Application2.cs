@@ -298,7 +298,7 @@ public class AppMessage : System.Windows.Forms.Form {
 	private AppMessage(string message, Exception e) {
 		InitializeComponent();
 		Error = e;
-		IntializeMessage(message, e);
+		InitializeMessage(message, e);
 		bBreak.Visible = Debugger.IsAttached;
 		OnUpdateEnabled(null, null);
 	}
@@ -443,7 +443,7 @@ public class AppMessage : System.Windows.Forms.Form {
 		Debugger.Break();
 	}
 
-	private void IntializeMessage(string message, Exception e) {
+	private void InitializeMessage(string message, Exception e) {
 		string ti = Application2.Title;
 		if (ti != null) this.Text = ti + " : エラーが発生しました";
 		pctIcon.Image = SystemIcons.Error.ToBitmap();		
