@@ -444,8 +444,8 @@ public class AppMessage : System.Windows.Forms.Form {
 	}
 
 	private void InitializeMessage(string message, Exception e) {
-		string ti = Application2.Title;
-		if (ti != null) this.Text = ti + " : エラーが発生しました";
+		string title = Application2.Title;
+		if (title != null) this.Text = title + " : エラーが発生しました";
 		pctIcon.Image = SystemIcons.Error.ToBitmap();		
 		lMessage.Text = message + 
 				"\nご迷惑をおかけし、大変申し訳ありません。\n\n" +

@@ -82,8 +82,8 @@ namespace ObvaDex
 		public void AppendArguments(String commandLine, bool fReadToEnd)
 		{
 			string[] args = SplitCommandLine(commandLine);
-			int i0 = (_args == null || _args.Length <= 0) ? 0 : 1;
-			AppendArguments(args, i0, fReadToEnd);
+			int startIndex = (_args == null || _args.Length <= 0) ? 0 : 1;
+			AppendArguments(args, startIndex, fReadToEnd);
 		}
 		public void AppendArguments(String[] args, int startIndex, bool fReadToEnd)
 		{

@@ -42,10 +42,10 @@ public class SoundFileTextBox : FileTextBox {
 	public override string Text {
 		set {
 			string s = value;
-			string m = Sound.MediaFolder;
-			if (!m.EndsWith(@"\")) m += @"\";
-			if (s.StartsWith(m)) {
-				s = s.Substring(m.Length);
+			string mediaFolder = Sound.MediaFolder;
+			if (!mediaFolder.EndsWith(@"\")) mediaFolder += @"\";
+			if (s.StartsWith(mediaFolder)) {
+				s = s.Substring(mediaFolder.Length);
 			}
 			base.Text = s;
 		}
