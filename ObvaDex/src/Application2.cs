@@ -266,8 +266,7 @@ public class Application2 {
 		Application.ThreadException += new ThreadExceptionEventHandler(OnThreadException);
 	}
 	private static void OnThreadException(object sender, ThreadExceptionEventArgs e) {
-		Exception err = e.Exception;
-		AppMessage.TrySend(null, err);
+		AppMessage.TrySend(null, e.Exception);
 	}
     public static void Run(System.Windows.Forms.Form mainForm) {
         try {

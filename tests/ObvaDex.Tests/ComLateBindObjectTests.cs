@@ -17,7 +17,7 @@ namespace ObvaDex.Tests
 		[Fact]
 		public void InvokeMethod_HandsBackTheRefArgument()
 		{
-			ComLateBindObject obj = new ComLateBindObject((object)new Counter());	// late bound (no COM here, so not released)
+			ComLateBindObject obj = new ComLateBindObject(new Counter());	// late bound (no COM here, so not released)
 			object n = 41;
 			obj.InvokeMethod("Next", ref n);
 			Assert.Equal(42, n);
