@@ -13,7 +13,7 @@ using Xunit;
 
 namespace ObvaDex.Tests
 {
-	/// <summary>ObvaDex set up as 003 (AutoDCF) sets it up, with this test assembly as the product.</summary>
+	/// <summary>ObvaDex set up as AutoDCF sets it up, with this test assembly as the product.</summary>
 	static class TestEnv
 	{
 		public const string Product = "ObvaDexTests";
