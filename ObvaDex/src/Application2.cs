@@ -266,8 +266,7 @@ public class Application2 {
 		Application.ThreadException += new ThreadExceptionEventHandler(OnThreadException);
 	}
 	private static void OnThreadException(object sender, ThreadExceptionEventArgs e) {
-		Exception err = e.Exception;
-		AppMessage.TrySend(null, err);
+		AppMessage.TrySend(null, e.Exception);
 	}
     public static void Run(System.Windows.Forms.Form mainForm) {
         try {
@@ -298,7 +297,7 @@ public class AppMessage : System.Windows.Forms.Form {
 	private AppMessage(string message, Exception e) {
 		InitializeComponent();
 		Error = e;
-		IntializeMessage(message, e);
+		InitializeMessage(message, e);
 		bBreak.Visible = Debugger.IsAttached;
 		OnUpdateEnabled(null, null);
 	}
@@ -443,9 +442,9 @@ public class AppMessage : System.Windows.Forms.Form {
 		Debugger.Break();
 	}
 
-	private void IntializeMessage(string message, Exception e) {
-		string ti = Application2.Title;
-		if (ti != null) this.Text = ti + " : エラーが発生しました";
+	private void InitializeMessage(string message, Exception e) {
+		string title = Application2.Title;
+		if (title != null) this.Text = title + " : エラーが発生しました";
 		pctIcon.Image = SystemIcons.Error.ToBitmap();		
 		lMessage.Text = message + 
 				"\nご迷惑をおかけし、大変申し訳ありません。\n\n" +
