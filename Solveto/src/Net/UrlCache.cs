@@ -86,7 +86,7 @@ namespace Solveto.Net
 			if (extension != null && extension[0] == '.')
 				extension = extension.Substring(1);
 
-			System.Text.StringBuilder path = new System.Text.StringBuilder(260);
+			System.Text.StringBuilder path = new System.Text.StringBuilder(WinInet.MAX_PATH);
 			if (!WinInet.CreateUrlCacheEntry(Uri.AbsoluteUri, 0, extension, path, 0))
 				throw new Win32Exception();
 			_localPath = path.ToString();
@@ -277,14 +277,14 @@ namespace Solveto.Net
 			if (!WinInet.InternetGetCookie(url, null, sb, ref size))
 			{
 				int error = Marshal.GetLastWin32Error();
-				switch(error)
+				switch((Win32Error.Code)error)
 				{
-				case 122:	// ERROR_INSUFFICIENT_BUFFER
+				case Win32Error.Code.ERROR_INSUFFICIENT_BUFFER:
 					sb.Capacity = size;
 					if (!WinInet.InternetGetCookie(url, null, sb, ref size))
 						throw new Win32Exception();
 					break;
-				case 259:	// ERROR_NO_MORE_ITEMS
+				case Win32Error.Code.ERROR_NO_MORE_ITEMS:
 					// no cookie
 					return null;
 				default:

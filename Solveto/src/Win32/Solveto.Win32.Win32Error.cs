@@ -25,7 +25,7 @@ namespace Solveto.Win32 {
 			
             int hr = Marshal.GetHRForException(e);
             Code ret = GetWin32Error(hr);
-            if (ret != 0) { return ret; }
+            if (ret != Code.ERROR_SUCCESS) { return ret; }
 
             if (e is System.IO.IOException && GetFacility(hr) == Facility.URT) {
                 int error = Marshal.GetLastWin32Error();
@@ -47,7 +47,7 @@ namespace Solveto.Win32 {
         }
 
         public static Win32Error.Code GetWin32Error(int hr) {
-            if ((hr & 0xFFFF0000L) != 0x80070000L) return 0;
+            if ((hr & 0xFFFF0000L) != 0x80070000L) return Code.ERROR_SUCCESS;
             return (Win32Error.Code)(hr & 0x0000FFFFL);
         }		
 		

@@ -85,7 +85,7 @@ namespace Solveto.Web.Mail
                 catch (SocketException e)
                 {
                     int eCode = e.ErrorCode;
-                    if (eCode != 10004)
+                    if (eCode != (int)SocketError.Interrupted)
                     {
                         throw;
                     }
@@ -132,7 +132,7 @@ namespace Solveto.Web.Mail
             catch (System.ComponentModel.Win32Exception e)
             {
                 int eCode = e.NativeErrorCode;
-                if (eCode != 10004)
+                if (eCode != (int)SocketError.Interrupted)
                 {
                     throw;
                 }
