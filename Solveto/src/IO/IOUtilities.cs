@@ -65,14 +65,12 @@ namespace Solveto.IO
 			// photo.jpg.0.jpg, then photo.jpg.1.jpg, and so on.
 			for ( int i = 0; ; i++ ) {
 				string path;
-				FileStream stream;
 				
 				try {
 					path = Path.Combine( file.DirectoryName, file.Name + "." + i + file.Extension );
 					// CreateNew fails if the file exists, so the existence check and the creation
 					// happen as one step.
-					stream = new FileStream( path, FileMode.CreateNew ); 
-					return stream;
+					return new FileStream( path, FileMode.CreateNew );
 				}
 				catch ( System.IO.IOException ex ) {
 					if ( Win32Error.GetErrorCode( ex ) == Win32Error.Code.ERROR_FILE_EXISTS ) {

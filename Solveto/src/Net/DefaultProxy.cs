@@ -439,9 +439,7 @@ namespace Solveto.Net {
 		}
 
 		private static WebProxy GetDefaultProxy() {
-			WebProxy proxy = WebProxy.GetDefaultProxy();
-			
-			return proxy;
+			return WebProxy.GetDefaultProxy();
 		}
 
 

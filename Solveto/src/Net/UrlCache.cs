@@ -181,8 +181,7 @@ namespace Solveto.Net
 
 		public static bool IsCached(Hashtable hash, Uri uri)
 		{
-			string s = uri.AbsoluteUri;
-			return hash.Contains(s);
+			return hash.Contains(uri.AbsoluteUri);
 		}
 
 		private void CacheLinkedFilesForHtml(Hashtable hash, FileType type, byte[] buffer)

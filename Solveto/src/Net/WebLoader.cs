@@ -256,7 +256,7 @@ namespace Solveto.Net {
 					}
 				}
 				finally {
-					if(dlg != null) ((IDisposable)dlg).Dispose();
+					if(dlg != null) dlg.Dispose();
 				}
 			}
 			return false;
@@ -434,7 +434,6 @@ namespace Solveto.Net {
 			XmlNode node = this.RssAutoDiscoveryForHtml(html,XPathRssExt,fSameHost,fExternalHost);
 			if(node!=null) return node;
 			node = this.RssAutoDiscoveryForHtml(html,XPathRssName,fSameHost,fExternalHost);
-			if(node==null) return null;
 			return node;
 		}
 		/// <summary>

@@ -28,8 +28,7 @@ namespace Solveto.Win32 {
             if (ret != Code.ERROR_SUCCESS) { return ret; }
 
             if (e is System.IO.IOException && GetFacility(hr) == Facility.URT) {
-                int error = Marshal.GetLastWin32Error();
-                return (Code)error;
+                return (Code)Marshal.GetLastWin32Error();
             }
             return Code.ERROR_SUCCESS;
         }

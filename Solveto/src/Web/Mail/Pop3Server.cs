@@ -84,8 +84,7 @@ namespace Solveto.Web.Mail
                 }
                 catch (SocketException e)
                 {
-                    int eCode = e.ErrorCode;
-                    if (eCode != (int)SocketError.Interrupted)
+                    if (e.ErrorCode != (int)SocketError.Interrupted)
                     {
                         throw;
                     }
@@ -131,8 +130,7 @@ namespace Solveto.Web.Mail
             }
             catch (System.ComponentModel.Win32Exception e)
             {
-                int eCode = e.NativeErrorCode;
-                if (eCode != (int)SocketError.Interrupted)
+                if (e.NativeErrorCode != (int)SocketError.Interrupted)
                 {
                     throw;
                 }

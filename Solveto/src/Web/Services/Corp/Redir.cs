@@ -43,8 +43,7 @@ public class Redir
         }
         sb.Append("&lang=");
         sb.Append(CultureInfo.CurrentUICulture.Name);
-        System.Uri uri = new System.Uri(sb.ToString());
-        return uri;
+        return new System.Uri(sb.ToString());
     }
     public static void GoToWeb(string url)
     {
