@@ -316,12 +316,12 @@ namespace Solveto.Net
 
 		private void AddEntries(CacheEntryType includeMask, CacheEntryType excludeMask)
 		{
-			int size = Marshal.SystemDefaultCharSize;
+			int charSize = Marshal.SystemDefaultCharSize;
 			uint cbEntryInfo = 0;
 			WinInet.FindFirstUrlCacheEntry(null, IntPtr.Zero, ref cbEntryInfo);
 			cbEntryInfo *= 2;
 
-			IntPtr lpCacheEntryInfo = Marshal.AllocHGlobal((int)cbEntryInfo * size);
+			IntPtr lpCacheEntryInfo = Marshal.AllocHGlobal((int)cbEntryInfo * charSize);
 
 			uint dwSize = cbEntryInfo;
 			IntPtr hFind = WinInet.FindFirstUrlCacheEntry(null, lpCacheEntryInfo, ref dwSize);
@@ -350,7 +350,7 @@ namespace Solveto.Net
 					{
 						Marshal.FreeHGlobal(lpCacheEntryInfo);
 						cbEntryInfo = dwSize * 2;
-						lpCacheEntryInfo = Marshal.AllocHGlobal((int)cbEntryInfo * size);
+						lpCacheEntryInfo = Marshal.AllocHGlobal((int)cbEntryInfo * charSize);
 					}
 
 					dwSize = cbEntryInfo;

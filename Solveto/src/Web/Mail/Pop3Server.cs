@@ -98,12 +98,12 @@ namespace Solveto.Web.Mail
                 throw new ArgumentNullException("MessageStoreFactory");
             }
             IPHostEntry iphe = Dns.Resolve(Dns.GetHostName());
-            IPEndPoint ipl = new IPEndPoint(iphe.AddressList[0], Port);
-            Listener = new Socket(ipl.Address.AddressFamily,
+            IPEndPoint localEndPoint = new IPEndPoint(iphe.AddressList[0], Port);
+            Listener = new Socket(localEndPoint.Address.AddressFamily,
                 SocketType.Stream, ProtocolType.Tcp);
             try
             {
-                Listener.Bind(ipl);
+                Listener.Bind(localEndPoint);
                 Listener.Listen(ListenBackLog);
                 Accept(Listener);
             }

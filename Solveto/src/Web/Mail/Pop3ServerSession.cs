@@ -22,18 +22,18 @@ namespace Solveto.Web.Mail
         private string UserName;
         private IMessageStore _messageStore = null;
         public Pop3ServerSession(Socket socket,
-            IMessageStoreFactory store)
+            IMessageStoreFactory factory)
         {
             if (socket == null)
             {
                 throw new ArgumentNullException("Socket");
             }
             Handler = socket;
-            if (store == null)
+            if (factory == null)
             {
                 throw new ArgumentException("MessageStoreFactory");
             }
-            this.MessageStoreFactory = store;
+            this.MessageStoreFactory = factory;
         }
         public void Dispose()
         {

@@ -51,9 +51,9 @@ namespace Solveto.Web.Mail
         }
         private void WriteHeader(DateTime date)
         {
-            CultureInfo en_US = CultureInfo.InvariantCulture;
+            CultureInfo invariant = CultureInfo.InvariantCulture;
             WriteHeader("Date", date.ToString(
-                en_US.DateTimeFormat.RFC1123Pattern, en_US));
+                invariant.DateTimeFormat.RFC1123Pattern, invariant));
         }
         private void WriteHeaders(MailMessage msg)
         {
