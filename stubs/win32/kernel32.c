@@ -144,7 +144,7 @@ void *GlobalFree(void *mem)
 	return NULL;
 }
 
-/* ---- 005 Solveto: GetTempFileName and FormatMessage (IOUtilities.GetTempFileName, Win32Error.GetMessage) ---- */
+/* ---- Solveto: GetTempFileName and FormatMessage (IOUtilities.GetTempFileName, Win32Error.GetMessage) ---- */
 #include <fcntl.h>
 #include <stdio.h>
 #include <time.h>

@@ -44,7 +44,7 @@ int PostMessageA(void *hwnd, uint32_t msg, uintptr_t wParam, intptr_t lParam)
 	return ok;
 }
 
-/* ---- 005 Solveto: RegisterHotKey / UnregisterHotKey (HotKey) ----
+/* ---- Solveto: RegisterHotKey / UnregisterHotKey (HotKey) ----
  * A hot key is an X key grab on the root window of this process's X connection (with and without
  * Caps Lock and Num Lock, which Windows ignores). A thread reads the grabbed key presses and posts
  * WM_HOTKEY (wParam = id, lParam = (vk << 16) | modifiers) to the registering window. */
