@@ -86,7 +86,7 @@ namespace Solveto.Net
 			if (extension != null && extension[0] == '.')
 				extension = extension.Substring(1);
 
-			System.Text.StringBuilder path = new System.Text.StringBuilder(260);
+			System.Text.StringBuilder path = new System.Text.StringBuilder(WinInet.MAX_PATH);
 			if (!WinInet.CreateUrlCacheEntry(Uri.AbsoluteUri, 0, extension, path, 0))
 				throw new Win32Exception();
 			_localPath = path.ToString();
@@ -181,8 +181,7 @@ namespace Solveto.Net
 
 		public static bool IsCached(Hashtable hash, Uri uri)
 		{
-			string s = uri.AbsoluteUri;
-			return hash.Contains(s);
+			return hash.Contains(uri.AbsoluteUri);
 		}
 
 		private void CacheLinkedFilesForHtml(Hashtable hash, FileType type, byte[] buffer)
@@ -277,14 +276,14 @@ namespace Solveto.Net
 			if (!WinInet.InternetGetCookie(url, null, sb, ref size))
 			{
 				int error = Marshal.GetLastWin32Error();
-				switch(error)
+				switch((Win32Error.Code)error)
 				{
-				case 122:	// ERROR_INSUFFICIENT_BUFFER
+				case Win32Error.Code.ERROR_INSUFFICIENT_BUFFER:
 					sb.Capacity = size;
 					if (!WinInet.InternetGetCookie(url, null, sb, ref size))
 						throw new Win32Exception();
 					break;
-				case 259:	// ERROR_NO_MORE_ITEMS
+				case Win32Error.Code.ERROR_NO_MORE_ITEMS:
 					// no cookie
 					return null;
 				default:
@@ -317,12 +316,12 @@ namespace Solveto.Net
 
 		private void AddEntries(CacheEntryType includeMask, CacheEntryType excludeMask)
 		{
-			int size = Marshal.SystemDefaultCharSize;
+			int charSize = Marshal.SystemDefaultCharSize;
 			uint cbEntryInfo = 0;
 			WinInet.FindFirstUrlCacheEntry(null, IntPtr.Zero, ref cbEntryInfo);
 			cbEntryInfo *= 2;
 
-			IntPtr lpCacheEntryInfo = Marshal.AllocHGlobal((int)cbEntryInfo * size);
+			IntPtr lpCacheEntryInfo = Marshal.AllocHGlobal((int)cbEntryInfo * charSize);
 
 			uint dwSize = cbEntryInfo;
 			IntPtr hFind = WinInet.FindFirstUrlCacheEntry(null, lpCacheEntryInfo, ref dwSize);
@@ -351,7 +350,7 @@ namespace Solveto.Net
 					{
 						Marshal.FreeHGlobal(lpCacheEntryInfo);
 						cbEntryInfo = dwSize * 2;
-						lpCacheEntryInfo = Marshal.AllocHGlobal((int)cbEntryInfo * size);
+						lpCacheEntryInfo = Marshal.AllocHGlobal((int)cbEntryInfo * charSize);
 					}
 
 					dwSize = cbEntryInfo;

@@ -84,8 +84,7 @@ namespace Solveto.Web.Mail
                 }
                 catch (SocketException e)
                 {
-                    int eCode = e.ErrorCode;
-                    if (eCode != 10004)
+                    if (e.ErrorCode != (int)SocketError.Interrupted)
                     {
                         throw;
                     }
@@ -99,12 +98,12 @@ namespace Solveto.Web.Mail
                 throw new ArgumentNullException("MessageStoreFactory");
             }
             IPHostEntry iphe = Dns.Resolve(Dns.GetHostName());
-            IPEndPoint ipl = new IPEndPoint(iphe.AddressList[0], Port);
-            Listener = new Socket(ipl.Address.AddressFamily,
+            IPEndPoint localEndPoint = new IPEndPoint(iphe.AddressList[0], Port);
+            Listener = new Socket(localEndPoint.Address.AddressFamily,
                 SocketType.Stream, ProtocolType.Tcp);
             try
             {
-                Listener.Bind(ipl);
+                Listener.Bind(localEndPoint);
                 Listener.Listen(ListenBackLog);
                 Accept(Listener);
             }
@@ -131,8 +130,7 @@ namespace Solveto.Web.Mail
             }
             catch (System.ComponentModel.Win32Exception e)
             {
-                int eCode = e.NativeErrorCode;
-                if (eCode != 10004)
+                if (e.NativeErrorCode != (int)SocketError.Interrupted)
                 {
                     throw;
                 }
