@@ -297,7 +297,7 @@ namespace Solveto.Windows.Forms {
 
         public Command Add(string name, string text, EventHandler onExecute, EventHandler onUpdate) {
             text = GetText(text);
-            Command cmd = new Command(name, text, -1, onExecute, onUpdate, 0);
+            Command cmd = new Command(name, text, -1, onExecute, onUpdate, Shortcut.None);
             Add(cmd);
             return cmd;
         }
@@ -319,19 +319,19 @@ namespace Solveto.Windows.Forms {
         }
 
         public Command Add(Enum name, string text, EventHandler onExecute, EventHandler onUpdate) {
-            return Add(name, text, -1, onExecute, onUpdate, 0);
+            return Add(name, text, -1, onExecute, onUpdate, Shortcut.None);
         }
         public Command Add(Enum name, string text, int imageIndex, EventHandler onExecute, Shortcut shortcut) {
             return Add(name, text, imageIndex, onExecute, null, shortcut);
         }
         public Command Add(Enum name, string text, int imageIndex, EventHandler onExecute) {
-            return Add(name, text, imageIndex, onExecute, 0);
+            return Add(name, text, imageIndex, onExecute, Shortcut.None);
         }
         public Command Add(Enum name, string text, EventHandler onExecute, Shortcut shortcut) {
             return Add(name, text, -1, onExecute, shortcut);
         }
         public Command Add(Enum name, string text, EventHandler onExecute) {
-            return Add(name, text, -1, onExecute, 0);
+            return Add(name, text, -1, onExecute, Shortcut.None);
         }
 
         public CommandGroup Add(EventHandler onExecute, EventHandler onUpdate) {

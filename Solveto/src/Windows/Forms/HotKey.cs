@@ -82,13 +82,13 @@ namespace Solveto.Windows.Forms
 			cp.Caption = "";
 			cp.ClassName = "STATIC";
 			cp.X = cp.Y = cp.Width = cp.Height = 0;
-			cp.Style = 0x20000000;    // WS_MINIMIZE
-			cp.ExStyle = 0x08000000;  // WS_EX_NOACTIVATE
+			cp.Style = (int)WinUser.WindowStyles.Minimize;
+			cp.ExStyle = (int)WinUser.ExtendedWindowStyles.NoActivate;
 			CreateHandle(cp);
 		}
 		public void Add(int id, Keys keys)
 		{
-			Add(id, keys, 0);
+			Add(id, keys, Modifiers.None);
 		}
 		public void Add(int id, Keys keys, Modifiers modifiers)
 		{
