@@ -67,8 +67,7 @@ namespace Solveto.Xml
 
 		public  XPathDocument CreateXPathDocument()
 		{
-			XPathDocument doc = new XPathDocument(this);
-			return doc;
+			return new XPathDocument(this);
 		}
 
 		public XPathNavigator CreateNavigator()

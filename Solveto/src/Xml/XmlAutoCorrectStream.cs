@@ -66,7 +66,7 @@ namespace Solveto.Xml
 			int end = offset + read;
 
 			int p; // position
-			p = p = Array.IndexOf(buffer, (byte)'&', offset, read);
+			p = Array.IndexOf(buffer, (byte)'&', offset, read);
 			while (p >= 0 && p < end) { // an '&' pushed past end is read again with the overflow
 				// &...;
 				p++;

@@ -302,7 +302,7 @@ namespace Solveto.Drawing.Imaging
 			for ( int i = 0; i < list.Count; i++ ) {
 				EncoderValue evRotateNoneFlipNone = (EncoderValue) list[i];
 				// The transformation parameter takes the EncoderValue as a long.
-				encoderParameters.Param[i] = new EncoderParameter( transformEncoder, (long) (int) evRotateNoneFlipNone );
+				encoderParameters.Param[i] = new EncoderParameter( transformEncoder, (long) evRotateNoneFlipNone );
 			}
 			return encoderParameters;
 		}

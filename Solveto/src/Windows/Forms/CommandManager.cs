@@ -210,7 +210,7 @@ namespace Solveto.Windows.Forms {
                     Enum name = (Enum)cmdx;
                     cmd = this[name];
                 } else if (cmdx is Menu) {
-                    ma.Add((Menu)cmdx);
+                    ma.Add(cmdx);
                     continue;
                 }
                 if (cmd == null) {

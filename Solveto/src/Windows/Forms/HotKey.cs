@@ -138,7 +138,7 @@ namespace Solveto.Windows.Forms
 			{
                 // Hotkey messages are handled here and not passed on to the default window
                 // procedure.
-                OnHotKey(((IntPtr)(m.LParam)).ToInt32());
+                OnHotKey(m.LParam.ToInt32());
 				return; 
 			}
 
