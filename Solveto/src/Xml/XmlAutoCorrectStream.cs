@@ -71,16 +71,16 @@ namespace Solveto.Xml
 				// &...;
 				p++;
 				int l = end - p; // buffer max length
-				int ch = Array.IndexOf(buffer, (byte)';', p, l);
+				int semicolon = Array.IndexOf(buffer, (byte)';', p, l);
 				int nextamp = Array.IndexOf(buffer, (byte)'&', p, l);
-				if (ch < 0 && nextamp < 0 && l < 10 && p - 1 > offset) {
+				if (semicolon < 0 && nextamp < 0 && l < 10 && p - 1 > offset) {
 					// an entity may go on in the next read: give this tail again then
 					byte[] tail = new byte[end - p + 1];
 					Array.Copy(buffer, p - 1, tail, 0, tail.Length);
 					Overflowed.Push(tail);
 					return p - 1 - offset;
 				}
-				if (ch < 0 || nextamp >= 0 && nextamp < ch) {
+				if (semicolon < 0 || nextamp >= 0 && nextamp < semicolon) {
 					    Insert(buffer, p, l, AmpChars);
                         if (nextamp >= 0)
                             nextamp += AmpChars.Length;
@@ -131,18 +131,18 @@ namespace Solveto.Xml
 			while (count > 0 && Overflowed.Count > 0) {
 				byte[] bufo = (byte[])Overflowed.Pop();
 				// read from overflowed buffer
-				int x = bufo.Length;
-				if (x > count) {
+				int size = bufo.Length;
+				if (size > count) {
 					// only count bytes fit: keep the rest for the next read
-					byte[] rest = new byte[x - count];
+					byte[] rest = new byte[size - count];
 					Array.Copy(bufo, count, rest, 0, rest.Length);
 					Overflowed.Push(rest);
-					x = count;
+					size = count;
 				}
-				Array.Copy(bufo, 0, buffer, index, x);
-				index += x;
-				retSize += x;
-				count -= x;
+				Array.Copy(bufo, 0, buffer, index, size);
+				index += size;
+				retSize += size;
+				count -= size;
 			}
 			return retSize;
 		}

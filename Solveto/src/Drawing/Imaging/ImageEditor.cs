@@ -120,18 +120,18 @@ namespace Solveto.Drawing.Imaging
 		private void OnDragEnter(object sender, DragEventArgs e) {
 			// The effect keeps its default unless a non-empty file list is offered, so other kinds
 			// of data can't be dropped.
-			string[] a = (string[])e.Data.GetData( DataFormats.FileDrop );
-			if ( null != a && a.Length > 0 ) {
+			string[] files = (string[])e.Data.GetData( DataFormats.FileDrop );
+			if ( null != files && files.Length > 0 ) {
 				e.Effect = DragDropEffects.Copy;
 			}
 		}
 
 		private void OnDragDrop(object sender, DragEventArgs e) {
-			string[] a = (string[])e.Data.GetData( DataFormats.FileDrop );
-			if ( null != a && a.Length > 0 ) {
+			string[] files = (string[])e.Data.GetData( DataFormats.FileDrop );
+			if ( null != files && files.Length > 0 ) {
 				// Only the first dropped file is opened, and exceptions from loading propagate out
 				// of the drop handler.
-				Open( a[0] );
+				Open( files[0] );
 			}
 		}
 		
@@ -300,9 +300,9 @@ namespace Solveto.Drawing.Imaging
 			EncoderParameters encoderParameters = new EncoderParameters( list.Count );
 			Encoder transformEncoder = Encoder.Transformation;
 			for ( int i = 0; i < list.Count; i++ ) {
-				EncoderValue evRotateNoneFlipNone = (EncoderValue) list[i];
+				EncoderValue transform = (EncoderValue) list[i];
 				// The transformation parameter takes the EncoderValue as a long.
-				encoderParameters.Param[i] = new EncoderParameter( transformEncoder, (long) evRotateNoneFlipNone );
+				encoderParameters.Param[i] = new EncoderParameter( transformEncoder, (long) transform );
 			}
 			return encoderParameters;
 		}

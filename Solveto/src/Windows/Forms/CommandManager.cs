@@ -156,7 +156,7 @@ namespace Solveto.Windows.Forms {
 
     public class CommandManager : CommandGroup {
         private static CommandManager _default;
-        private Hashtable Command = new Hashtable();
+        private Hashtable ByName = new Hashtable();
         private Hashtable ByControl = new Hashtable();
 
         public CommandManager() {
@@ -172,10 +172,10 @@ namespace Solveto.Windows.Forms {
         /// </summary>
         internal void AddToTable(Command cmd) {
             if (cmd.CommandEnum != null) {
-                Command.Add(cmd.CommandEnum, cmd);
+                ByName.Add(cmd.CommandEnum, cmd);
             }
             if (cmd.Name != null) {
-                Command.Add(cmd.Name, cmd);
+                ByName.Add(cmd.Name, cmd);
             }
         }
         /// <summary>
@@ -186,11 +186,11 @@ namespace Solveto.Windows.Forms {
         }
 
         public Command this[string name] {
-            get { return (Command)Command[name]; }
+            get { return (Command)ByName[name]; }
         }
 
         public Command this[Enum name] {
-            get { return (Command)Command[name]; }
+            get { return (Command)ByName[name]; }
         }
  
         public Command FromControl(object control) {
@@ -257,7 +257,7 @@ namespace Solveto.Windows.Forms {
         }
 		
         private void OnIdle(object sender, EventArgs e) {
-            foreach (Command cmd in Command.Values) {
+            foreach (Command cmd in ByName.Values) {
                 cmd.OnUpdate(e);
             }
         }
