@@ -183,24 +183,24 @@ namespace Solveto.Drawing.Imaging
 		}
 		
 		static public void SetFilter( FileDialog dlg, Guid defaultFileFormat ) {
-			ImageCodecInfo[] info = ImageCodecInfo.GetImageEncoders();
+			ImageCodecInfo[] encoders = ImageCodecInfo.GetImageEncoders();
 
 			System.Text.StringBuilder filter = new System.Text.StringBuilder();
 			int idx = 0;
 			int nDefault = 0;
-			foreach ( ImageCodecInfo i in info ) {
+			foreach ( ImageCodecInfo encoder in encoders ) {
 				// Each encoder adds a pair in the form "description (patterns)|patterns", and
 				// pairs are joined by bars.
 				if ( filter.Length > 0 ) {
 					filter.Append( "|" );
 				}
-				filter.Append( i.FormatDescription );
+				filter.Append( encoder.FormatDescription );
 				filter.Append( " (" );
-				filter.Append( i.FilenameExtension );
+				filter.Append( encoder.FilenameExtension );
 				filter.Append( ")|" );
-				filter.Append( i.FilenameExtension );
+				filter.Append( encoder.FilenameExtension );
 				
-				if ( defaultFileFormat == i.FormatID ) {
+				if ( defaultFileFormat == encoder.FormatID ) {
 					nDefault = idx;
 				}
 				idx += 1;

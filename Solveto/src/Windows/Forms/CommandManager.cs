@@ -198,27 +198,27 @@ namespace Solveto.Windows.Forms {
         }
 
         public void AddTo(Menu menu, params object[] names) {
-            ArrayList ma = new ArrayList(names.Length);
+            ArrayList items = new ArrayList(names.Length);
             Command cmd;
             foreach (object cmdx in names) {
                 cmd = null;
                 if (cmdx is Command) { cmd = (Command)cmdx; } else if (cmdx is string) {
                     string name = (string)cmdx;
-                    if (name == "-") { ma.Add(new MenuItem("-")); continue; }
+                    if (name == "-") { items.Add(new MenuItem("-")); continue; }
                     cmd = this[name];
                 } else if (cmdx is Enum) {
                     Enum name = (Enum)cmdx;
                     cmd = this[name];
                 } else if (cmdx is Menu) {
-                    ma.Add(cmdx);
+                    items.Add(cmdx);
                     continue;
                 }
                 if (cmd == null) {
                     throw new ArgumentNullException("Command " + cmdx + " not found");
                 }
-                ma.Add(cmd.CreateMenuItem());
+                items.Add(cmd.CreateMenuItem());
             }
-            menu.MenuItems.AddRange((MenuItem[])ma.ToArray(typeof(MenuItem)));
+            menu.MenuItems.AddRange((MenuItem[])items.ToArray(typeof(MenuItem)));
         }
         public void AddTo(ToolBar tb, params object[] names) {
             Command cmd;
