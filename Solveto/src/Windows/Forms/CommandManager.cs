@@ -13,7 +13,7 @@ namespace Solveto.Windows.Forms {
         }
 
         /// <summary>
-        /// <para>You can use CommnandEnum and Name.</para>
+        /// <para>You can use CommandEnum and Name.</para>
         /// <para>If you want CommandEnum is null, use constructor do not have enum cmd args</para>
         /// </summary>
         public Command(Enum name, string text, int imageIndex, EventHandler onExecute, EventHandler onUpdate, Shortcut shortcut) : this(name.ToString(), text, imageIndex, onExecute, onUpdate, shortcut) {
