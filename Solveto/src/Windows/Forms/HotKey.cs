@@ -82,13 +82,13 @@ namespace Solveto.Windows.Forms
 			cp.Caption = "";
 			cp.ClassName = "STATIC";
 			cp.X = cp.Y = cp.Width = cp.Height = 0;
-			cp.Style = 0x20000000;    // WS_MINIMIZE
-			cp.ExStyle = 0x08000000;  // WS_EX_NOACTIVATE
+			cp.Style = (int)WinUser.WindowStyles.Minimize;
+			cp.ExStyle = (int)WinUser.ExtendedWindowStyles.NoActivate;
 			CreateHandle(cp);
 		}
 		public void Add(int id, Keys keys)
 		{
-			Add(id, keys, 0);
+			Add(id, keys, Modifiers.None);
 		}
 		public void Add(int id, Keys keys, Modifiers modifiers)
 		{
@@ -138,7 +138,7 @@ namespace Solveto.Windows.Forms
 			{
                 // Hotkey messages are handled here and not passed on to the default window
                 // procedure.
-                OnHotKey(((IntPtr)(m.LParam)).ToInt32());
+                OnHotKey(m.LParam.ToInt32());
 				return; 
 			}
 

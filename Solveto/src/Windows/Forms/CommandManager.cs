@@ -13,7 +13,7 @@ namespace Solveto.Windows.Forms {
         }
 
         /// <summary>
-        /// <para>You can use CommnandEnum and Name.</para>
+        /// <para>You can use CommandEnum and Name.</para>
         /// <para>If you want CommandEnum is null, use constructor do not have enum cmd args</para>
         /// </summary>
         public Command(Enum name, string text, int imageIndex, EventHandler onExecute, EventHandler onUpdate, Shortcut shortcut) : this(name.ToString(), text, imageIndex, onExecute, onUpdate, shortcut) {
@@ -156,7 +156,7 @@ namespace Solveto.Windows.Forms {
 
     public class CommandManager : CommandGroup {
         private static CommandManager _default;
-        private Hashtable Command = new Hashtable();
+        private Hashtable ByName = new Hashtable();
         private Hashtable ByControl = new Hashtable();
 
         public CommandManager() {
@@ -172,10 +172,10 @@ namespace Solveto.Windows.Forms {
         /// </summary>
         internal void AddToTable(Command cmd) {
             if (cmd.CommandEnum != null) {
-                Command.Add(cmd.CommandEnum, cmd);
+                ByName.Add(cmd.CommandEnum, cmd);
             }
             if (cmd.Name != null) {
-                Command.Add(cmd.Name, cmd);
+                ByName.Add(cmd.Name, cmd);
             }
         }
         /// <summary>
@@ -186,11 +186,11 @@ namespace Solveto.Windows.Forms {
         }
 
         public Command this[string name] {
-            get { return (Command)Command[name]; }
+            get { return (Command)ByName[name]; }
         }
 
         public Command this[Enum name] {
-            get { return (Command)Command[name]; }
+            get { return (Command)ByName[name]; }
         }
  
         public Command FromControl(object control) {
@@ -198,27 +198,27 @@ namespace Solveto.Windows.Forms {
         }
 
         public void AddTo(Menu menu, params object[] names) {
-            ArrayList ma = new ArrayList(names.Length);
+            ArrayList items = new ArrayList(names.Length);
             Command cmd;
             foreach (object cmdx in names) {
                 cmd = null;
                 if (cmdx is Command) { cmd = (Command)cmdx; } else if (cmdx is string) {
                     string name = (string)cmdx;
-                    if (name == "-") { ma.Add(new MenuItem("-")); continue; }
+                    if (name == "-") { items.Add(new MenuItem("-")); continue; }
                     cmd = this[name];
                 } else if (cmdx is Enum) {
                     Enum name = (Enum)cmdx;
                     cmd = this[name];
                 } else if (cmdx is Menu) {
-                    ma.Add((Menu)cmdx);
+                    items.Add(cmdx);
                     continue;
                 }
                 if (cmd == null) {
                     throw new ArgumentNullException("Command " + cmdx + " not found");
                 }
-                ma.Add(cmd.CreateMenuItem());
+                items.Add(cmd.CreateMenuItem());
             }
-            menu.MenuItems.AddRange((MenuItem[])ma.ToArray(typeof(MenuItem)));
+            menu.MenuItems.AddRange((MenuItem[])items.ToArray(typeof(MenuItem)));
         }
         public void AddTo(ToolBar tb, params object[] names) {
             Command cmd;
@@ -257,7 +257,7 @@ namespace Solveto.Windows.Forms {
         }
 		
         private void OnIdle(object sender, EventArgs e) {
-            foreach (Command cmd in Command.Values) {
+            foreach (Command cmd in ByName.Values) {
                 cmd.OnUpdate(e);
             }
         }
@@ -297,7 +297,7 @@ namespace Solveto.Windows.Forms {
 
         public Command Add(string name, string text, EventHandler onExecute, EventHandler onUpdate) {
             text = GetText(text);
-            Command cmd = new Command(name, text, -1, onExecute, onUpdate, 0);
+            Command cmd = new Command(name, text, -1, onExecute, onUpdate, Shortcut.None);
             Add(cmd);
             return cmd;
         }
@@ -319,19 +319,19 @@ namespace Solveto.Windows.Forms {
         }
 
         public Command Add(Enum name, string text, EventHandler onExecute, EventHandler onUpdate) {
-            return Add(name, text, -1, onExecute, onUpdate, 0);
+            return Add(name, text, -1, onExecute, onUpdate, Shortcut.None);
         }
         public Command Add(Enum name, string text, int imageIndex, EventHandler onExecute, Shortcut shortcut) {
             return Add(name, text, imageIndex, onExecute, null, shortcut);
         }
         public Command Add(Enum name, string text, int imageIndex, EventHandler onExecute) {
-            return Add(name, text, imageIndex, onExecute, 0);
+            return Add(name, text, imageIndex, onExecute, Shortcut.None);
         }
         public Command Add(Enum name, string text, EventHandler onExecute, Shortcut shortcut) {
             return Add(name, text, -1, onExecute, shortcut);
         }
         public Command Add(Enum name, string text, EventHandler onExecute) {
-            return Add(name, text, -1, onExecute, 0);
+            return Add(name, text, -1, onExecute, Shortcut.None);
         }
 
         public CommandGroup Add(EventHandler onExecute, EventHandler onUpdate) {
