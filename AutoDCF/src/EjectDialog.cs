@@ -152,10 +152,10 @@ namespace AutoDCF {
 
 				if (parent == null) break;
 
-				TreeNode dummy = TreeNodeFromDeviceInstance(parent, null);
-				dummy.Nodes.Add(node);
+				TreeNode parentNode = TreeNodeFromDeviceInstance(parent, null);
+				parentNode.Nodes.Add(node);
 
-				node = dummy;
+				node = parentNode;
 			} catch (Exception e) {
 				TreeNode tmp = new TreeNode("エラー : " + e.Message);
 				tmp.Nodes.Add(node);

@@ -107,8 +107,8 @@ namespace AutoDCF
 			menuItemSendError = new MenuItem("エラーの内容を送信(&E)...", new EventHandler(OnSendError));
 			mi.MenuItems.Add(Register.MenuItemHelpSupport.Index + 1, menuItemSendError);
 
-			MenuItem dummy = new MenuItem("動作記録の表示...", new EventHandler(OnHelpShowLog));
-			mi.MenuItems.Add(1, dummy);
+			MenuItem menuItemShowLog = new MenuItem("動作記録の表示...", new EventHandler(OnHelpShowLog));
+			mi.MenuItems.Add(1, menuItemShowLog);
 
 			FormStateSaver.Add(this);
 		}

@@ -411,8 +411,8 @@ namespace AutoDCF {
                                         string[] destinations)
       {
         // The flag passed to CopyJob is true exactly when directories are not being collected.
-        bool fRemoveFile = this._Directories == null;
-        CopyJob job = new CopyJob(this,path,name,extensions,fRemoveFile);
+        bool fKeepSource = this._Directories == null;
+        CopyJob job = new CopyJob(this,path,name,extensions,fKeepSource);
         Add(job);
         // The copy starts at once on the thread pool, so its events can arrive while Run is still
         // scanning.
