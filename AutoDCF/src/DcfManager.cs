@@ -202,15 +202,15 @@ namespace AutoDCF {
 				string path = drive.RootPath;
 
 				if (!this.Options.CopyPath.StartsWith(path)) {
-					string path1 = System.IO.Directory.GetDirectoryRoot(
+					string systemRoot = System.IO.Directory.GetDirectoryRoot(
 						System.Environment.SystemDirectory);
 
-					if (path != path1) {
-						string path2 = System.IO.Directory.GetDirectoryRoot(
+					if (path != systemRoot) {
+						string personalRoot = System.IO.Directory.GetDirectoryRoot(
 							System.Environment.GetFolderPath(
 							System.Environment.SpecialFolder.Personal));
 
-						if (path != path2) {
+						if (path != personalRoot) {
 							this.ScanDrive(drive, true);
 						}
 					}

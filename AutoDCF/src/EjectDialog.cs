@@ -157,9 +157,9 @@ namespace AutoDCF {
 
 				node = parentNode;
 			} catch (Exception e) {
-				TreeNode tmp = new TreeNode("エラー : " + e.Message);
-				tmp.Nodes.Add(node);
-				return tmp;
+				TreeNode errorNode = new TreeNode("エラー : " + e.Message);
+				errorNode.Nodes.Add(node);
+				return errorNode;
 			}
 		}
 
@@ -170,11 +170,11 @@ namespace AutoDCF {
 					DeviceManager.DeviceInstance[] devices)
 	{
 		foreach (DeviceManager.DeviceInstance dev in devices) {
-			TreeNode tmp = TreeNodeFromDeviceInstance(dev, prefix);
+			TreeNode child = TreeNodeFromDeviceInstance(dev, prefix);
 
-			node.Nodes.Add(tmp);
+			node.Nodes.Add(child);
 
-			AddChildren(tmp);			// recursive call
+			AddChildren(child);			// recursive call
 		}
 	}
 
@@ -202,10 +202,10 @@ namespace AutoDCF {
 				if (drives[i] == null) {
 					drives[i] = dev;
 				} else if (drives[i] is DeviceManager.DeviceInstance) {
-					ArrayList tmp = new ArrayList();
-					tmp.Add(drives[i]);
-					tmp.Add(dev);
-					drives[i] = tmp;
+					ArrayList devices = new ArrayList();
+					devices.Add(drives[i]);
+					devices.Add(dev);
+					drives[i] = devices;
 				} else {
 					((ArrayList)drives[i]).Add(dev);
 				}

@@ -88,9 +88,9 @@ namespace AutoDCF
 				return;
 
 			ICorThreadPool threadPool = CLRThreadPool.Controller;
-			uint defaultMax = 0, n = 0;
-			threadPool.GetMaxThreads(out defaultMax, out n);
-			threadPool.SetMaxThreads((uint)threads, n);
+			uint defaultMax = 0, maxIOThreads = 0;
+			threadPool.GetMaxThreads(out defaultMax, out maxIOThreads);
+			threadPool.SetMaxThreads((uint)threads, maxIOThreads);
 		}
 
 		void InitializeObvaDex()

@@ -112,8 +112,8 @@ namespace AutoDCF {
         // Bytes in use on the card stand for the amount to copy: a card with 8 GB total and 3 GB
         // free gives 5 GB, which is refused if the destination has 5 GB or less free. Any
         // exception while reading the drive sizes also yields no job.
-        ulong n = drive.TotalNumberOfBytes - drive.FreeBytesAvailable;
-        if (n >= dcf.Options.GetDiskFreeSpace()) {
+        ulong usedBytes = drive.TotalNumberOfBytes - drive.FreeBytesAvailable;
+        if (usedBytes >= dcf.Options.GetDiskFreeSpace()) {
           ShowError(string.Format("ドライブ {0} のファイル容量が、コピー先の空き容量よりも大きいためコピーできません。",drive.DriveName));
           return null;
         }
@@ -328,7 +328,7 @@ namespace AutoDCF {
     }
 
     //-------------------------------------------------------------
-    public void Run(object o) {
+    public void Run(object state) {
       // Matches WaitCallback and ignores its argument. When nothing was queued, no job event will
       // ever fire, so progress is set to complete and OnAllDone is called directly.
       OnProgressChanged(0,0,1);

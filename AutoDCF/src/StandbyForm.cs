@@ -131,8 +131,8 @@ namespace AutoDCF {
     public static void CheckSessionEnding(ref Message m) {
       if (StandbyForm.Current == null)
         return;
-      User32.WM m2 = (User32.WM)m.Msg;
-      if (m2 != User32.WM.WM_QUERYENDSESSION)
+      User32.WM msg = (User32.WM)m.Msg;
+      if (msg != User32.WM.WM_QUERYENDSESSION)
         return;
       StandbyForm.Current.IsSessionEnding = true;
     }
