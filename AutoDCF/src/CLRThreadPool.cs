@@ -2,5 +2,5 @@ public class CLRThreadPool
 {
 	public static ICorThreadPool Controller { get { return thePool; } }
 
-	private static ICorThreadPool thePool = (ICorThreadPool) new CorRuntimeHost();
+	private static ICorThreadPool thePool = new CorRuntimeHost();
 }

@@ -399,8 +399,7 @@ namespace AutoDCF {
         // The MSSONY folder at the drive root is scanned with every file kept, but only when
         // non-DCF files are copied.
         if (fHandleNonDcfFiles) {
-          string sonyDir = Drive.RootPath;
-          string mssony = Path.Combine(sonyDir,"MSSONY");
+          string mssony = Path.Combine(Drive.RootPath,"MSSONY");
           if (Directory.Exists(mssony))
             ScanFiles(mssony, null, true);
         }
@@ -424,9 +423,8 @@ namespace AutoDCF {
         // queued after the source is released, with IsDispatchable true only for
         // CopyAndThenDispatch.
         if (Options.CopyDispatchMode != CopyDispatchMode.CopyAndDispatch){
-          bool b = Options.CopyDispatchMode ==
+          job.IsDispatchable = Options.CopyDispatchMode ==
                         CopyDispatchMode.CopyAndThenDispatch;
-          job.IsDispatchable = b;
           job.QueueDispatch();
         }
       }

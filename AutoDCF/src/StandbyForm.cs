@@ -100,8 +100,7 @@ namespace AutoDCF {
       } catch(Exception) {
       }
 
-      StandbyForm mainForm = new StandbyForm();
-      Application2.Run(mainForm);
+      Application2.Run(new StandbyForm());
     }
 
     private void StandbyForm_Load(object sender, System.EventArgs e) {
