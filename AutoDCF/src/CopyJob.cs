@@ -107,7 +107,7 @@ namespace AutoDCF
 		public void Copy(object state)
 		{
 			Options options = Options;
-			options.DispatchLock.AcquireReaderLock(-1);
+			options.DispatchLock.AcquireReaderLock(Timeout.Infinite);
 			try
 			{
 				bool fCopied = CopyFiles("コピー中", new string[] { options.CopyPath }, !_keepSource);
@@ -132,7 +132,7 @@ namespace AutoDCF
 		public void Dispatch(object state)
 		{
 			Options options = Options;
-			options.DispatchLock.AcquireReaderLock(-1);
+			options.DispatchLock.AcquireReaderLock(Timeout.Infinite);
 			try
 			{
 				DispatchFiles();
@@ -151,7 +151,7 @@ namespace AutoDCF
 		public void Backup(object state)
 		{
 			Options options = Options;
-			options.DispatchLock.AcquireReaderLock(-1);
+			options.DispatchLock.AcquireReaderLock(Timeout.Infinite);
 			try
 			{
 				if (CopyFiles("バックアップ中", (string[])state, false))
@@ -201,7 +201,7 @@ namespace AutoDCF
 		private void FinalCheck(object state)
 		{
 			Options options = Options;
-			options.DispatchLock.AcquireWriterLock(-1);
+			options.DispatchLock.AcquireWriterLock(Timeout.Infinite);
 			try
 			{
 				OnStatusChanged("確認中");

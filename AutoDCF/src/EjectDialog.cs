@@ -249,8 +249,8 @@ namespace AutoDCF {
 
 	private void RefreshDeviceTree()
 	{
-		bool fDetail = ((int)Control.ModifierKeys & (0x10000 | 0x20000))
-								== (0x10000 | 0x20000);
+		bool fDetail = (Control.ModifierKeys & (Keys.Shift | Keys.Control))
+								== (Keys.Shift | Keys.Control);
 
 		TreeView view = this.DeviceTree;
 		view.Nodes.Clear();

@@ -442,7 +442,7 @@ namespace AutoDCF {
         // lowered by that number so that OnDone reaches the total again only after those checks
         // report done. For example, with 10 jobs and 2 checks, _cDone drops from 10 to 8 and
         // finishing is postponed.
-        Options.DispatchLock.AcquireReaderLock(-1);
+        Options.DispatchLock.AcquireReaderLock(Timeout.Infinite);
         try {
           int count = 0;
           foreach (CopyJob job in _jobs) {
