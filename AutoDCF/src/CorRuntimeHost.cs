@@ -1,7 +1,6 @@
 /*
- * The thread-pool limit that CLRThreadPool hands out: the original used the COM runtime host
- * (mscoree ICorThreadPool), which Mono lacks; this is the same two calls over
- * System.Threading.ThreadPool.
+ * Stands in for the COM runtime host (mscoree's CorRuntimeHost and its ICorThreadPool) that
+ * CLRThreadPool hands out: the same two calls over System.Threading.ThreadPool.
  */
 using System.Threading;
 
