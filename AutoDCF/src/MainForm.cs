@@ -88,9 +88,9 @@ namespace AutoDCF
 				return;
 
 			ICorThreadPool threadPool = CLRThreadPool.Controller;
-			uint defaultMax = 0, n = 0;
-			threadPool.GetMaxThreads(out defaultMax, out n);
-			threadPool.SetMaxThreads((uint)threads, n);
+			uint defaultMax = 0, maxIOThreads = 0;
+			threadPool.GetMaxThreads(out defaultMax, out maxIOThreads);
+			threadPool.SetMaxThreads((uint)threads, maxIOThreads);
 		}
 
 		void InitializeObvaDex()
@@ -107,8 +107,8 @@ namespace AutoDCF
 			menuItemSendError = new MenuItem("エラーの内容を送信(&E)...", new EventHandler(OnSendError));
 			mi.MenuItems.Add(Register.MenuItemHelpSupport.Index + 1, menuItemSendError);
 
-			MenuItem dummy = new MenuItem("動作記録の表示...", new EventHandler(OnHelpShowLog));
-			mi.MenuItems.Add(1, dummy);
+			MenuItem menuItemShowLog = new MenuItem("動作記録の表示...", new EventHandler(OnHelpShowLog));
+			mi.MenuItems.Add(1, menuItemShowLog);
 
 			FormStateSaver.Add(this);
 		}

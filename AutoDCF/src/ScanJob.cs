@@ -112,8 +112,8 @@ namespace AutoDCF {
         // Bytes in use on the card stand for the amount to copy: a card with 8 GB total and 3 GB
         // free gives 5 GB, which is refused if the destination has 5 GB or less free. Any
         // exception while reading the drive sizes also yields no job.
-        ulong n = drive.TotalNumberOfBytes - drive.FreeBytesAvailable;
-        if (n >= dcf.Options.GetDiskFreeSpace()) {
+        ulong usedBytes = drive.TotalNumberOfBytes - drive.FreeBytesAvailable;
+        if (usedBytes >= dcf.Options.GetDiskFreeSpace()) {
           ShowError(string.Format("ドライブ {0} のファイル容量が、コピー先の空き容量よりも大きいためコピーできません。",drive.DriveName));
           return null;
         }
@@ -328,7 +328,7 @@ namespace AutoDCF {
     }
 
     //-------------------------------------------------------------
-    public void Run(object o) {
+    public void Run(object state) {
       // Matches WaitCallback and ignores its argument. When nothing was queued, no job event will
       // ever fire, so progress is set to complete and OnAllDone is called directly.
       OnProgressChanged(0,0,1);
@@ -399,8 +399,7 @@ namespace AutoDCF {
         // The MSSONY folder at the drive root is scanned with every file kept, but only when
         // non-DCF files are copied.
         if (fHandleNonDcfFiles) {
-          string sonyDir = Drive.RootPath;
-          string mssony = Path.Combine(sonyDir,"MSSONY");
+          string mssony = Path.Combine(Drive.RootPath,"MSSONY");
           if (Directory.Exists(mssony))
             ScanFiles(mssony, null, true);
         }
@@ -411,8 +410,8 @@ namespace AutoDCF {
                                         string[] destinations)
       {
         // The flag passed to CopyJob is true exactly when directories are not being collected.
-        bool fRemoveFile = this._Directories == null;
-        CopyJob job = new CopyJob(this,path,name,extensions,fRemoveFile);
+        bool fKeepSource = this._Directories == null;
+        CopyJob job = new CopyJob(this,path,name,extensions,fKeepSource);
         Add(job);
         // The copy starts at once on the thread pool, so its events can arrive while Run is still
         // scanning.
@@ -424,9 +423,8 @@ namespace AutoDCF {
         // queued after the source is released, with IsDispatchable true only for
         // CopyAndThenDispatch.
         if (Options.CopyDispatchMode != CopyDispatchMode.CopyAndDispatch){
-          bool b = Options.CopyDispatchMode ==
+          job.IsDispatchable = Options.CopyDispatchMode ==
                         CopyDispatchMode.CopyAndThenDispatch;
-          job.IsDispatchable = b;
           job.QueueDispatch();
         }
       }
@@ -444,7 +442,7 @@ namespace AutoDCF {
         // lowered by that number so that OnDone reaches the total again only after those checks
         // report done. For example, with 10 jobs and 2 checks, _cDone drops from 10 to 8 and
         // finishing is postponed.
-        Options.DispatchLock.AcquireReaderLock(-1);
+        Options.DispatchLock.AcquireReaderLock(Timeout.Infinite);
         try {
           int count = 0;
           foreach (CopyJob job in _jobs) {

@@ -100,8 +100,7 @@ namespace AutoDCF {
       } catch(Exception) {
       }
 
-      StandbyForm mainForm = new StandbyForm();
-      Application2.Run(mainForm);
+      Application2.Run(new StandbyForm());
     }
 
     private void StandbyForm_Load(object sender, System.EventArgs e) {
@@ -131,8 +130,8 @@ namespace AutoDCF {
     public static void CheckSessionEnding(ref Message m) {
       if (StandbyForm.Current == null)
         return;
-      User32.WM m2 = (User32.WM)m.Msg;
-      if (m2 != User32.WM.WM_QUERYENDSESSION)
+      User32.WM msg = (User32.WM)m.Msg;
+      if (msg != User32.WM.WM_QUERYENDSESSION)
         return;
       StandbyForm.Current.IsSessionEnding = true;
     }
