@@ -12,7 +12,7 @@ namespace AutoDCF
 	{
 		#region コンポーネント デザイナ変数
 
-		private System.Windows.Forms.CheckBox chｋCD;
+		private System.Windows.Forms.CheckBox chkCD;
 		private System.Windows.Forms.Button bOK;
 		private System.Windows.Forms.Button bCancel;
 		private System.Windows.Forms.TabControl tab;
@@ -194,7 +194,7 @@ namespace AutoDCF
 		/// </summary>
 		private void InitializeComponent()
 		{
-			this.chｋCD = new System.Windows.Forms.CheckBox();
+			this.chkCD = new System.Windows.Forms.CheckBox();
 			this.chkAutoEject = new System.Windows.Forms.CheckBox();
 			this.bOK = new System.Windows.Forms.Button();
 			this.bCancel = new System.Windows.Forms.Button();
@@ -267,13 +267,13 @@ namespace AutoDCF
 			this.SoundTab.SuspendLayout();
 			this.SuspendLayout();
 			// 
-			// chｋCD
+			// chkCD
 			// 
-			this.chｋCD.Location = new System.Drawing.Point(8, 96);
-			this.chｋCD.Name = "chｋCD";
-			this.chｋCD.Size = new System.Drawing.Size(184, 24);
-			this.chｋCD.TabIndex = 5;
-			this.chｋCD.Text = "CD/DVD からもコピーする(&C)";
+			this.chkCD.Location = new System.Drawing.Point(8, 96);
+			this.chkCD.Name = "chkCD";
+			this.chkCD.Size = new System.Drawing.Size(184, 24);
+			this.chkCD.TabIndex = 5;
+			this.chkCD.Text = "CD/DVD からもコピーする(&C)";
 			// 
 			// chkAutoEject
 			// 
@@ -429,7 +429,7 @@ namespace AutoDCF
 			this.CopyTab.Controls.Add(this.label1);
 			this.CopyTab.Controls.Add(this.bBrowse);
 			this.CopyTab.Controls.Add(this.txtCopyPath);
-			this.CopyTab.Controls.Add(this.chｋCD);
+			this.CopyTab.Controls.Add(this.chkCD);
 			this.CopyTab.Controls.Add(this.chkAutoEject);
 			this.CopyTab.Location = new System.Drawing.Point(4, 21);
 			this.CopyTab.Name = "CopyTab";
@@ -999,7 +999,7 @@ namespace AutoDCF
 			txtPath.Text = options.CopyPath;
 			chkCopyVerify.Checked = options.CopyVerify;
 			chkRemoveSource.Checked = options.RemoveSource;
-			chｋCD.Checked = options.CopyCD;
+			chkCD.Checked = options.CopyCD;
 			chkCopyFixed.Checked = options.CopyFixedDrive;
 			chkCopyNonDcfFiles.Checked = options.CopyNonDcfFiles;
 			chkAutoEject.Checked = options.AutoEject;
@@ -1114,7 +1114,7 @@ namespace AutoDCF
 			// コピー
 			options.CopyVerify = chkCopyVerify.Checked;
 			options.RemoveSource = chkRemoveSource.Checked;
-			options.CopyCD = chｋCD.Checked;
+			options.CopyCD = chkCD.Checked;
 			options.CopyFixedDrive = chkCopyFixed.Checked;
 			options.CopyNonDcfFiles = chkCopyNonDcfFiles.Checked;
 			options.AutoEject = chkAutoEject.Checked;
