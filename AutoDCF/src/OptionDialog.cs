@@ -1072,15 +1072,15 @@ namespace AutoDCF
 
 			lock (DispatchDirectories)
 			{
-				ArrayList firs = new ArrayList(DispatchDirectories);
+				ArrayList dirList = new ArrayList(DispatchDirectories);
 				foreach (string dir in dirs)
 				{
-					if (firs.IndexOf(dir) < 0)
+					if (dirList.IndexOf(dir) < 0)
 					{
-						firs.Add(dir);
+						dirList.Add(dir);
 					}
 				}
-				DispatchDirectories = (string[])firs.ToArray(typeof(string));
+				DispatchDirectories = (string[])dirList.ToArray(typeof(string));
 			}
 
 			SetDispatchDirectories();
@@ -1160,9 +1160,9 @@ namespace AutoDCF
 		private void bBrowse_Click(object sender, EventArgs e)
 		{
 			bool isCopyPath = (sender == bBrowse);
-			TextBox listener = (sender == bBrowse ? txtCopyPath : txtDispatchPath);
+			TextBox pathBox = (sender == bBrowse ? txtCopyPath : txtDispatchPath);
 
-			listener.Text = Options.ChangeCopyPath(this, isCopyPath, listener.Text);
+			pathBox.Text = Options.ChangeCopyPath(this, isCopyPath, pathBox.Text);
 		}
 
 		private void OnAutoDispatchChanged(object sender, System.EventArgs e)
@@ -1189,11 +1189,11 @@ namespace AutoDCF
 
 		private void OnSelectedPropertyTagChanged(object sender, System.EventArgs e)
 		{
-			CheckedListBox listener = lstPropertyTags;
-			bool enabled = listener.Enabled;
-			int index = listener.SelectedIndex;
+			CheckedListBox list = lstPropertyTags;
+			bool enabled = list.Enabled;
+			int index = list.SelectedIndex;
 			bUp.Enabled = enabled && index > 0;
-			bDown.Enabled = enabled && index < listener.Items.Count - 1;
+			bDown.Enabled = enabled && index < list.Items.Count - 1;
 		}
 
 		private void bUp_Click(object sender, System.EventArgs e)
@@ -1208,47 +1208,47 @@ namespace AutoDCF
 
 		private void OnPropertyTagUpDown(int delta)
 		{
-			CheckedListBox listener = lstPropertyTags;
-			int org = listener.SelectedIndex;
+			CheckedListBox list = lstPropertyTags;
+			int org = list.SelectedIndex;
 			int dst = org + delta;
-			if (org < 0 || dst < 0 || dst >= listener.Items.Count)
+			if (org < 0 || dst < 0 || dst >= list.Items.Count)
 			{
 				return;
 			}
 
-			object item = listener.Items[org];
+			object item = list.Items[org];
 			if (dst > org)
 			{
 				// Add 1 for the position before dst+1
 				++dst;
 			}
 
-			bool isChecked = listener.GetItemChecked(org);
-			listener.BeginUpdate();
-			listener.Items.Insert(dst, item);
-			listener.SetItemChecked(dst, isChecked);
-			listener.SelectedIndex = dst;
+			bool isChecked = list.GetItemChecked(org);
+			list.BeginUpdate();
+			list.Items.Insert(dst, item);
+			list.SetItemChecked(dst, isChecked);
+			list.SelectedIndex = dst;
 			if (org > dst)
 			{
 				// Add org by 1 because of insertion.
 				++org;
 			}
-			listener.Items.RemoveAt(org);
-			listener.EndUpdate();
+			list.Items.RemoveAt(org);
+			list.EndUpdate();
 		}
 
 		private void OnItemCheck(object sender, System.Windows.Forms.ItemCheckEventArgs e)
 		{
 			bool hasDateTime = false;
 			bool hasUser = false;
-			CheckedListBox listener = lstPropertyTags;
-			if (listener.Enabled)
+			CheckedListBox list = lstPropertyTags;
+			if (list.Enabled)
 			{
 				int count = lstPropertyTags.Items.Count;
 				for (int index = 0; index < count; ++index)
 				{
 					PropertyTags.PropertyTagEntry entry =
-						(PropertyTags.PropertyTagEntry)listener.Items[index];
+						(PropertyTags.PropertyTagEntry)list.Items[index];
 					if (e != null
 						&& e.Index == index)
 					{
@@ -1259,7 +1259,7 @@ namespace AutoDCF
 					}
 					else
 					{
-						if (!listener.GetItemChecked(index))
+						if (!list.GetItemChecked(index))
 						{
 							continue;
 						}
