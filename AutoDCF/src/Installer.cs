@@ -52,7 +52,7 @@ namespace AutoDCF {
 			Assembly myAsm = Assembly.GetExecutingAssembly();
 			string myPath = myAsm.Location;
 
-			Process.Start(myPath, "-s");
+			Process.Start(myPath, Options.StandbyModeOption);
 		} catch {
 			;
 		}

@@ -1265,7 +1265,7 @@ namespace AutoDCF
 						}
 					}
 					// Selected
-					if ((int)entry.Id == 0)
+					if (entry.Id == PropertyTags.PropertyTag.UserText)
 					{
 						hasUser = true;
 					}
