@@ -760,16 +760,16 @@ namespace AutoDCF
 		/// </summary>
 		public string GetPathWithoutExtension(string path, string fileNameWithoutExtension, DateTime dt)
 		{
-			bool fFound = false;
+			bool fDateChecked = false;
 			foreach (PropertyTagEntry entry in Entries)
 			{
 				if (entry.Id == PropertyTag.ExifDTOrig)
 				{
-					fFound = entry.Checked;
+					fDateChecked = entry.Checked;
 					break;
 				}
 			}
-			if (!fFound)
+			if (!fDateChecked)
 				return GetFileNameWithoutExtension(fileNameWithoutExtension, dt);
 
 			return GetDateString(dt) + '\\' + GetFileNameWithoutExtension(fileNameWithoutExtension, dt);
