@@ -190,7 +190,7 @@ namespace AutoDCF
 			{
 				try
 				{
-					CopyPath = Shell32.GetFolderPath(null, Shell32.CSIDL.MYPICTURES, true);
+					CopyPath = Shell32.GetFolderPath(null, Shell32.CSIDL.MyPictures, true);
 				}
 				catch (Exception)
 				{}
