@@ -12,7 +12,7 @@ namespace AutoDCF
 	{
 		#region コンポーネント デザイナ変数
 
-		private System.Windows.Forms.CheckBox chｋCD;
+		private System.Windows.Forms.CheckBox chkCD;
 		private System.Windows.Forms.Button bOK;
 		private System.Windows.Forms.Button bCancel;
 		private System.Windows.Forms.TabControl tab;
@@ -194,7 +194,7 @@ namespace AutoDCF
 		/// </summary>
 		private void InitializeComponent()
 		{
-			this.chｋCD = new System.Windows.Forms.CheckBox();
+			this.chkCD = new System.Windows.Forms.CheckBox();
 			this.chkAutoEject = new System.Windows.Forms.CheckBox();
 			this.bOK = new System.Windows.Forms.Button();
 			this.bCancel = new System.Windows.Forms.Button();
@@ -267,13 +267,13 @@ namespace AutoDCF
 			this.SoundTab.SuspendLayout();
 			this.SuspendLayout();
 			// 
-			// chｋCD
+			// chkCD
 			// 
-			this.chｋCD.Location = new System.Drawing.Point(8, 96);
-			this.chｋCD.Name = "chｋCD";
-			this.chｋCD.Size = new System.Drawing.Size(184, 24);
-			this.chｋCD.TabIndex = 5;
-			this.chｋCD.Text = "CD/DVD からもコピーする(&C)";
+			this.chkCD.Location = new System.Drawing.Point(8, 96);
+			this.chkCD.Name = "chkCD";
+			this.chkCD.Size = new System.Drawing.Size(184, 24);
+			this.chkCD.TabIndex = 5;
+			this.chkCD.Text = "CD/DVD からもコピーする(&C)";
 			// 
 			// chkAutoEject
 			// 
@@ -429,7 +429,7 @@ namespace AutoDCF
 			this.CopyTab.Controls.Add(this.label1);
 			this.CopyTab.Controls.Add(this.bBrowse);
 			this.CopyTab.Controls.Add(this.txtCopyPath);
-			this.CopyTab.Controls.Add(this.chｋCD);
+			this.CopyTab.Controls.Add(this.chkCD);
 			this.CopyTab.Controls.Add(this.chkAutoEject);
 			this.CopyTab.Location = new System.Drawing.Point(4, 21);
 			this.CopyTab.Name = "CopyTab";
@@ -999,7 +999,7 @@ namespace AutoDCF
 			txtPath.Text = options.CopyPath;
 			chkCopyVerify.Checked = options.CopyVerify;
 			chkRemoveSource.Checked = options.RemoveSource;
-			chｋCD.Checked = options.CopyCD;
+			chkCD.Checked = options.CopyCD;
 			chkCopyFixed.Checked = options.CopyFixedDrive;
 			chkCopyNonDcfFiles.Checked = options.CopyNonDcfFiles;
 			chkAutoEject.Checked = options.AutoEject;
@@ -1072,15 +1072,15 @@ namespace AutoDCF
 
 			lock (DispatchDirectories)
 			{
-				ArrayList firs = new ArrayList(DispatchDirectories);
+				ArrayList dirList = new ArrayList(DispatchDirectories);
 				foreach (string dir in dirs)
 				{
-					if (firs.IndexOf(dir) < 0)
+					if (dirList.IndexOf(dir) < 0)
 					{
-						firs.Add(dir);
+						dirList.Add(dir);
 					}
 				}
-				DispatchDirectories = (string[])firs.ToArray(typeof(string));
+				DispatchDirectories = (string[])dirList.ToArray(typeof(string));
 			}
 
 			SetDispatchDirectories();
@@ -1114,7 +1114,7 @@ namespace AutoDCF
 			// コピー
 			options.CopyVerify = chkCopyVerify.Checked;
 			options.RemoveSource = chkRemoveSource.Checked;
-			options.CopyCD = chｋCD.Checked;
+			options.CopyCD = chkCD.Checked;
 			options.CopyFixedDrive = chkCopyFixed.Checked;
 			options.CopyNonDcfFiles = chkCopyNonDcfFiles.Checked;
 			options.AutoEject = chkAutoEject.Checked;
@@ -1160,9 +1160,9 @@ namespace AutoDCF
 		private void bBrowse_Click(object sender, EventArgs e)
 		{
 			bool isCopyPath = (sender == bBrowse);
-			TextBox listener = (sender == bBrowse ? txtCopyPath : txtDispatchPath);
+			TextBox pathBox = (sender == bBrowse ? txtCopyPath : txtDispatchPath);
 
-			listener.Text = Options.ChangeCopyPath(this, isCopyPath, listener.Text);
+			pathBox.Text = Options.ChangeCopyPath(this, isCopyPath, pathBox.Text);
 		}
 
 		private void OnAutoDispatchChanged(object sender, System.EventArgs e)
@@ -1189,11 +1189,11 @@ namespace AutoDCF
 
 		private void OnSelectedPropertyTagChanged(object sender, System.EventArgs e)
 		{
-			CheckedListBox listener = lstPropertyTags;
-			bool enabled = listener.Enabled;
-			int index = listener.SelectedIndex;
+			CheckedListBox list = lstPropertyTags;
+			bool enabled = list.Enabled;
+			int index = list.SelectedIndex;
 			bUp.Enabled = enabled && index > 0;
-			bDown.Enabled = enabled && index < listener.Items.Count - 1;
+			bDown.Enabled = enabled && index < list.Items.Count - 1;
 		}
 
 		private void bUp_Click(object sender, System.EventArgs e)
@@ -1208,47 +1208,47 @@ namespace AutoDCF
 
 		private void OnPropertyTagUpDown(int delta)
 		{
-			CheckedListBox listener = lstPropertyTags;
-			int org = listener.SelectedIndex;
+			CheckedListBox list = lstPropertyTags;
+			int org = list.SelectedIndex;
 			int dst = org + delta;
-			if (org < 0 || dst < 0 || dst >= listener.Items.Count)
+			if (org < 0 || dst < 0 || dst >= list.Items.Count)
 			{
 				return;
 			}
 
-			object item = listener.Items[org];
+			object item = list.Items[org];
 			if (dst > org)
 			{
 				// Add 1 for the position before dst+1
 				++dst;
 			}
 
-			bool isChecked = listener.GetItemChecked(org);
-			listener.BeginUpdate();
-			listener.Items.Insert(dst, item);
-			listener.SetItemChecked(dst, isChecked);
-			listener.SelectedIndex = dst;
+			bool isChecked = list.GetItemChecked(org);
+			list.BeginUpdate();
+			list.Items.Insert(dst, item);
+			list.SetItemChecked(dst, isChecked);
+			list.SelectedIndex = dst;
 			if (org > dst)
 			{
 				// Add org by 1 because of insertion.
 				++org;
 			}
-			listener.Items.RemoveAt(org);
-			listener.EndUpdate();
+			list.Items.RemoveAt(org);
+			list.EndUpdate();
 		}
 
 		private void OnItemCheck(object sender, System.Windows.Forms.ItemCheckEventArgs e)
 		{
 			bool hasDateTime = false;
 			bool hasUser = false;
-			CheckedListBox listener = lstPropertyTags;
-			if (listener.Enabled)
+			CheckedListBox list = lstPropertyTags;
+			if (list.Enabled)
 			{
 				int count = lstPropertyTags.Items.Count;
 				for (int index = 0; index < count; ++index)
 				{
 					PropertyTags.PropertyTagEntry entry =
-						(PropertyTags.PropertyTagEntry)listener.Items[index];
+						(PropertyTags.PropertyTagEntry)list.Items[index];
 					if (e != null
 						&& e.Index == index)
 					{
@@ -1259,13 +1259,13 @@ namespace AutoDCF
 					}
 					else
 					{
-						if (!listener.GetItemChecked(index))
+						if (!list.GetItemChecked(index))
 						{
 							continue;
 						}
 					}
 					// Selected
-					if ((int)entry.Id == 0)
+					if (entry.Id == PropertyTags.PropertyTag.UserText)
 					{
 						hasUser = true;
 					}

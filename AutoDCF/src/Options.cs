@@ -190,7 +190,7 @@ namespace AutoDCF
 			{
 				try
 				{
-					CopyPath = Shell32.GetFolderPath(null, Shell32.CSIDL.MYPICTURES, true);
+					CopyPath = Shell32.GetFolderPath(null, Shell32.CSIDL.MyPictures, true);
 				}
 				catch (Exception)
 				{}
@@ -760,16 +760,16 @@ namespace AutoDCF
 		/// </summary>
 		public string GetPathWithoutExtension(string path, string fileNameWithoutExtension, DateTime dt)
 		{
-			bool fFound = false;
+			bool fDateChecked = false;
 			foreach (PropertyTagEntry entry in Entries)
 			{
 				if (entry.Id == PropertyTag.ExifDTOrig)
 				{
-					fFound = entry.Checked;
+					fDateChecked = entry.Checked;
 					break;
 				}
 			}
-			if (!fFound)
+			if (!fDateChecked)
 				return GetFileNameWithoutExtension(fileNameWithoutExtension, dt);
 
 			return GetDateString(dt) + '\\' + GetFileNameWithoutExtension(fileNameWithoutExtension, dt);
