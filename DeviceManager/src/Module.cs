@@ -197,10 +197,10 @@ internal class Module
     
     public static void ThrowWin32Exception(string msg)
     {
-        uint hrors = (uint) Marshal.GetLastWin32Error();
-        if (hrors == 8)
+        uint error = (uint) Marshal.GetLastWin32Error();
+        if (error == 8)
             throw new OutOfMemoryException();
-        int hr = (int) hrors;
+        int hr = (int) error;
         if (hr > 0)
             hr = unchecked((int) ((hr & 0xffff | 0x80070000)));
         else if (hr == 0)

@@ -47,7 +47,7 @@ namespace DeviceManager
             }
         }
 
-        protected unsafe void GetDeviceRegitryProperty(uint dwProperty, uint* pdwRegDataType, byte* pbProperty, uint cbProperty, uint* pcbRequired)
+        protected unsafe void GetDeviceRegistryProperty(uint dwProperty, uint* pdwRegDataType, byte* pbProperty, uint cbProperty, uint* pcbRequired)
         {
             fixed (_SP_DEVINFO_DATA* pdevinfo = &devinfo) {
                 if (Module.SetupDiGetDeviceRegistryPropertyA(_ClassDevices.hDevInfo, pdevinfo, dwProperty,
@@ -63,7 +63,7 @@ namespace DeviceManager
             fixed (_SP_DEVINFO_DATA* pdevinfo = &devinfo)
                 Module.SetupDiGetDeviceRegistryPropertyA(_ClassDevices.hDevInfo, pdevinfo, dwProperty, null, null, 0, &cb);
             byte* pb = stackalloc byte[(int)cb + 1];
-            GetDeviceRegitryProperty(dwProperty, pb, cb);
+            GetDeviceRegistryProperty(dwProperty, pb, cb);
             pb[cb] = 0;
             return new string((sbyte*)pb);
         }

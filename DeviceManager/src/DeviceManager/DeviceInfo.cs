@@ -8,9 +8,9 @@ namespace DeviceManager
         protected _SP_DEVINFO_DATA devinfo;
         protected uint Status;
 
-        protected unsafe void GetDeviceRegitryProperty(uint dwProperty, byte* pbProperty, uint cbProperty)
+        protected unsafe void GetDeviceRegistryProperty(uint dwProperty, byte* pbProperty, uint cbProperty)
         {
-            GetDeviceRegitryProperty(dwProperty, null, pbProperty, cbProperty, null);
+            GetDeviceRegistryProperty(dwProperty, null, pbProperty, cbProperty, null);
         }
 
         public bool IsDisableable

@@ -39,7 +39,7 @@ namespace DeviceManager
         {
             get {
                 Guid guid = new Guid("53f56307-b6bf-11d0-94f2-00a0c91efb8b");	// GUID_DEVINTERFACE_DISK
-                return get_DevicesByDeviceName((_GUID*)&guid);
+                return GetDevicesByDeviceName((_GUID*)&guid);
             }
         }
 

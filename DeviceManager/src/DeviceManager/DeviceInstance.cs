@@ -29,7 +29,7 @@ namespace DeviceManager
             return result;
         }
 
-        protected unsafe static Hashtable get_DevicesByDeviceName(_GUID* pguid)
+        protected unsafe static Hashtable GetDevicesByDeviceName(_GUID* pguid)
         {
             Hashtable devicesByName = new Hashtable();
             ClassDevices classDevices = new ClassDevices();
@@ -278,13 +278,13 @@ namespace DeviceManager
                 drives = 0;
                 if (driveIndex >= 0)
                     drives = 1 << driveIndex;
-                drives |= get_DriveIndexList(drives, Children);
-                drives |= get_DriveIndexList(drives, EjectRelations);
-                return drives | get_DriveIndexList(drives, RemovalRelations);
+                drives |= GetDriveIndexList(drives, Children);
+                drives |= GetDriveIndexList(drives, EjectRelations);
+                return drives | GetDriveIndexList(drives, RemovalRelations);
             }
         }
 
-        protected static int get_DriveIndexList(int drives, DeviceInstance[] list)
+        protected static int GetDriveIndexList(int drives, DeviceInstance[] list)
         {
             int count = list.Length;
             if (0 < count) {
