@@ -210,10 +210,9 @@ internal class Module
 
     public static void ThrowWin32Exception(string msg, uint err)
     {
-        uint hrors = err;
-        if (hrors == 8)
+        if (err == 8)
             throw new OutOfMemoryException();
-        int hr = (int) hrors;
+        int hr = (int) err;
         if (hr > 0)
             hr = unchecked((int) ((hr & 0xffff | 0x80070000)));
         Marshal.ThrowExceptionForHR(hr);

@@ -27,15 +27,14 @@ public partial class Win32File : IDisposable
     public unsafe void Open(string deviceName)
     {
         nint hGlobal = Marshal.StringToHGlobalAnsi(deviceName);
-        IntPtr pointer = hGlobal;
-        sbyte* szDeviceName = (sbyte*)pointer.ToPointer();
+        sbyte* szDeviceName = (sbyte*)hGlobal;
         try
         {
             Open(szDeviceName);
         }
         finally
         {
-            Module.GlobalFree((void*)szDeviceName);
+            Module.GlobalFree(szDeviceName);
         }
     }
 
@@ -81,16 +80,14 @@ public partial class Win32File : IDisposable
     public static string GetDeviceName(string devicePath)
     {
         Win32File file = new Win32File(devicePath);
-        string deviceName;
         try
         {
-            deviceName = file.DeviceName;
+            return file.DeviceName;
         }
         finally
         {
             file.Close();
         }
-        return deviceName;
     }
 
     protected unsafe void GetVolumeDiskExtents(_VOLUME_DISK_EXTENTS* extents, int cb)

@@ -15,18 +15,15 @@ namespace DeviceManager
         public unsafe static DeviceInstance FromDeviceInstanceId(string deviceInstanceId)
         {
             nint hGlobal = Marshal.StringToHGlobalAnsi(deviceInstanceId);
-            IntPtr pointer = hGlobal;
-            sbyte* szDeviceInstanceId = (sbyte*)pointer.ToPointer();
-            DeviceInstance result;
+            sbyte* szDeviceInstanceId = (sbyte*)hGlobal;
             try
             {
-                result = FromDeviceInstanceId(szDeviceInstanceId);
+                return FromDeviceInstanceId(szDeviceInstanceId);
             }
             finally
             {
-                Module.GlobalFree((void*)szDeviceInstanceId);
+                Module.GlobalFree(szDeviceInstanceId);
             }
-            return result;
         }
 
         protected unsafe static Hashtable GetDevicesByDeviceName(_GUID* pguid)
@@ -301,12 +298,7 @@ namespace DeviceManager
         {
             [return: MarshalAs(UnmanagedType.U1)]
             get {
-                bool flag;
-                if (ProblemNumber != 24 && IsRemovable && !IsSurpriseRemovalOk && !IsDockDevice)
-                    flag = true;
-                else
-                    flag = false;
-                return flag;
+                return ProblemNumber != 24 && IsRemovable && !IsSurpriseRemovalOk && !IsDockDevice;
             }
         }
 
