@@ -332,8 +332,8 @@ uint32_t GetWindowsDirectoryA(char *buffer, uint32_t size)
 }
 
 /*
- * devmgr (004 DeviceManager): the device files of the setupapi/cfgmgr32 stand-in's disks, and the
- * DOS device names of the drives.
+ * The device files of the setupapi/cfgmgr32 stand-in's disks, and the DOS device names of the
+ * drives.
  * A disk's interface path (setupapi) ends in "#w32stub_<letter>&0#{guid}"; CreateFileA opens the
  * folder of that drive and the handle is the file descriptor (CloseHandle closes it).
  * QueryDosDeviceA("X:") names the drive's volume "\Device\HarddiskVolume<n>", n = index + 1.
@@ -342,10 +342,9 @@ uint32_t GetWindowsDirectoryA(char *buffer, uint32_t size)
 #include <stdio.h>
 #include <unistd.h>
 
-#define DEVMGR_ERROR_FILE_NOT_FOUND 2
-#define DEVMGR_ERROR_INVALID_HANDLE 6
-#define DEVMGR_ERROR_INVALID_FUNCTION 1
-#define DEVMGR_ERROR_INSUFFICIENT_BUFFER 122
+#define ERROR_FILE_NOT_FOUND 2
+#define ERROR_INVALID_HANDLE 6
+#define ERROR_INVALID_FUNCTION 1
 #define IOCTL_STORAGE_GET_DEVICE_NUMBER 0x2D1080
 
 int lstrlenA(const char *s)
@@ -360,14 +359,14 @@ void *CreateFileA(const char *name, uint32_t access, uint32_t share, void *secur
 	char drive[3] = { p != NULL ? (char)(p[9] & ~0x20) : 0, ':', 0 };
 	int fd = drive_root_index(drive) < 0 ? -1 : open(drive, O_RDONLY | O_DIRECTORY | O_CLOEXEC);
 	if (fd < 0) {
-		SetLastError(DEVMGR_ERROR_FILE_NOT_FOUND);
+		SetLastError(ERROR_FILE_NOT_FOUND);
 		return (void *)(intptr_t)-1;
 	}
 	SetLastError(0);
 	return (void *)(intptr_t)fd;
 }
 
-/* CloseHandle: the same one is in glue2's block above (merged in autodcf). */
+/* CloseHandle is the one above, with the named mutexes: it closes the descriptor. */
 
 /* The drive (0..25) whose folder the descriptor opens, or -1. */
 static int drive_of_fd(int fd)
@@ -391,15 +390,15 @@ int DeviceIoControl(void *handle, uint32_t code, void *in, uint32_t inSize, void
 	int index = drive_of_fd((int)(intptr_t)handle);
 	uint32_t *number = out;
 	if (index < 0) {
-		SetLastError(DEVMGR_ERROR_INVALID_HANDLE);
+		SetLastError(ERROR_INVALID_HANDLE);
 		return 0;
 	}
 	if (code != IOCTL_STORAGE_GET_DEVICE_NUMBER) {
-		SetLastError(DEVMGR_ERROR_INVALID_FUNCTION);
+		SetLastError(ERROR_INVALID_FUNCTION);
 		return 0;
 	}
 	if (out == NULL || outSize < 12) {
-		SetLastError(DEVMGR_ERROR_INSUFFICIENT_BUFFER);
+		SetLastError(ERROR_INSUFFICIENT_BUFFER);
 		return 0;
 	}
 	number[0] = 7;                  /* FILE_DEVICE_DISK */
@@ -416,12 +415,12 @@ uint32_t QueryDosDeviceA(const char *device, char *target, uint32_t size)
 	int index = drive_root_index(device), n;
 	char name[32];
 	if (index < 0 || device[2] != 0 || !drive_exists(index)) {
-		SetLastError(DEVMGR_ERROR_FILE_NOT_FOUND);
+		SetLastError(ERROR_FILE_NOT_FOUND);
 		return 0;
 	}
 	n = snprintf(name, sizeof name, "\\Device\\HarddiskVolume%d", index + 1);
 	if (target == NULL || size < (uint32_t)n + 2) {
-		SetLastError(DEVMGR_ERROR_INSUFFICIENT_BUFFER);
+		SetLastError(ERROR_INSUFFICIENT_BUFFER);
 		return 0;
 	}
 	memcpy(target, name, (size_t)n + 1);

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace DeviceManager.Tests
 {
-    // The eject dialog's job through DeviceInstance as 003 EjectDialog uses it: the disks by device
+    // The eject dialog's job through DeviceInstance as EjectDialog uses it: the disks by device
     // name, the drives under each (DriveIndexList), the hot-plug parent, and its eject request.
     public class EjectTests : IDisposable
     {
