@@ -1,4 +1,4 @@
-// The native GDI+ (gdiplus.h) types that conv.asm.cs uses, laid out as the C++ headers lay them out,
+// The native GDI+ (gdiplus.h) types that PropertyItem.cs uses, laid out as the C++ headers lay them out,
 // so that pointer fields are pointer-sized on 64-bit builds (x86_64, arm64) as well as on 32-bit.
 namespace Gdiplus
 {

@@ -1,4 +1,4 @@
-// The entry point that 003 (Options.GetPropertyItems) calls, on conv.asm.cs's own helpers, and the
+// The entry point that AutoDCF's Options.GetPropertyItems calls, on the helpers of PropertyItem.cs, and the
 // GDI+ start that the flat API needs before its first call (libgdiplus answers 18,
 // GdiplusNotInitialized, until then).
 internal partial class Module
