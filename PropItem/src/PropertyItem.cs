@@ -10,9 +10,9 @@
 /// </summary>
 internal partial class Module
 {
-    [System.Runtime.InteropServices.DllImport("gdiplus")] [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int GdipGetPropertySize(Gdiplus.GpImage* p0, uint* p1, uint* p2);
+    [System.Runtime.InteropServices.DllImport("gdiplus")] [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int GdipGetPropertySize(Gdiplus.GpImage* image, uint* totalBufferSize, uint* numProperties);
 
-    [System.Runtime.InteropServices.DllImport("gdiplus")] [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int GdipGetAllPropertyItems(Gdiplus.GpImage* p0, uint p1, uint p2, Gdiplus.PropertyItem* p3);
+    [System.Runtime.InteropServices.DllImport("gdiplus")] [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int GdipGetAllPropertyItems(Gdiplus.GpImage* image, uint totalBufferSize, uint numProperties, Gdiplus.PropertyItem* allItems);
 
     public static unsafe int ImageGetAllPropertyItems(Gdiplus.Image* self, uint totalBufferSize, uint numProperties, Gdiplus.PropertyItem* allItems)
     {
@@ -28,11 +28,11 @@ internal partial class Module
             // GDI+ fills allItems with numProperties item headers followed by their value bytes,
             // so totalBufferSize and numProperties must be the pair that ImageGetPropertySize
             // reported for this same image.
-            int native = GdipGetAllPropertyItems(*(Gdiplus.GpImage**)((long)self + sizeof(void*)), totalBufferSize, numProperties, allItems);
-            if (native != 0)
+            int status = GdipGetAllPropertyItems(*(Gdiplus.GpImage**)((long)self + sizeof(void*)), totalBufferSize, numProperties, allItems);
+            if (status != 0)
             {
-                *(int*)((long)self + 2 * sizeof(void*)) = native;
-                return native;
+                *(int*)((long)self + 2 * sizeof(void*)) = status;
+                return status;
             }
             else
             {
@@ -60,11 +60,11 @@ internal partial class Module
     {
         // On success the two out pointers hold the byte count and item count for the bulk read; on
         // failure the code is stored on the image, following the rule in ImageSetStatus.
-        int native = GdipGetPropertySize(*(Gdiplus.GpImage**)((long)self + sizeof(void*)), totalBufferSize, numProperties);
-        if (native != 0)
+        int status = GdipGetPropertySize(*(Gdiplus.GpImage**)((long)self + sizeof(void*)), totalBufferSize, numProperties);
+        if (status != 0)
         {
-            *(int*)((long)self + 2 * sizeof(void*)) = native;
-            return native;
+            *(int*)((long)self + 2 * sizeof(void*)) = status;
+            return status;
         }
         else
         {
@@ -72,11 +72,11 @@ internal partial class Module
         }
     }
 
-    [System.Runtime.InteropServices.DllImport("gdiplus")] [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe void GdipFree(void* p0);
+    [System.Runtime.InteropServices.DllImport("gdiplus")] [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe void GdipFree(void* ptr);
 
-    public static unsafe void GdiplusFree(void* in_pVoid)
+    public static unsafe void GdiplusFree(void* ptr)
     {
-        GdipFree(in_pVoid);
+        GdipFree(ptr);
     }
 
     /// <summary>
@@ -88,23 +88,23 @@ internal partial class Module
         *(Gdiplus.GpImage**)((long)self + sizeof(void*)) = nativeImage;
     }
 
-    [System.Runtime.InteropServices.DllImport("gdiplus")] [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int GdipDisposeImage(Gdiplus.GpImage* p0);
+    [System.Runtime.InteropServices.DllImport("gdiplus")] [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int GdipDisposeImage(Gdiplus.GpImage* image);
 
-    [System.Runtime.InteropServices.DllImport("gdiplus")] [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int GdipCreateBitmapFromFile(ushort* p0, Gdiplus.GpBitmap** p1);
+    [System.Runtime.InteropServices.DllImport("gdiplus")] [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int GdipCreateBitmapFromFile(ushort* filename, Gdiplus.GpBitmap** bitmap);
 
-    [System.Runtime.InteropServices.DllImport("gdiplus")] [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int GdipCreateBitmapFromFileICM(ushort* p0, Gdiplus.GpBitmap** p1);
+    [System.Runtime.InteropServices.DllImport("gdiplus")] [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int GdipCreateBitmapFromFileICM(ushort* filename, Gdiplus.GpBitmap** bitmap);
 
-    [System.Runtime.InteropServices.DllImport("kernel32")] [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe void* GlobalFree(void* p0);
+    [System.Runtime.InteropServices.DllImport("kernel32")] [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe void* GlobalFree(void* hMem);
 
-    [System.Runtime.InteropServices.DllImport("kernel32")] [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe void* GlobalAlloc(uint p0, nuint p1);
+    [System.Runtime.InteropServices.DllImport("kernel32")] [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe void* GlobalAlloc(uint uFlags, nuint dwBytes);
 
-    [System.Runtime.InteropServices.DllImport("gdiplus")] [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe void* GdipAlloc(nuint p0);
+    [System.Runtime.InteropServices.DllImport("gdiplus")] [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe void* GdipAlloc(nuint size);
 
-    [System.Runtime.InteropServices.DllImport("gdiplus")] [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int GdipCloneImage(Gdiplus.GpImage* p0, Gdiplus.GpImage** p1);
+    [System.Runtime.InteropServices.DllImport("gdiplus")] [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int GdipCloneImage(Gdiplus.GpImage* image, Gdiplus.GpImage** cloneImage);
 
-    [System.Runtime.InteropServices.DllImport("gdiplus")] [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int GdipCloneStringFormat(Gdiplus.GpStringFormat* p0, Gdiplus.GpStringFormat** p1);
+    [System.Runtime.InteropServices.DllImport("gdiplus")] [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int GdipCloneStringFormat(Gdiplus.GpStringFormat* format, Gdiplus.GpStringFormat** newFormat);
 
-    [System.Runtime.InteropServices.DllImport("gdiplus")] [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int GdipClonePath(Gdiplus.GpPath* p0, Gdiplus.GpPath** p1);
+    [System.Runtime.InteropServices.DllImport("gdiplus")] [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int GdipClonePath(Gdiplus.GpPath* path, Gdiplus.GpPath** clonePath);
 
     [System.Security.SuppressUnmanagedCodeSecurityAttribute] [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged|System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)] public static extern unsafe int NativeFunction(void* p0, uint p1, void* p2);
 
@@ -195,19 +195,19 @@ namespace PropItem
 
             // The length at offset 4 sets both Len and the array size. A length of 0 gives an
             // empty Value, and the value pointer is then never read.
-            uint d = *(uint*)((long)pprop + 4);
-            Len = (int)d;
+            uint length = *(uint*)((long)pprop + 4);
+            Len = (int)length;
             Type = *(ushort*)((long)pprop + 8);
 
-            byte[] array = new byte[d];
+            byte[] array = new byte[length];
             array.Initialize();
-            if (d > 0) {
+            if (length > 0) {
                 System.IntPtr n = default(System.IntPtr);
-                // The value pointer is read from offset 12 (16 on 64-bit), and d bytes are copied from it into
+                // The value pointer is read from offset 12 (16 on 64-bit), and length bytes are copied from it into
                 // the managed array. After that, Value no longer depends on the native buffer,
                 // which can be freed.
                 n = new System.IntPtr(pprop->value);
-                System.Runtime.InteropServices.Marshal.Copy(n, array, 0, (int)d);
+                System.Runtime.InteropServices.Marshal.Copy(n, array, 0, (int)length);
             }
 
             Value = array;
