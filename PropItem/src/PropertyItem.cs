@@ -202,12 +202,10 @@ namespace PropItem
             byte[] array = new byte[length];
             array.Initialize();
             if (length > 0) {
-                System.IntPtr n = default(System.IntPtr);
                 // The value pointer is read from offset 12 (16 on 64-bit), and length bytes are copied from it into
                 // the managed array. After that, Value no longer depends on the native buffer,
                 // which can be freed.
-                n = new System.IntPtr(pprop->value);
-                System.Runtime.InteropServices.Marshal.Copy(n, array, 0, (int)length);
+                System.Runtime.InteropServices.Marshal.Copy(new System.IntPtr(pprop->value), array, 0, (int)length);
             }
 
             Value = array;
