@@ -1,7 +1,7 @@
 /// <summary>
 /// Wraps GDI+ flat-API calls behind helpers that read and write fields of native Gdiplus objects at
 /// fixed byte offsets, and turns native property items into managed objects. An image keeps its
-/// native handle at offset 4 and its last status at offset 8. Each image helper passes that handle
+/// native handle at offset 4 (8 on 64-bit) and its last status at offset 8 (16 on 64-bit). Each image helper passes that handle
 /// to GDI+; on any nonzero status it stores the code there and returns it, so the image keeps its
 /// most recent failure, while a success leaves the earlier value alone. Reading metadata takes two
 /// calls in order: the size query yields the total buffer size and item count that the bulk read
@@ -44,7 +44,7 @@ internal partial class Module
     public static unsafe int ImageSetStatus(Gdiplus.Image* self, int status)
     {
         // Zero means success and returns without touching the image, so an earlier failure stays
-        // recorded; any other code overwrites the status at offset 8.
+        // recorded; any other code overwrites the status at offset 8 (16 on 64-bit).
         if (status != 0)
         {
             *(int*)((long)self + 2 * sizeof(void*)) = status;
@@ -80,7 +80,7 @@ internal partial class Module
     }
 
     /// <summary>
-    /// This only overwrites the handle at offset 4 and never disposes the one it replaces, so
+    /// This only overwrites the handle at offset 4 (8 on 64-bit) and never disposes the one it replaces, so
     /// releasing the old handle with GdipDisposeImage stays with the caller.
     /// </summary>
     public static unsafe void ImageSetNativeImage(Gdiplus.Image* self, Gdiplus.GpImage* nativeImage)
@@ -143,7 +143,7 @@ internal partial class Module
     /// <summary>
     /// The handle slot at offset 0 is zeroed first, so a failed clone leaves no copied pointer.
     /// GDI+ then writes the new handle into that slot, and the clone's status lands in the field at
-    /// offset 4, even when it is zero.
+    /// offset 4 (8 on 64-bit), even when it is zero.
     /// </summary>
     [System.Runtime.CompilerServices.SpecialName] public static unsafe Gdiplus.StringFormat* CopyStringFormat(Gdiplus.StringFormat* self, Gdiplus.StringFormat* source)
     {
@@ -159,7 +159,7 @@ internal partial class Module
 
     /// <summary>
     /// Same status rule as ImageSetStatus, but a path keeps its handle at offset 0 and its status
-    /// at offset 4.
+    /// at offset 4 (8 on 64-bit).
     /// </summary>
     public static unsafe int GraphicsPathSetStatus(Gdiplus.GraphicsPath* self, int status)
     {
