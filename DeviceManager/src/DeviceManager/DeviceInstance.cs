@@ -15,21 +15,18 @@ namespace DeviceManager
         public unsafe static DeviceInstance FromDeviceInstanceId(string deviceInstanceId)
         {
             nint hGlobal = Marshal.StringToHGlobalAnsi(deviceInstanceId);
-            IntPtr pointer = hGlobal;
-            sbyte* szDeviceInstanceId = (sbyte*)pointer.ToPointer();
-            DeviceInstance result;
+            sbyte* szDeviceInstanceId = (sbyte*)hGlobal;
             try
             {
-                result = FromDeviceInstanceId(szDeviceInstanceId);
+                return FromDeviceInstanceId(szDeviceInstanceId);
             }
             finally
             {
-                Module.GlobalFree((void*)szDeviceInstanceId);
+                Module.GlobalFree(szDeviceInstanceId);
             }
-            return result;
         }
 
-        protected unsafe static Hashtable get_DevicesByDeviceName(_GUID* pguid)
+        protected unsafe static Hashtable GetDevicesByDeviceName(_GUID* pguid)
         {
             Hashtable devicesByName = new Hashtable();
             ClassDevices classDevices = new ClassDevices();
@@ -278,13 +275,13 @@ namespace DeviceManager
                 drives = 0;
                 if (driveIndex >= 0)
                     drives = 1 << driveIndex;
-                drives |= get_DriveIndexList(drives, Children);
-                drives |= get_DriveIndexList(drives, EjectRelations);
-                return drives | get_DriveIndexList(drives, RemovalRelations);
+                drives |= GetDriveIndexList(drives, Children);
+                drives |= GetDriveIndexList(drives, EjectRelations);
+                return drives | GetDriveIndexList(drives, RemovalRelations);
             }
         }
 
-        protected static int get_DriveIndexList(int drives, DeviceInstance[] list)
+        protected static int GetDriveIndexList(int drives, DeviceInstance[] list)
         {
             int count = list.Length;
             if (0 < count) {
@@ -301,12 +298,7 @@ namespace DeviceManager
         {
             [return: MarshalAs(UnmanagedType.U1)]
             get {
-                bool flag;
-                if (ProblemNumber != 24 && IsRemovable && !IsSurpriseRemovalOk && !IsDockDevice)
-                    flag = true;
-                else
-                    flag = false;
-                return flag;
+                return ProblemNumber != 24 && IsRemovable && !IsSurpriseRemovalOk && !IsDockDevice;
             }
         }
 
