@@ -116,7 +116,7 @@ internal unsafe partial class Module
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
     public static extern unsafe void* dp(sbyte* p0);
     [DllImport("user32", EntryPoint="FindWindowA", SetLastError=true)]
-    public static extern unsafe HWND__* dq(sbyte* p0, sbyte* p1);
+    public static extern unsafe HWND__* FindWindowA(sbyte* p0, sbyte* p1);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
     public static extern void Sleep(uint p0);
     [DllImport("winmm")]

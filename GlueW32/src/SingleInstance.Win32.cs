@@ -36,7 +36,7 @@ namespace GlueW32
 				if (Marshal.GetLastWin32Error() == 183) {
 					Module.CloseHandle(_hMutex);
 					_hMutex = null;
-					_hWnd = Module.dq(null, (sbyte*)pName);
+					_hWnd = Module.FindWindowA(null, (sbyte*)pName);
 				} else {
 					CreateHandle();
 				}
