@@ -20,109 +20,109 @@ internal unsafe partial class Module
     [DllImport("shell32.dll", EntryPoint="#2")] 
     public static extern unsafe void* SHChangeNotifyRegister(HWND__* hWnd, uint dwFlags, int wEventMask, uint uMsg, uint cItems, PIDLSTRUCT* lpItems);
     [DllImport("netapi32")]
-    public static extern unsafe byte Netbios(_NCB* p0);
+    public static extern unsafe byte Netbios(_NCB* pncb);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
-    public static extern unsafe int lstrlenA(sbyte* p0);
+    public static extern unsafe int lstrlenA(sbyte* lpString);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
-    public static extern unsafe int OleSetClipboard(IDataObject* p0);
+    public static extern unsafe int OleSetClipboard(IDataObject* pDataObj);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
-    public static extern unsafe uint GetWindowModuleFileNameA(HWND__* p0, sbyte* p1, uint p2);
+    public static extern unsafe uint GetWindowModuleFileNameA(HWND__* hwnd, sbyte* pszFileName, uint cchFileNameMax);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
-    public static extern unsafe int GetWindowTextA(HWND__* p0, sbyte* p1, int p2);
+    public static extern unsafe int GetWindowTextA(HWND__* hWnd, sbyte* lpString, int nMaxCount);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
     public static extern unsafe HWND__* GetOpenClipboardWindow();
     [DllImport("kernel32")]
-    public static extern unsafe int lstrcmpA(sbyte* p0, sbyte* p1);
+    public static extern unsafe int lstrcmpA(sbyte* lpString1, sbyte* lpString2);
     [DllImport("kernel32", SetLastError=true)]
-    public static extern unsafe uint QueryDosDeviceA(sbyte* p0, sbyte* p1, uint p2);
+    public static extern unsafe uint QueryDosDeviceA(sbyte* lpDeviceName, sbyte* lpTargetPath, uint ucchMax);
     [DllImport("kernel32", SetLastError=true)]
     public static extern uint GetLogicalDrives();
     [DllImport("kernel32", SetLastError=true)]
-    public static extern unsafe void* GlobalFree(void* p0);
+    public static extern unsafe void* GlobalFree(void* hMem);
     [DllImport("kernel32")]
-    public static extern unsafe uint GetDriveTypeA(sbyte* p0);
+    public static extern unsafe uint GetDriveTypeA(sbyte* lpRootPathName);
     [DllImport("kernel32", SetLastError=true)]
-    public static extern unsafe int GetDiskFreeSpaceExA(sbyte* p0, _ULARGE_INTEGER* p1, _ULARGE_INTEGER* p2, _ULARGE_INTEGER* p3);
+    public static extern unsafe int GetDiskFreeSpaceExA(sbyte* lpDirectoryName, _ULARGE_INTEGER* lpFreeBytesAvailableToCaller, _ULARGE_INTEGER* lpTotalNumberOfBytes, _ULARGE_INTEGER* lpTotalNumberOfFreeBytes);
     [DllImport("kernel32")]
-    public static extern uint SetErrorMode(uint p0);
+    public static extern uint SetErrorMode(uint uMode);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
-    public static extern unsafe void* @new(uint p0);
+    public static extern unsafe void* @new(uint size);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig)] 
-    public static extern unsafe void delete(void* p0);
+    public static extern unsafe void delete(void* ptr);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
-    public static extern unsafe void* MapViewOfFile(void* p0, uint p1, uint p2, uint p3, uint p4);
+    public static extern unsafe void* MapViewOfFile(void* hFileMappingObject, uint dwDesiredAccess, uint dwFileOffsetHigh, uint dwFileOffsetLow, uint dwNumberOfBytesToMap);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
-    public static extern unsafe int UnmapViewOfFile(void* p0);
+    public static extern unsafe int UnmapViewOfFile(void* lpBaseAddress);
     [DllImport("kernel32", SetLastError=true)]
-    public static extern unsafe int CloseHandle(void* p0);
+    public static extern unsafe int CloseHandle(void* hObject);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
-    public static extern unsafe void* CreateFileMappingA(void* p0, _SECURITY_ATTRIBUTES* p1, uint p2, uint p3, uint p4, sbyte* p5);
+    public static extern unsafe void* CreateFileMappingA(void* hFile, _SECURITY_ATTRIBUTES* lpFileMappingAttributes, uint flProtect, uint dwMaximumSizeHigh, uint dwMaximumSizeLow, sbyte* lpName);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
-    public static extern unsafe void* OpenFileMappingA(uint p0, int p1, sbyte* p2);
+    public static extern unsafe void* OpenFileMappingA(uint dwDesiredAccess, int bInheritHandle, sbyte* lpName);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
-    public static extern unsafe uint GetFileSize(void* p0, uint* p1);
+    public static extern unsafe uint GetFileSize(void* hFile, uint* lpFileSizeHigh);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
-    public static extern unsafe void* CreateFileA(sbyte* p0, uint p1, uint p2, _SECURITY_ATTRIBUTES* p3, uint p4, uint p5, void* p6);
+    public static extern unsafe void* CreateFileA(sbyte* lpFileName, uint dwDesiredAccess, uint dwShareMode, _SECURITY_ATTRIBUTES* lpSecurityAttributes, uint dwCreationDisposition, uint dwFlagsAndAttributes, void* hTemplateFile);
     [DllImport("shell32.dll")]
-    public static extern unsafe int SHGetMalloc(IMalloc** p0);
+    public static extern unsafe int SHGetMalloc(IMalloc** ppMalloc);
     [DllImport("user32", SetLastError=true)]
-    public static extern unsafe int SendMessageA(HWND__* p0, uint p1, nuint p2, nint p3);
+    public static extern unsafe int SendMessageA(HWND__* hWnd, uint Msg, nuint wParam, nint lParam);
     [DllImport("shell32.dll")]
-    public static extern unsafe int SHGetPathFromIDListA(_ITEMIDLIST* p0, sbyte* p1);
+    public static extern unsafe int SHGetPathFromIDListA(_ITEMIDLIST* pidl, sbyte* pszPath);
     [DllImport("shell32.dll")]
-    public static extern unsafe int SHGetDesktopFolder(IShellFolder** p0);
+    public static extern unsafe int SHGetDesktopFolder(IShellFolder** ppshf);
     [DllImport("shell32.dll")]
-    public static extern unsafe _ITEMIDLIST* SHBrowseForFolderA(_browseinfoA* p0);
+    public static extern unsafe _ITEMIDLIST* SHBrowseForFolderA(_browseinfoA* lpbi);
     [DllImport("user32")]
     public static extern unsafe HWND__* GetActiveWindow();
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
-    public static extern unsafe int InterlockedIncrement(int* p0);
+    public static extern unsafe int InterlockedIncrement(int* addend);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
-    public static extern unsafe int memcmp(void* p0, void* p1, uint p2);
+    public static extern unsafe int memcmp(void* buf1, void* buf2, uint count);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
-    public static extern unsafe int GetFileTime(void* p0, _FILETIME* p1, _FILETIME* p2, _FILETIME* p3);
+    public static extern unsafe int GetFileTime(void* hFile, _FILETIME* lpCreationTime, _FILETIME* lpLastAccessTime, _FILETIME* lpLastWriteTime);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
-    public static extern unsafe int InterlockedDecrement(int* p0);
+    public static extern unsafe int InterlockedDecrement(int* addend);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
-    public static extern unsafe int StrRetToBufA(_STRRET* p0, _ITEMIDLIST* p1, sbyte* p2, uint p3);
+    public static extern unsafe int StrRetToBufA(_STRRET* pstr, _ITEMIDLIST* pidl, sbyte* pszBuf, uint cchBuf);
     [DllImport("wininet", SetLastError=true)]
-    public static extern unsafe int InternetGetConnectedState(uint* p0, uint p1);
+    public static extern unsafe int InternetGetConnectedState(uint* lpdwFlags, uint dwReserved);
     [DllImport("wininet", SetLastError=true)]
-    public static extern unsafe int InternetAutodial(uint p0, HWND__* p1);
+    public static extern unsafe int InternetAutodial(uint dwFlags, HWND__* hwndParent);
     [DllImport("wininet", SetLastError=true)]
-    public static extern int InternetAutodialHangup(uint p0);
+    public static extern int InternetAutodialHangup(uint dwReserved);
     [DllImport("user32")]
-    public static extern unsafe int IntersectRect(tagRECT* p0, tagRECT* p1, tagRECT* p2);
+    public static extern unsafe int IntersectRect(tagRECT* lprcDst, tagRECT* lprcSrc1, tagRECT* lprcSrc2);
     [DllImport("user32")]
-    public static extern int GetSystemMetrics(int p0);
+    public static extern int GetSystemMetrics(int nIndex);
     [DllImport("user32")]
-    public static extern unsafe int SetRect(tagRECT* p0, int p1, int p2, int p3, int p4);
+    public static extern unsafe int SetRect(tagRECT* lprc, int xLeft, int yTop, int xRight, int yBottom);
     [DllImport("user32", SetLastError=true)]
-    public static extern unsafe int SystemParametersInfoA(uint p0, uint p1, void* p2, uint p3);
+    public static extern unsafe int SystemParametersInfoA(uint uiAction, uint uiParam, void* pvParam, uint fWinIni);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
-    public static extern unsafe int DestroyIcon(HICON__* p0);
+    public static extern unsafe int DestroyIcon(HICON__* hIcon);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
-    public static extern unsafe uint SHGetFileInfoA(sbyte* p0, uint p1, _SHFILEINFOA* p2, uint p3, uint p4);
+    public static extern unsafe uint SHGetFileInfoA(sbyte* pszPath, uint dwFileAttributes, _SHFILEINFOA* psfi, uint cbFileInfo, uint uFlags);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
-    public static extern unsafe sbyte* lstrcpyA(sbyte* p0, sbyte* p1);
+    public static extern unsafe sbyte* lstrcpyA(sbyte* lpString1, sbyte* lpString2);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
-    public static extern unsafe void SHFreeNameMappings(void* p0);
+    public static extern unsafe void SHFreeNameMappings(void* hNameMappings);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
-    public static extern unsafe int SHFileOperationA(_SHFILEOPSTRUCTA* p0);
+    public static extern unsafe int SHFileOperationA(_SHFILEOPSTRUCTA* lpFileOp);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
-    public static extern unsafe int SHGetSpecialFolderLocation(HWND__* p0, int p1, _ITEMIDLIST** p2);
+    public static extern unsafe int SHGetSpecialFolderLocation(HWND__* hwnd, int csidl, _ITEMIDLIST** ppidl);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
     public static extern unsafe uint dn(HWND__* p0, sbyte* p1, uint p2);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
     public static extern unsafe void* dp(sbyte* p0);
     [DllImport("user32", EntryPoint="FindWindowA", SetLastError=true)]
-    public static extern unsafe HWND__* FindWindowA(sbyte* p0, sbyte* p1);
+    public static extern unsafe HWND__* FindWindowA(sbyte* lpClassName, sbyte* lpWindowName);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
-    public static extern void Sleep(uint p0);
+    public static extern void Sleep(uint dwMilliseconds);
     [DllImport("winmm")]
     public static extern uint waveOutGetNumDevs();
     [DllImport("winmm")]
-    public static extern unsafe int PlaySoundA(sbyte* p0, HINSTANCE__* p1, uint p2);
+    public static extern unsafe int PlaySoundA(sbyte* pszSound, HINSTANCE__* hmod, uint fdwSound);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
     public static extern unsafe void __CxxUnregisterExceptionObject(void* p0, int p1);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
@@ -134,9 +134,9 @@ internal unsafe partial class Module
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
     public static extern unsafe int __CxxExceptionFilter(void* p0, void* p1, int p2, void* p3);
     [DllImport("kernel32", SetLastError=true)]
-    public static extern unsafe uint GetWindowsDirectoryA(sbyte* p0, uint p1);
+    public static extern unsafe uint GetWindowsDirectoryA(sbyte* lpBuffer, uint uSize);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
-    public static extern unsafe int ImageList_GetImageInfo(_IMAGELIST* p0, int p1, _IMAGEINFO* p2);
+    public static extern unsafe int ImageList_GetImageInfo(_IMAGELIST* himl, int i, _IMAGEINFO* pImageInfo);
     [PreserveSig, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)] 
     public static extern unsafe int dr(void* p0, uint p1, void* p2);
 

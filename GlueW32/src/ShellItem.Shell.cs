@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 internal unsafe partial class Module
 {
 	[DllImport("shell32.dll")]
-	public static extern unsafe _ITEMIDLIST* ILCreateFromPathA(sbyte* p0);
+	public static extern unsafe _ITEMIDLIST* ILCreateFromPathA(sbyte* pszPath);
 }
 
 namespace GlueW32

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 internal unsafe partial class Module
 {
 	[DllImport("kernel32", SetLastError=true)]
-	public static extern unsafe void* CreateMutexA(_SECURITY_ATTRIBUTES* p0, int p1, sbyte* p2);
+	public static extern unsafe void* CreateMutexA(_SECURITY_ATTRIBUTES* lpMutexAttributes, int bInitialOwner, sbyte* lpName);
 }
 
 namespace GlueW32
