@@ -50,14 +50,14 @@ namespace GlueW32
 		static
 		unsafe uint GetDriveTypeA(string rootPath)
 		{
-			sbyte* wide = (sbyte*)Marshal.StringToHGlobalAnsi(rootPath).ToPointer();
+			sbyte* ansi = (sbyte*)Marshal.StringToHGlobalAnsi(rootPath).ToPointer();
 			try
 			{
-				return( Module.GetDriveTypeA(wide) );
+				return( Module.GetDriveTypeA(ansi) );
 			}
 			finally
 			{
-				Module.GlobalFree(wide);
+				Module.GlobalFree(ansi);
 			}
 		}
 

@@ -76,14 +76,14 @@ namespace GlueW32
 		static
 		unsafe Drive FromDosDevice(string device)
 		{
-			sbyte* wide = (sbyte*)Marshal.StringToHGlobalAnsi(device).ToPointer();
+			sbyte* ansi = (sbyte*)Marshal.StringToHGlobalAnsi(device).ToPointer();
 			try
 			{
-				return( FromDosDevice(wide) );
+				return( FromDosDevice(ansi) );
 			}
 			finally
 			{
-				Module.GlobalFree(wide);
+				Module.GlobalFree(ansi);
 			}
 		}
 
@@ -260,14 +260,14 @@ namespace GlueW32
 		static
 		unsafe ulong GetDiskFreeSpaceA(string directoryName, int index)
 		{
-			sbyte* wide = (sbyte*)Marshal.StringToHGlobalAnsi(directoryName).ToPointer();
+			sbyte* ansi = (sbyte*)Marshal.StringToHGlobalAnsi(directoryName).ToPointer();
 			try
 			{
-				return( GetDiskFreeSpaceA(wide, index) );
+				return( GetDiskFreeSpaceA(ansi, index) );
 			}
 			finally
 			{
-				Module.GlobalFree(wide);
+				Module.GlobalFree(ansi);
 			}
 		}
 
@@ -1552,12 +1552,12 @@ namespace GlueW32
 			{
 				int len = str.Length;
 				int total = 0;
-				sbyte** wide = (sbyte**)Module.@new((uint)(len * sizeof(sbyte*)));
+				sbyte** strings = (sbyte**)Module.@new((uint)(len * sizeof(sbyte*)));
 				int i = 0;
 				do
 				{
 					sbyte* s = Module.StringToHeap(str[i]);
-					wide[i] = s;
+					strings[i] = s;
 					total += Module.lstrlenA(s) + 1;
 					++i;
 				}
@@ -1567,13 +1567,13 @@ namespace GlueW32
 				i = 0;
 				do
 				{
-					Module.lstrcpyA(p, wide[i]);
-					Module.delete(wide[i]);
+					Module.lstrcpyA(p, strings[i]);
+					Module.delete(strings[i]);
 					p = p + Module.lstrlenA(p) + 1;
 					++i;
 				}
 				while(i < len);
-				Module.delete(wide);
+				Module.delete(strings);
 				// Endmark
 				*p = 0;
 				return buffer;
