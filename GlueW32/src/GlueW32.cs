@@ -1025,36 +1025,34 @@ namespace GlueW32
 		static
 		unsafe void CopyRect(tagRECT* prc, ref Rectangle rc)
 		{
-			*((int*)&prc->left) = rc.Left;
-			*((int*)&prc->top) = rc.Top;
-			*((int*)&prc->right) = rc.Right;
-			*((int*)&prc->bottom) = rc.Bottom;
+			prc->left = rc.Left;
+			prc->top = rc.Top;
+			prc->right = rc.Right;
+			prc->bottom = rc.Bottom;
 		}
 
 		public
 		static
 		unsafe void CopyToRect(tagRECT* prc, ref Rectangle rc)
 		{
-			*((int*)&prc->left) = rc.Left;
-			*((int*)&prc->top) = rc.Top;
-			*((int*)&prc->right) = rc.Right;
-			*((int*)&prc->bottom) = rc.Bottom;
+			prc->left = rc.Left;
+			prc->top = rc.Top;
+			prc->right = rc.Right;
+			prc->bottom = rc.Bottom;
 		}
 
 		public
 		static
 		unsafe Rectangle ConvertRect(tagRECT* prc)
 		{
-			Rectangle __gc_ret = Rectangle.FromLTRB(*((int*)&prc->left), *((int*)&prc->top), *((int*)&prc->right), *((int*)&prc->bottom));
-			return __gc_ret;
+			return Rectangle.FromLTRB(prc->left, prc->top, prc->right, prc->bottom);
 		}
 
 		public
 		static
 		unsafe Rectangle ToRectangle(tagRECT* prc)
 		{
-			Rectangle __gc_ret = Rectangle.FromLTRB(*((int*)&prc->left), *((int*)&prc->top), *((int*)&prc->right), *((int*)&prc->bottom));
-			return __gc_ret;
+			return Rectangle.FromLTRB(prc->left, prc->top, prc->right, prc->bottom);
 		}
 	}
 

@@ -20,7 +20,7 @@ namespace GlueW32
 					// Stops playback of an asynchronous sound if in playback.
 					Module.PlaySoundA(null,null,SND_PURGE);
 
-				Module.delete((void*)pszSound);
+				Module.delete(pszSound);
 				pszSound = null;
 			}
 			base.Dispose();

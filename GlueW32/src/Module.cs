@@ -152,7 +152,7 @@ internal unsafe partial class Module
 		else if ((int)code > 0)
 		{
 			code &= 0xffff;
-			code |= unchecked((uint)(0x80070000));
+			code |= 0x80070000;
 	 		Marshal.ThrowExceptionForHR((int)code);
 		}
 		else
@@ -167,7 +167,7 @@ internal unsafe partial class Module
 		else if ((int)code > 0)
 		{
 			code &= 0xffff;
-			code |= unchecked((uint)(0x80070000));
+			code |= 0x80070000;
 	 		Marshal.ThrowExceptionForHR((int)code);
 		}
 		else
@@ -225,7 +225,7 @@ internal unsafe partial class Module
   		catch (Exception e) { 
 				return Marshal.GetHRForException(e);
   		}
-  		return (int)(0);
+  		return 0;
   }
 
  	public static unsafe int CcwRevert(CustomCCW* pThis)     {   return unchecked((int)0x80004001);    	}
@@ -242,7 +242,7 @@ internal unsafe partial class Module
   		catch (Exception e) { 
     			return Marshal.GetHRForException(e); 
 		}
-		return (int)(0);
+		return 0;
     }
 
       [SpecialName] public static unsafe IStream* ToStream(IStream* pThis) {
@@ -254,7 +254,7 @@ internal unsafe partial class Module
 
 	public static unsafe void CcwFreeStreamHandle(CustomCCW* pThis)
 	{
-		byte* pStream = (byte*)((byte*)pThis + 4);
+		byte* pStream = (byte*)pThis + 4;
 		GCHandle ch = ((GCHandle)(IntPtr)(*(int*)pStream));
 		ch.Free();
 		*(int*)pStream = 0;
@@ -273,7 +273,7 @@ internal unsafe partial class Module
 
   [SpecialName] public static unsafe StreamRoot* StreamRootInit(StreamRoot* root)
   {
-	IntPtr t = (IntPtr)GCHandle.Alloc((object)null);
+	IntPtr t = (IntPtr)GCHandle.Alloc(null);
     *(int*)root = t.ToInt32();
     return root;
   }
@@ -307,7 +307,7 @@ internal unsafe partial class Module
 
 
     public static unsafe sbyte* StringToHeap(string s)  {
-		void* orig = (void*)(IntPtr)Marshal.StringToHGlobalAnsi(s); // header pointer
+		void* orig = (void*)Marshal.StringToHGlobalAnsi(s); // header pointer
 		sbyte* csOut = (sbyte*)@new((uint)(lstrlenA((sbyte*)orig) + 1));
 		lstrcpyA(csOut, (sbyte*)orig);
 		GlobalFree(orig);

@@ -22,9 +22,7 @@ namespace GlueW32
 				int size = (int)_pcds->cbData;
 				byte[] bytes = new byte[size];
 				bytes.Initialize();
-				{	IntPtr ptr = new IntPtr(_pcds->lpData);
-					Marshal.Copy(ptr,bytes,0,size);
-				}
+				Marshal.Copy(new IntPtr(_pcds->lpData),bytes,0,size);
 				return bytes;
 			}
 		}
@@ -63,8 +61,7 @@ namespace GlueW32
 
 			// WM_COPYDATA
 			if (m.Msg == 0x004A && DataReceived != null) {
-				IntPtr lParam = m.LParam;
-				SingleInstanceEventArgs e = new SingleInstanceEventArgs(lParam);
+				SingleInstanceEventArgs e = new SingleInstanceEventArgs(m.LParam);
 				DataReceived(this,e);
 			}
 		}

@@ -20,7 +20,7 @@ namespace GlueW32
 		///</summary>
 		/// <param name="listView">Event source of a handle generation process.</param>
 		public static unsafe void OnHandleCreated(ListView listView) {
-			HWND__* handle = (HWND__*)((Control)listView).Handle.ToPointer();
+			HWND__* handle = (HWND__*)listView.Handle.ToPointer();
 			Module.SendMessageA(handle,LVM_SETIMAGELIST,LVSIL_SMALL,GetSystemImageListHandle(1));		// Small icons.
 			Module.SendMessageA(handle,LVM_SETIMAGELIST,LVSIL_NORMAL,GetSystemImageListHandle(0));		// Large icons.
 		}
@@ -31,7 +31,7 @@ namespace GlueW32
 		///</summary>
 		/// <param name="treeView">Event source of a handle generation process.</param>
 		public static unsafe void OnHandleCreated(TreeView treeView) {
-			HWND__* handle = (HWND__*)((Control)treeView).Handle.ToPointer();
+			HWND__* handle = (HWND__*)treeView.Handle.ToPointer();
 			Module.SendMessageA(handle,TVM_SETIMAGELIST,TVSIL_NORMAL,GetSystemImageListHandle(1));		// Small icons.
 		}
 
