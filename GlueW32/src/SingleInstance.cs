@@ -59,8 +59,7 @@ namespace GlueW32
 		protected override void WndProc(ref Message m) {
 			base.WndProc(ref m);
 
-			// WM_COPYDATA
-			if (m.Msg == 0x004A && DataReceived != null) {
+			if (m.Msg == WM_COPYDATA && DataReceived != null) {
 				SingleInstanceEventArgs e = new SingleInstanceEventArgs(m.LParam);
 				DataReceived(this,e);
 			}
@@ -94,13 +93,11 @@ namespace GlueW32
 		}
 
 		public int SendMessage(uint wParam,int lParam) {
-			// WM_USER
-			return SendMessage(0x0400u,wParam,lParam);
+			return SendMessage(WM_USER,wParam,lParam);
 		}
 
 		public unsafe int SendMessage(IntPtr wParam,IntPtr lParam) {
-			// WM_USER
-			return SendMessage(0x0400u,wParam.ToPointer(),lParam.ToPointer());
+			return SendMessage(WM_USER,wParam.ToPointer(),lParam.ToPointer());
 		}
 
 		///<summary>Creates the window of this instance.</summary>
