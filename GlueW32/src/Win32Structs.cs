@@ -1,4 +1,4 @@
-// The Windows native types that the C++/CLI code used from the Windows headers, as they lie in memory
+// The Windows native types that the code uses from the Windows headers, as they lie in memory
 // on 64-bit Windows (pointer-sized members as IntPtr/nint/pointers). Handles and COM interfaces that the
 // code only passes on are opaque.
 using System.Runtime.InteropServices;

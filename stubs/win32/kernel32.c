@@ -229,7 +229,7 @@ uint32_t FormatMessageA(uint32_t flags, const void *source, uint32_t messageId, 
 }
 
 /*
- * glue2: named mutexes and the memory that WM_COPYDATA crosses processes in.
+ * Named mutexes and the memory that WM_COPYDATA crosses processes in.
  * A named mutex is a lock (flock) on the file w32stub-mutex.<uid>.<display>.<name> in $TMPDIR or /tmp:
  * one X display is one Windows session. The handle is the file descriptor, so CloseHandle closes it.
  * The copy memory is the POSIX shared memory /w32stub-copydata.<uid>, mapped at the same low address
@@ -306,7 +306,7 @@ int CloseHandle(void *handle)
 }
 
 /*
- * glue: the Windows directory, whose Media folder holds the system's sounds. It is the folder named
+ * The Windows directory, whose Media folder holds the system's sounds. It is the folder named
  * by the environment variable W32STUB_WINDIR, else the folder of this library (the program's folder).
  */
 #include <dlfcn.h>
@@ -367,7 +367,7 @@ void *CreateFileA(const char *name, uint32_t access, uint32_t share, void *secur
 	return (void *)(intptr_t)fd;
 }
 
-/* CloseHandle: the same one is in glue2's block above (merged in autodcf). */
+/* CloseHandle is the one above, with the named mutexes. */
 
 /* The drive (0..25) whose folder the descriptor opens, or -1. */
 static int drive_of_fd(int fd)

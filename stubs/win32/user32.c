@@ -200,7 +200,7 @@ int UnregisterHotKey(void *hwnd, int id)
 }
 
 /*
- * glue2: FindWindowA and SendMessageA.
+ * FindWindowA and SendMessageA.
  * FindWindowA finds the top-level X window whose WM_NAME is the name (the class is not looked at) and
  * returns its child, as a Mono window's handle is the child of its top-level X window.
  * SendMessageA calls the window procedure of a window that a stand-in of this process registered with
@@ -301,7 +301,7 @@ intptr_t SendMessageA(void *hwnd, uint32_t msg, uintptr_t wParam, intptr_t lPara
 }
 
 /*
- * glue: monitors. There is one monitor, the X screen: its work area is the root window's
+ * Monitors: there is one monitor, the X screen. Its work area is the root window's
  * _NET_WORKAREA where a window manager sets it, else the whole screen.
  */
 #include <string.h>
