@@ -373,7 +373,7 @@ namespace GlueW32
 			if(size == 0)
 				return(true);
 
-			return( Module.cm(_ptr, file._ptr, size) );
+			return( Module.MemoryEquals(_ptr, file._ptr, size) );
 		}
 
 		protected
