@@ -9,7 +9,7 @@ namespace GlueW32
 
 
 	/// <summary>
-	/// Event information in /ShellWatcher.
+	/// Event information of ShellWatcher.
 	/// </summary>
 	public partial class ShellWatcherEventArgs : EventArgs
 	{
@@ -18,7 +18,7 @@ namespace GlueW32
 	}
 
 	/// <summary>
-	/// Types of shell events in /ShellWatcher.
+	/// Types of shell events of ShellWatcher.
 	/// </summary>
 	public enum ShellWatcherEventType			// From SHCNE_XXXXX.
 	{

@@ -27,7 +27,7 @@ namespace GlueW32
 			}
 		}
 
-		/// <summary>Returns data as /char *string.</summary>
+		/// <summary>Returns the data as a char* string.</summary>
 		public unsafe string StringData {
 			get { return new string((sbyte*)_pcds->lpData); }
 		}

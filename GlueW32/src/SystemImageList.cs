@@ -15,7 +15,7 @@ namespace GlueW32
 		private const uint TVSIL_NORMAL     = 0;
 
 		/// <summary>
-		/// Handles the HandleCreated event of a /ListView and sends LVM_SETIMAGELIST
+		/// Handles the HandleCreated event of a ListView and sends LVM_SETIMAGELIST
 		/// with the small and the large system image lists.
 		///</summary>
 		/// <param name="listView">Event source of a handle generation process.</param>
@@ -26,7 +26,7 @@ namespace GlueW32
 		}
 
 		/// <summary>
-		/// Handles the HandleCreated event of a /TreeView and sends TVM_SETIMAGELIST
+		/// Handles the HandleCreated event of a TreeView and sends TVM_SETIMAGELIST
 		/// with the small system image list.
 		///</summary>
 		/// <param name="treeView">Event source of a handle generation process.</param>
