@@ -76,14 +76,14 @@ namespace GlueW32
 		static
 		unsafe Drive FromDosDevice(string device)
 		{
-			sbyte* wide = (sbyte*)Marshal.StringToHGlobalAnsi(device).ToPointer();
+			sbyte* ansi = (sbyte*)Marshal.StringToHGlobalAnsi(device).ToPointer();
 			try
 			{
-				return( FromDosDevice(wide) );
+				return( FromDosDevice(ansi) );
 			}
 			finally
 			{
-				Module.GlobalFree(wide);
+				Module.GlobalFree(ansi);
 			}
 		}
 
@@ -260,14 +260,14 @@ namespace GlueW32
 		static
 		unsafe ulong GetDiskFreeSpaceA(string directoryName, int index)
 		{
-			sbyte* wide = (sbyte*)Marshal.StringToHGlobalAnsi(directoryName).ToPointer();
+			sbyte* ansi = (sbyte*)Marshal.StringToHGlobalAnsi(directoryName).ToPointer();
 			try
 			{
-				return( GetDiskFreeSpaceA(wide, index) );
+				return( GetDiskFreeSpaceA(ansi, index) );
 			}
 			finally
 			{
-				Module.GlobalFree(wide);
+				Module.GlobalFree(ansi);
 			}
 		}
 
@@ -373,7 +373,7 @@ namespace GlueW32
 			if(size == 0)
 				return(true);
 
-			return( Module.cm(_ptr, file._ptr, size) );
+			return( Module.MemoryEquals(_ptr, file._ptr, size) );
 		}
 
 		protected
@@ -1025,36 +1025,34 @@ namespace GlueW32
 		static
 		unsafe void CopyRect(tagRECT* prc, ref Rectangle rc)
 		{
-			*((int*)&prc->left) = rc.Left;
-			*((int*)&prc->top) = rc.Top;
-			*((int*)&prc->right) = rc.Right;
-			*((int*)&prc->bottom) = rc.Bottom;
+			prc->left = rc.Left;
+			prc->top = rc.Top;
+			prc->right = rc.Right;
+			prc->bottom = rc.Bottom;
 		}
 
 		public
 		static
 		unsafe void CopyToRect(tagRECT* prc, ref Rectangle rc)
 		{
-			*((int*)&prc->left) = rc.Left;
-			*((int*)&prc->top) = rc.Top;
-			*((int*)&prc->right) = rc.Right;
-			*((int*)&prc->bottom) = rc.Bottom;
+			prc->left = rc.Left;
+			prc->top = rc.Top;
+			prc->right = rc.Right;
+			prc->bottom = rc.Bottom;
 		}
 
 		public
 		static
 		unsafe Rectangle ConvertRect(tagRECT* prc)
 		{
-			Rectangle __gc_ret = Rectangle.FromLTRB(*((int*)&prc->left), *((int*)&prc->top), *((int*)&prc->right), *((int*)&prc->bottom));
-			return __gc_ret;
+			return Rectangle.FromLTRB(prc->left, prc->top, prc->right, prc->bottom);
 		}
 
 		public
 		static
 		unsafe Rectangle ToRectangle(tagRECT* prc)
 		{
-			Rectangle __gc_ret = Rectangle.FromLTRB(*((int*)&prc->left), *((int*)&prc->top), *((int*)&prc->right), *((int*)&prc->bottom));
-			return __gc_ret;
+			return Rectangle.FromLTRB(prc->left, prc->top, prc->right, prc->bottom);
 		}
 	}
 
@@ -1552,12 +1550,12 @@ namespace GlueW32
 			{
 				int len = str.Length;
 				int total = 0;
-				sbyte** wide = (sbyte**)Module.@new((uint)(len * sizeof(sbyte*)));
+				sbyte** strings = (sbyte**)Module.@new((uint)(len * sizeof(sbyte*)));
 				int i = 0;
 				do
 				{
 					sbyte* s = Module.StringToHeap(str[i]);
-					wide[i] = s;
+					strings[i] = s;
 					total += Module.lstrlenA(s) + 1;
 					++i;
 				}
@@ -1567,13 +1565,13 @@ namespace GlueW32
 				i = 0;
 				do
 				{
-					Module.lstrcpyA(p, wide[i]);
-					Module.delete(wide[i]);
+					Module.lstrcpyA(p, strings[i]);
+					Module.delete(strings[i]);
 					p = p + Module.lstrlenA(p) + 1;
 					++i;
 				}
 				while(i < len);
-				Module.delete(wide);
+				Module.delete(strings);
 				// Endmark
 				*p = 0;
 				return buffer;

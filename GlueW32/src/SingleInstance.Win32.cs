@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 internal unsafe partial class Module
 {
 	[DllImport("kernel32", SetLastError=true)]
-	public static extern unsafe void* CreateMutexA(_SECURITY_ATTRIBUTES* p0, int p1, sbyte* p2);
+	public static extern unsafe void* CreateMutexA(_SECURITY_ATTRIBUTES* lpMutexAttributes, int bInitialOwner, sbyte* lpName);
 }
 
 namespace GlueW32
@@ -36,7 +36,7 @@ namespace GlueW32
 				if (Marshal.GetLastWin32Error() == 183) {
 					Module.CloseHandle(_hMutex);
 					_hMutex = null;
-					_hWnd = Module.dq(null, (sbyte*)pName);
+					_hWnd = Module.FindWindowA(null, (sbyte*)pName);
 				} else {
 					CreateHandle();
 				}

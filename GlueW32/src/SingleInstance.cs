@@ -22,14 +22,12 @@ namespace GlueW32
 				int size = (int)_pcds->cbData;
 				byte[] bytes = new byte[size];
 				bytes.Initialize();
-				{	IntPtr ptr = new IntPtr(_pcds->lpData);
-					Marshal.Copy(ptr,bytes,0,size);
-				}
+				Marshal.Copy(new IntPtr(_pcds->lpData),bytes,0,size);
 				return bytes;
 			}
 		}
 
-		/// <summary>Returns data as /char *string.</summary>
+		/// <summary>Returns the data as a char* string.</summary>
 		public unsafe string StringData {
 			get { return new string((sbyte*)_pcds->lpData); }
 		}
@@ -61,10 +59,8 @@ namespace GlueW32
 		protected override void WndProc(ref Message m) {
 			base.WndProc(ref m);
 
-			// WM_COPYDATA
-			if (m.Msg == 0x004A && DataReceived != null) {
-				IntPtr lParam = m.LParam;
-				SingleInstanceEventArgs e = new SingleInstanceEventArgs(lParam);
+			if (m.Msg == WM_COPYDATA && DataReceived != null) {
+				SingleInstanceEventArgs e = new SingleInstanceEventArgs(m.LParam);
 				DataReceived(this,e);
 			}
 		}
@@ -97,13 +93,11 @@ namespace GlueW32
 		}
 
 		public int SendMessage(uint wParam,int lParam) {
-			// WM_USER
-			return SendMessage(0x0400u,wParam,lParam);
+			return SendMessage(WM_USER,wParam,lParam);
 		}
 
 		public unsafe int SendMessage(IntPtr wParam,IntPtr lParam) {
-			// WM_USER
-			return SendMessage(0x0400u,wParam.ToPointer(),lParam.ToPointer());
+			return SendMessage(WM_USER,wParam.ToPointer(),lParam.ToPointer());
 		}
 
 		///<summary>Creates the window of this instance.</summary>
