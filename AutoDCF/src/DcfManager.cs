@@ -123,7 +123,7 @@ namespace AutoDCF {
 
 			break;
 
-		case DriveType.CDRom:
+		case DriveType.CdRom:
 			if (!this.Options.CopyCD) {
 				LogForm.Add("ドライブ {0} は CD/DVD ドライブであるため、スキップします",
 										drive.DriveName);
@@ -132,7 +132,7 @@ namespace AutoDCF {
 
 			goto case DriveType.Removable;
 
-		case DriveType.Network:
+		case DriveType.Remote:
 			break;
 
 		default:
@@ -186,7 +186,7 @@ namespace AutoDCF {
 				this.ScanDrive(drive, true);
 				break;
 
-			case DriveType.CDRom:
+			case DriveType.CdRom:
 				if (!this.Options.CopyCD) {
 					continue;
 				}

@@ -7,9 +7,7 @@ namespace GlueW32
 	{
 		RamDisk   = 6,
 		CdRom     = 5,
-		CDRom     = 5,
 		Remote    = 4,
-		Network   = 4,
 		Fixed     = 3,
 		Removable = 2,
 		NoRootDir = 1,

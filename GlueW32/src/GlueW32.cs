@@ -1141,7 +1141,6 @@ namespace GlueW32
 		enum CSIDL
 		{
 			MyPictures = 0x27
-		,	MYPICTURES = 0x27
 		,	Windows = 0x024
 		};
 

@@ -37,7 +37,7 @@ public class DriveTests : IDisposable
 		Drive[] drives = Drive.GetLogicalDrives();
 
 		Assert.Equal(new[] { "E:", "F:", "N:" }, drives.Select(d => d.DriveName));
-		Assert.Equal(new[] { DriveType.Removable, DriveType.CDRom, DriveType.Network }, drives.Select(d => d.Type).ToArray());
+		Assert.Equal(new[] { DriveType.Removable, DriveType.CdRom, DriveType.Remote }, drives.Select(d => d.Type).ToArray());
 		Drive e = drives[0];
 		Assert.True(e.IsReady);
 		Assert.Equal(4, e.DriveIndex);

@@ -17,7 +17,7 @@ public class ShellTests
 		string temp = Path.Combine(Path.GetTempPath(), "gluehome" + Guid.NewGuid().ToString("N"));
 		Environment.SetEnvironmentVariable("HOME", temp);
 		try {
-			string path = Shell32.GetFolderPath(null, Shell32.CSIDL.MYPICTURES, true);
+			string path = Shell32.GetFolderPath(null, Shell32.CSIDL.MyPictures, true);
 			Assert.Equal(Path.Combine(temp, "Pictures"), path);
 			Assert.True(Directory.Exists(path));
 		} finally {
